@@ -1,0 +1,25 @@
+using System;
+using Cymetra;
+using Cymetra.Loggr;
+using Cyvetix.Folio.Controllers.Modals;
+
+namespace Cyvetix.Folio
+{
+    public class NotificationManager
+    {
+        public NotificationManager()
+        {
+            
+        }
+
+        public static void Init()
+        {
+            Tracing.Trace("Urban Airship AppKey: " + AppManager.Config.UrbanAirship.AppKey);
+
+            if (!string.IsNullOrEmpty(AppManager.Config.UrbanAirship.AppKey))
+            {
+                PushNotifications.Subscribe();
+            }
+        }
+    }
+}

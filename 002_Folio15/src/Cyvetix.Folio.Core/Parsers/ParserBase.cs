@@ -1,0 +1,11 @@
+using Cyvetix.ContentParsers;
+
+namespace Cyvetix.Folio.Parsers
+{
+	public class ParserBase : Parserbase
+	{
+		public ParserBase() : base(AppManager.Content.Diagnostics)
+		{
+		}
+	}
+}

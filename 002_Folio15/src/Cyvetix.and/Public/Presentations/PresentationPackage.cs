@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using Cymetra.And.Packaging;
+
+namespace Cyvetix.Folio.Presentations {
+	public class PresentationPackage : PackageRef, IDisposable {
+		public static PresentationPackage FromPackageRef (PackageRef packageRef)
+		{
+			return new PresentationPackage {
+				Id = packageRef.Id,
+				Version = packageRef.Version,
+				Authors = packageRef.Authors,
+				Description = packageRef.Description,
+				ReleaseNotes = packageRef.ReleaseNotes,
+				Tags = packageRef.Tags,
+				DatePublished = packageRef.DatePublished,
+				TotalBytes = packageRef.TotalBytes,
+				IsInstalled = packageRef.IsInstalled,
+				Path = packageRef.Path
+			};
+		}
+
+		public void Publish (string packageServer, string apiKey)
+		{
+			using (var packager = new Packager(packageServer))
+				packager.PushPackage (Path, apiKey);
+		}
+
+		PresentationPackage ()
+			: base ()
+		{
+		}
+
+		#region IDisposable implementation
+
+		public void Dispose ()
+		{
+			if (!IsInstalled && File.Exists (Path))
+				File.Delete (Path);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+namespace Cyvetix.Folio.Api
+{
+    public enum BackgroundStyle
+    {
+        Normal,
+        Floating,
+        Shifting
+    }
+}

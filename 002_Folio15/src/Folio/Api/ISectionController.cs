@@ -1,0 +1,7 @@
+namespace Cyvetix.Folio.Api
+{
+    public interface ISectionController
+    {
+        Section Section { get; }
+    }
+}

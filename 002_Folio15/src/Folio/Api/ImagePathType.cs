@@ -1,0 +1,11 @@
+namespace Cyvetix.Folio.Api
+{
+    public enum ImagePathType
+    {
+        Thumbnail,
+        Full,
+        Progressive,
+        Slide,
+        Source
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cyvetix.Folio.Forms
+{
+    public interface IFormValueDictionary
+    {
+        string GetValue(string id);
+    }
+}

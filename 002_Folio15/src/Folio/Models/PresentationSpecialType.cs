@@ -1,0 +1,10 @@
+namespace Cyvetix.Folio.Models
+{
+    public enum PresentationSpecialType
+    {
+        None,
+        SessionFavorites,
+        SessionIntro,
+        SessionOther
+    }
+}

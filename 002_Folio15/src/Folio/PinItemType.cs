@@ -1,0 +1,10 @@
+namespace Cyvetix.Folio
+{
+    public enum PinItemType
+    {
+        OneToSlides,
+        AllToSlides,
+        OneToGallery,
+        AllToGallery
+    }
+}

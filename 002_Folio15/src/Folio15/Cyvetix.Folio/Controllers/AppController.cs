@@ -1,0 +1,13 @@
+using System;
+using Cyvetix.Folio.Views.Home;
+
+namespace Cyvetix.Folio.Controllers
+{
+	public abstract class AppController
+	{
+		public abstract void OnLoadModuleDefinitions();
+		
+		public abstract void OnNavigate(Uri url);
+		public abstract object CurrentView { get;  }
+	}
+}
