@@ -18,6 +18,7 @@ using Norralor.Services;
 using folio_android.Notifications;
 using Android.Content;
 using Norralor.Lib;
+using NotificationManager = Android.App.NotificationManager;
 
 namespace folio_android.Activities
 {

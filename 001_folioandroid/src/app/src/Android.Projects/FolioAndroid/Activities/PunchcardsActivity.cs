@@ -16,6 +16,7 @@ using Android.Widget;
 using Fragment = Android.Support.V4.App.Fragment;
 using FragmentManager = Android.Support.V4.App.FragmentManager;
 using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;
+using Result = Android.App.Result;
 using Norralor;
 using Norralor.Models;
 using Cyvetix.Folio;
