@@ -46,14 +46,23 @@ namespace Android.App
 			window = new HostWindow(this);
 		}
 
-		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
-		protected internal virtual void OnStart() { }
-		protected internal virtual void OnResume() { }
-		protected internal virtual void OnPause() { }
-		protected internal virtual void OnStop() { }
-		protected internal virtual void OnDestroy() { }
-		protected internal virtual void OnNewIntent(Intent intent) { }
-		protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+		protected virtual void OnCreate(Bundle savedInstanceState) { }
+		protected virtual void OnStart() { }
+		protected virtual void OnResume() { }
+		protected virtual void OnPause() { }
+		protected virtual void OnStop() { }
+		protected virtual void OnDestroy() { }
+		protected virtual void OnNewIntent(Intent intent) { }
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+		// The activity manager's calls into the lifecycle.
+		internal void LifeCreate() { OnCreate(null); }
+		internal void LifeStart() { OnStart(); }
+		internal void LifeResume() { OnResume(); }
+		internal void LifePause() { OnPause(); }
+		internal void LifeStop() { OnStop(); }
+		internal void LifeDestroy() { OnDestroy(); }
+		internal void LifeResult(int requestCode, Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }
 
 		public virtual void OnBackPressed()
 		{
@@ -151,8 +160,6 @@ namespace Android.App
 			return StartCommandResult.Sticky;
 		}
 
-		public virtual void OnDestroy() { }
-
 		public Application Application { get { return Host.Application; } }
 
 		public void StartForeground(int id, Notification notification)
@@ -173,7 +180,7 @@ namespace Android.App
 			return StartCommandResult.NotSticky;
 		}
 
-		protected internal abstract void OnHandleIntent(Intent intent);
+		protected abstract void OnHandleIntent(Intent intent);
 	}
 
 	public enum StartCommandResult

@@ -95,9 +95,7 @@ namespace Android.Content
 	[Flags]
 	public enum ActivityFlags
 	{
-		ClearTop = 67108864,
-		NewTask = 268435456,
-		ClearTask = 32768
+		NewTask = 268435456
 	}
 
 	public class Intent : Java.Lang.Object
@@ -106,12 +104,11 @@ namespace Android.Content
 		public const string ActionSend = "android.intent.action.SEND";
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionSendto = "android.intent.action.SENDTO";
-		public const string ActionChooser = "android.intent.action.CHOOSER";
+		internal const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string ExtraEmail = "android.intent.extra.EMAIL";
 		public const string ExtraSubject = "android.intent.extra.SUBJECT";
 		public const string ExtraText = "android.intent.extra.TEXT";
-		public const string ExtraIntent = "android.intent.extra.INTENT";
-		public const string ExtraTitle = "android.intent.extra.TITLE";
+		internal const string ExtraTitle = "android.intent.extra.TITLE";
 
 		internal Type ComponentType;
 		internal Android.Net.Uri Data;
@@ -230,7 +227,7 @@ namespace Android.Content
 		bool Commit();
 	}
 
-	// One file per name under <data>/shared_prefs, in Android's XML form; a get of the wrong type throws as on Android.
+	// One file per name in shared_prefs beside the files folder, in Android's XML form; a get of the wrong type throws as on Android.
 	internal class SharedPreferences : Java.Lang.Object, ISharedPreferences
 	{
 		static readonly Dictionary<string, SharedPreferences> all = new Dictionary<string, SharedPreferences>();
@@ -239,7 +236,7 @@ namespace Android.Content
 
 		internal static SharedPreferences Get(string name)
 		{
-			var file = Path.Combine(Host.DataDirectory, "shared_prefs", name + ".xml");
+			var file = Path.Combine(Path.GetDirectoryName(Host.DataDirectory), "shared_prefs", name + ".xml");
 			lock (all)
 			{
 				SharedPreferences p;

@@ -101,20 +101,10 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Gms.Gcm
 {
-	// Registration through Google Play: hands out the device's registration id.
+	// Registration is the C2DM intent: StartService(new Intent("com.google.android.c2dm.intent.REGISTER")) is answered with a
+	// com.google.android.c2dm.intent.REGISTRATION broadcast carrying "registration_id"; messages arrive as ...intent.RECEIVE broadcasts.
 	public class GoogleCloudMessaging : Java.Lang.Object
 	{
-		public const string InstanceIdScope = "GCM";
-
-		public static GoogleCloudMessaging GetInstance(Context context)
-		{
-			return new GoogleCloudMessaging();
-		}
-
-		public virtual string Register(params string[] senderIds)
-		{
-			return Host.GcmRegistrationId;
-		}
 	}
 }
 

@@ -47,7 +47,8 @@ namespace AndroidHost
 		public static readonly List<Intent> Intents = new List<Intent>();
 		public static readonly List<Exception> Errors = new List<Exception>();
 
-		public static string DataDirectory { get { return Environment.GetFolderPath(Environment.SpecialFolder.Personal); } }
+		// FilesDir is the folder the app's own code finds as SpecialFolder.Personal (on .NET, $HOME/Documents); made on start, as the system would.
+		public static string DataDirectory { get { return Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify); } }
 
 		public static string AppDirectory
 		{
@@ -77,10 +78,12 @@ namespace AndroidHost
 		public static void Start(Assembly app)
 		{
 			AppAssembly = app;
+			Directory.CreateDirectory(DataDirectory);
 			var appType = AppTypes.First(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
 			MainLauncher = AppTypes.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>() != null && t.GetCustomAttribute<ActivityAttribute>().MainLauncher);
 			if (ResourceType == null)
 				ResourceType = app.GetType(appType.Namespace.Split('.')[0] + ".Resource");
+			ResourceIdManager.UpdateIdValues();
 			Application = (Application)Activator.CreateInstance(appType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 			Act(() => Application.OnCreate());
 			var intent = new Intent(Application, MainLauncher) { Action = "android.intent.action.MAIN" };
@@ -205,7 +208,7 @@ namespace AndroidHost
 					Teardown(a);
 			var top = Current;
 			if (top != null && State(top) == 2)
-				Step(top, 1, () => top.OnPause());
+				Step(top, 1, () => top.LifePause());
 			var act = (Activity)Activator.CreateInstance(intent.ComponentType);
 			act.Intent = intent;
 			act.caller = caller;
@@ -213,12 +216,12 @@ namespace AndroidHost
 			lock (Activities)
 				Activities.Add(act);
 			states[act] = 0;
-			act.OnCreate(null);
+			act.LifeCreate();
 			if (!act.finishing)
 				Resume(act);
 			if (top != null && State(top) == 1)
 			{
-				Step(top, 0, () => top.OnStop());
+				Step(top, 0, () => top.LifeStop());
 				var attr = top.GetType().GetCustomAttribute<ActivityAttribute>();
 				if (attr != null && attr.NoHistory)
 					top.Finish();
@@ -240,8 +243,8 @@ namespace AndroidHost
 		static void Resume(Activity a)
 		{
 			if (State(a) == 0)
-				Step(a, 1, () => a.OnStart());
-			Step(a, 2, () => a.OnResume());
+				Step(a, 1, () => a.LifeStart());
+			Step(a, 2, () => a.LifeResume());
 			a.OnWindowFocusChanged(true);
 		}
 
@@ -259,7 +262,7 @@ namespace AndroidHost
 				return;
 			bool wasTop = a == Current;
 			if (State(a) == 2)
-				Step(a, 1, () => a.OnPause());
+				Step(a, 1, () => a.LifePause());
 			lock (Activities)
 				Activities.Remove(a);
 			foreach (var d in Dialogs.ToArray())
@@ -267,14 +270,14 @@ namespace AndroidHost
 					DismissDialog(d);
 			var next = Current;
 			if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller))
-				a.caller.OnActivityResult(a.requestCode, a.resultCode, a.resultData);
+				a.caller.LifeResult(a.requestCode, a.resultCode, a.resultData);
 			if (wasTop && next != null && State(next) < 2)
 				Resume(next);
 			if (State(a) == 1)
-				Step(a, 0, () => a.OnStop());
+				Step(a, 0, () => a.LifeStop());
 			states.Remove(a);
 			a.destroyed = true;
-			a.OnDestroy();
+			a.LifeDestroy();
 		}
 
 		// ---- the device's actions

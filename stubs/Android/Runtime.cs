@@ -49,10 +49,20 @@ namespace Android.Runtime
 		}
 	}
 
+	// Once, the app's Resource.UpdateIdValues() gives the libraries' Resource classes the app's values.
 	public static class ResourceIdManager
 	{
+		static bool done;
+
 		public static void UpdateIdValues()
 		{
+			var t = AndroidHost.Host.ResourceType;
+			if (done || t == null)
+				return;
+			done = true;
+			var m = t.GetMethod("UpdateIdValues", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+			if (m != null)
+				m.Invoke(null, null);
 		}
 	}
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using AndroidHost;
 using Android.Content;
 using Android.Graphics;
@@ -50,7 +51,7 @@ namespace Android.Webkit
 			Navigate(baseUrl ?? "about:blank", data, true);
 		}
 
-		// The page comes from the client's ShouldInterceptRequest, a file or the app's assets; the client hears start and finish on the UI loop.
+		// The page comes from the client's ShouldInterceptRequest, the app's assets, a file or the network; the client hears start and finish on the UI loop.
 		internal void Navigate(string url, string html, bool push)
 		{
 			if (push)
@@ -77,6 +78,8 @@ namespace Android.Webkit
 			});
 		}
 
+		static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(20) };
+
 		string Fetch(string url)
 		{
 			try
@@ -90,9 +93,20 @@ namespace Android.Webkit
 					return File.ReadAllText(Path.Combine(Host.AppDirectory, "Assets", Uri.UnescapeDataString(url.Substring(asset.Length))));
 				if (url.StartsWith("file://"))
 					return File.ReadAllText(Uri.UnescapeDataString(new Uri(url).LocalPath));
+				if (url.StartsWith("http://") || url.StartsWith("https://"))
+				{
+					if (!Host.Online)
+						throw new System.Net.Http.HttpRequestException("net::ERR_INTERNET_DISCONNECTED");
+					return http.GetStringAsync(url).GetAwaiter().GetResult();
+				}
 			}
 			catch (IOException)
 			{
+			}
+			catch (Exception e) when (e is System.Net.Http.HttpRequestException || e is TaskCanceledException)
+			{
+				if (client != null)
+					client.OnReceivedError(this, ClientError.Connect, e.Message, url);
 			}
 			return null;
 		}
