@@ -78,6 +78,7 @@ namespace AndroidHost
 		public static void Start(Assembly app)
 		{
 			AppAssembly = app;
+			Killed = false;
 			Directory.CreateDirectory(DataDirectory);
 			var appType = AppTypes.First(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
 			MainLauncher = AppTypes.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>() != null && t.GetCustomAttribute<ActivityAttribute>().MainLauncher);

@@ -270,8 +270,8 @@ namespace Android.OS
 
 	public class Build : Java.Lang.Object
 	{
-		public static readonly string Manufacturer = "Folio";
-		public static readonly string Model = "Device";
+		public static readonly string Manufacturer = "Google";
+		public static readonly string Model = "sdk_gphone_x86";
 
 		public class VERSION : Java.Lang.Object
 		{

@@ -121,6 +121,8 @@ namespace Android.Views
 		// The device's touch: down and up to Touch handlers, then a click unless a handler took it.
 		internal void Tap()
 		{
+			if (!Enabled)
+				return;
 			var t = Touch;
 			if (t != null)
 			{
