@@ -38,7 +38,7 @@ namespace Android.App
 		internal int requestCode = -1;
 		internal Result resultCode = Result.Canceled;
 		internal Intent resultData;
-		internal bool finishing, destroyed;
+		internal bool finishing;
 		internal readonly HostWindow window;
 
 		public Activity()
@@ -347,9 +347,11 @@ namespace Android.App
 		internal string title;
 		internal bool cancelable = true;
 		internal View view;
+		internal readonly Context context;
 
 		public Dialog(Context context)
 		{
+			this.context = context;
 		}
 
 		public virtual void Show()

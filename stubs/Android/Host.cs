@@ -267,7 +267,7 @@ namespace AndroidHost
 			lock (Activities)
 				Activities.Remove(a);
 			foreach (var d in Dialogs.ToArray())
-				if (d.view != null && d.view.context == a)
+				if (d.context == a)
 					DismissDialog(d);
 			var next = Current;
 			if (a.caller != null && a.requestCode >= 0 && Activities.Contains(a.caller))
@@ -277,7 +277,6 @@ namespace AndroidHost
 			if (State(a) == 1)
 				Step(a, 0, () => a.LifeStop());
 			states.Remove(a);
-			a.destroyed = true;
 			a.LifeDestroy();
 		}
 
@@ -287,7 +286,7 @@ namespace AndroidHost
 		{
 			Act(() =>
 			{
-				var d = Dialogs.LastOrDefault();
+				var d = Dialogs.LastOrDefault(Showing);
 				if (d != null)
 				{
 					if (d.cancelable)
@@ -435,6 +434,12 @@ namespace AndroidHost
 				case "window": return new WindowManager();
 			}
 			return null;
+		}
+
+		// A dialog shows over its own activity (or over any, when made with the application context).
+		public static bool Showing(Dialog d)
+		{
+			return !(d.context is Activity) || d.context == Current;
 		}
 
 		internal static void ShowDialog(Dialog d)
