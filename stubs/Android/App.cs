@@ -15,7 +15,6 @@ namespace Android.App
 	public enum Result
 	{
 		Canceled = 0,
-		FirstUser = 1,
 		Ok = -1
 	}
 
@@ -192,8 +191,6 @@ namespace Android.App
 	[Flags]
 	public enum StartCommandFlags
 	{
-		Redelivery = 1,
-		Retry = 2
 	}
 
 	public class Notification : Java.Lang.Object
@@ -227,7 +224,6 @@ namespace Android.App
 
 	public enum NotificationVisibility
 	{
-		Private = 0,
 		Public = 1
 	}
 
@@ -338,8 +334,7 @@ namespace Android.App
 
 	public enum AlarmType
 	{
-		RtcWakeup = 0,
-		Rtc = 1
+		RtcWakeup = 0
 	}
 
 	public class Dialog : Java.Lang.Object, IDialogInterface
@@ -487,12 +482,10 @@ namespace Android.App
 	public sealed class ApplicationAttribute : Attribute
 	{
 		public string Icon;
-		public string Label;
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ServiceAttribute : Attribute
 	{
-		public bool Exported;
 	}
 }

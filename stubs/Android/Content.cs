@@ -365,9 +365,7 @@ namespace Android.Content
 
 	public enum DialogButtonType
 	{
-		Positive = -1,
-		Negative = -2,
-		Neutral = -3
+		Negative = -2
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -378,9 +376,6 @@ namespace Android.Content
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class BroadcastReceiverAttribute : Attribute
 	{
-		public bool Enabled;
-		public bool Exported;
-		public string Name;
 	}
 }
 
@@ -388,8 +383,6 @@ namespace Android.Content.PM
 {
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
-		Landscape = 0,
 		Portrait = 1,
 		Nosensor = 5
 	}
@@ -397,7 +390,6 @@ namespace Android.Content.PM
 	[Flags]
 	public enum PackageInfoFlags
 	{
-		Activities = 1
 	}
 
 	public class PackageInfo : Java.Lang.Object

@@ -15,10 +15,6 @@ namespace Java.Lang
 		{
 		}
 
-		public Object(IntPtr handle, JniHandleOwnership transfer)
-		{
-		}
-
 		public IntPtr Handle { get { return IntPtr.Zero; } }
 
 		public void Dispose()
@@ -218,10 +214,6 @@ namespace Java.Interop
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class ExportAttribute : Attribute
 	{
-		public ExportAttribute()
-		{
-		}
-
 		public ExportAttribute(string name)
 		{
 		}

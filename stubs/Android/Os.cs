@@ -262,9 +262,6 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Kitkat = 19,
-		Lollipop = 21,
-		O = 26,
 		P = 28
 	}
 
@@ -348,7 +345,6 @@ namespace Android.Net
 
 	public enum ConnectivityType
 	{
-		Mobile = 0,
 		Wifi = 1
 	}
 
@@ -474,10 +470,7 @@ namespace Android.Locations
 	{
 		public Location(string provider)
 		{
-			Provider = provider;
 		}
-
-		public string Provider { get; private set; }
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
 	}

@@ -13,9 +13,7 @@ namespace Android.Runtime
 
 	public enum JniHandleOwnership
 	{
-		DoNotTransfer = 0,
-		TransferLocalRef = 1,
-		TransferGlobalRef = 2
+		DoNotTransfer = 0
 	}
 
 	public static class Extensions
@@ -34,7 +32,6 @@ namespace Android.Runtime
 		}
 
 		public Exception Exception { get; private set; }
-		public bool Handled { get; set; }
 	}
 
 	public static class AndroidEnvironment
@@ -70,7 +67,6 @@ namespace Android.Runtime
 	public sealed class PreserveAttribute : Attribute
 	{
 		public bool AllMembers;
-		public bool Conditional;
 	}
 
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]

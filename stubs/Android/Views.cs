@@ -29,18 +29,13 @@ namespace Android.Views
 
 	public enum LayerType
 	{
-		None = 0,
-		Software = 1,
-		Hardware = 2
+		Software = 1
 	}
 
 	[Flags]
 	public enum GravityFlags
 	{
 		Top = 48,
-		Bottom = 80,
-		Left = 3,
-		Right = 5,
 		CenterVertical = 16,
 		CenterHorizontal = 1,
 		Center = CenterHorizontal | CenterVertical
@@ -49,14 +44,10 @@ namespace Android.Views
 	[Flags]
 	public enum SystemUiFlags
 	{
-		Visible = 0,
-		LowProfile = 1,
 		HideNavigation = 2,
 		Fullscreen = 4,
-		LayoutStable = 256,
 		LayoutHideNavigation = 512,
 		LayoutFullscreen = 1024,
-		Immersive = 2048,
 		ImmersiveSticky = 4096
 	}
 
@@ -74,9 +65,7 @@ namespace Android.Views
 	public enum MotionEventActions
 	{
 		Down = 0,
-		Up = 1,
-		Move = 2,
-		Cancel = 3
+		Up = 1
 	}
 
 	public sealed class MotionEvent : Java.Lang.Object
@@ -318,12 +307,7 @@ namespace Android.Views
 
 			public LayoutParams(int width, int height)
 			{
-				Width = width;
-				Height = height;
 			}
-
-			public int Width;
-			public int Height;
 		}
 
 		public class MarginLayoutParams : LayoutParams
@@ -660,8 +644,7 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum ShowFlags
 	{
-		Implicit = 1,
-		Forced = 2
+		Implicit = 1
 	}
 
 	public sealed class InputMethodManager : Java.Lang.Object

@@ -184,7 +184,6 @@ namespace Android.Webkit
 
 	public interface IValueCallback : IJavaObject
 	{
-		void OnReceiveValue(Java.Lang.Object value);
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
@@ -194,7 +193,6 @@ namespace Android.Webkit
 
 	public enum CacheModes
 	{
-		Default = -1,
 		NoCache = 2
 	}
 
@@ -208,7 +206,6 @@ namespace Android.Webkit
 
 		public enum RenderPriority
 		{
-			Normal = 0,
 			High = 1
 		}
 	}
@@ -224,10 +221,7 @@ namespace Android.Webkit
 
 	public enum ClientError
 	{
-		Unknown = -1,
-		HostLookup = -2,
-		Connect = -6,
-		FileNotFound = -14
+		Connect = -6
 	}
 
 	public class WebViewClient : Java.Lang.Object
