@@ -108,11 +108,17 @@ namespace folio_android
 		public partial class Drawable
 		{
 			
+			// aapt resource value: 0x7f04003f
+			public const int anonymous = 2130968639;
+			
 			// aapt resource value: 0x7f040000
 			public const int arrow_outline_yellow_down = 2130968576;
 			
 			// aapt resource value: 0x7f040001
 			public const int arrow_outline_yellow_up = 2130968577;
+			
+			// aapt resource value: 0x7f040040
+			public const int arrow_view = 2130968640;
 			
 			// aapt resource value: 0x7f040002
 			public const int blank_menu = 2130968578;
@@ -140,6 +146,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f04000a
 			public const int close_32 = 2130968586;
+			
+			// aapt resource value: 0x7f040041
+			public const int Coupons = 2130968641;
 			
 			// aapt resource value: 0x7f04000b
 			public const int coupons = 2130968587;
@@ -171,8 +180,71 @@ namespace folio_android
 			// aapt resource value: 0x7f040014
 			public const int html_40x40 = 2130968596;
 			
+			// aapt resource value: 0x7f040042
+			public const int ic_action_cards = 2130968642;
+			
+			// aapt resource value: 0x7f040043
+			public const int ic_action_coupon = 2130968643;
+			
+			// aapt resource value: 0x7f040044
+			public const int ic_action_event = 2130968644;
+			
+			// aapt resource value: 0x7f040045
+			public const int ic_action_go_home = 2130968645;
+			
+			// aapt resource value: 0x7f040046
+			public const int ic_action_location_found = 2130968646;
+			
+			// aapt resource value: 0x7f040047
+			public const int ic_action_picture = 2130968647;
+			
+			// aapt resource value: 0x7f040048
+			public const int ic_action_price_tag = 2130968648;
+			
+			// aapt resource value: 0x7f040049
+			public const int ic_action_view_as_list = 2130968649;
+			
+			// aapt resource value: 0x7f04004a
+			public const int ic_action_web_community = 2130968650;
+			
+			// aapt resource value: 0x7f04004b
+			public const int ic_action_web_site = 2130968651;
+			
+			// aapt resource value: 0x7f04004c
+			public const int ic_content_browser = 2130968652;
+			
+			// aapt resource value: 0x7f04004d
+			public const int ic_notification = 2130968653;
+			
 			// aapt resource value: 0x7f040015
 			public const int icon = 2130968597;
+			
+			// aapt resource value: 0x7f04004e
+			public const int icon_48_event = 2130968654;
+			
+			// aapt resource value: 0x7f04004f
+			public const int icon_48_food = 2130968655;
+			
+			// aapt resource value: 0x7f040050
+			public const int icon_48_index = 2130968656;
+			
+			// aapt resource value: 0x7f040051
+			public const int icon_48_internal = 2130968657;
+			
+			// aapt resource value: 0x7f040052
+			public const int icon_48_location = 2130968658;
+			
+			// aapt resource value: 0x7f040053
+			public const int icon_48_menu = 2130968659;
+			
+			// aapt resource value: 0x7f040054
+			public const int icon_48_picture = 2130968660;
+			
+			// aapt resource value: 0x7f040055
+			public const int icon_48_punch = 2130968661;
+			
+			// aapt resource value: 0x7f040056
+			public const int icon_48_special = 2130968662;
 			
 			// aapt resource value: 0x7f040016
 			public const int item_add = 2130968598;
@@ -310,14 +382,26 @@ namespace folio_android
 		public partial class Id
 		{
 			
+			// aapt resource value: 0x7f050150
+			public const int appLogo = 2131034448;
+			
 			// aapt resource value: 0x7f050000
 			public const int blueDotImg = 2131034112;
+			
+			// aapt resource value: 0x7f050151
+			public const int bodySectionMain = 2131034449;
+			
+			// aapt resource value: 0x7f050152
+			public const int bodySectionTop = 2131034450;
 			
 			// aapt resource value: 0x7f050001
 			public const int btnAdChoices = 2131034113;
 			
 			// aapt resource value: 0x7f050002
 			public const int btnAddress = 2131034114;
+			
+			// aapt resource value: 0x7f050153
+			public const int btnBack = 2131034451;
 			
 			// aapt resource value: 0x7f050003
 			public const int btnBottomMenuButton = 2131034115;
@@ -388,6 +472,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050019
 			public const int btnNever = 2131034137;
 			
+			// aapt resource value: 0x7f050154
+			public const int btnNeverChange = 2131034452;
+			
 			// aapt resource value: 0x7f05001a
 			public const int btnNo = 2131034138;
 			
@@ -397,14 +484,29 @@ namespace folio_android
 			// aapt resource value: 0x7f05001c
 			public const int btnOK = 2131034140;
 			
+			// aapt resource value: 0x7f050155
+			public const int btnOk = 2131034453;
+			
 			// aapt resource value: 0x7f05001d
 			public const int btnPrivacyPolicy = 2131034141;
+			
+			// aapt resource value: 0x7f050156
+			public const int btnPunch = 2131034454;
+			
+			// aapt resource value: 0x7f050157
+			public const int btnPunchMenu = 2131034455;
 			
 			// aapt resource value: 0x7f05001e
 			public const int btnRefresh = 2131034142;
 			
 			// aapt resource value: 0x7f05001f
 			public const int btnRefreshYouTubePlayer = 2131034143;
+			
+			// aapt resource value: 0x7f050158
+			public const int btnResetOk = 2131034456;
+			
+			// aapt resource value: 0x7f050159
+			public const int btnSubmit = 2131034457;
 			
 			// aapt resource value: 0x7f050020
 			public const int btnSwitchView = 2131034144;
@@ -418,11 +520,44 @@ namespace folio_android
 			// aapt resource value: 0x7f050023
 			public const int btnToggleUpdateSpeed = 2131034147;
 			
+			// aapt resource value: 0x7f05015a
+			public const int btnUpdateDelay = 2131034458;
+			
 			// aapt resource value: 0x7f050024
 			public const int btnWhatsNew = 2131034148;
 			
 			// aapt resource value: 0x7f050025
 			public const int btnYes = 2131034149;
+			
+			// aapt resource value: 0x7f05015b
+			public const int buttonBackward = 2131034459;
+			
+			// aapt resource value: 0x7f05015c
+			public const int buttonCopyDeviceToken = 2131034460;
+			
+			// aapt resource value: 0x7f05015d
+			public const int buttonForward = 2131034461;
+			
+			// aapt resource value: 0x7f05015e
+			public const int buttonNotification = 2131034462;
+			
+			// aapt resource value: 0x7f05015f
+			public const int buttonReset = 2131034463;
+			
+			// aapt resource value: 0x7f050160
+			public const int caption = 2131034464;
+			
+			// aapt resource value: 0x7f050161
+			public const int caption2 = 2131034465;
+			
+			// aapt resource value: 0x7f050162
+			public const int caption_image = 2131034466;
+			
+			// aapt resource value: 0x7f050163
+			public const int captionBar = 2131034467;
+			
+			// aapt resource value: 0x7f050164
+			public const int captionText = 2131034468;
 			
 			// aapt resource value: 0x7f050026
 			public const int caretImg = 2131034150;
@@ -430,14 +565,35 @@ namespace folio_android
 			// aapt resource value: 0x7f050027
 			public const int cbCloserLocations = 2131034151;
 			
+			// aapt resource value: 0x7f050165
+			public const int checkGray = 2131034469;
+			
+			// aapt resource value: 0x7f050166
+			public const int chkShowCloser = 2131034470;
+			
+			// aapt resource value: 0x7f050167
+			public const int cmdHeaderBack = 2131034471;
+			
+			// aapt resource value: 0x7f050168
+			public const int cmdLight = 2131034472;
+			
 			// aapt resource value: 0x7f050028
 			public const int contentFrame = 2131034152;
 			
 			// aapt resource value: 0x7f050029
 			public const int content_frame = 2131034153;
 			
+			// aapt resource value: 0x7f050169
+			public const int docActions = 2131034473;
+			
 			// aapt resource value: 0x7f05002a
 			public const int drawerLayout = 2131034154;
+			
+			// aapt resource value: 0x7f05016a
+			public const int editResetPIN = 2131034474;
+			
+			// aapt resource value: 0x7f05016b
+			public const int editText = 2131034475;
 			
 			// aapt resource value: 0x7f05002b
 			public const int etCode = 2131034155;
@@ -448,11 +604,38 @@ namespace folio_android
 			// aapt resource value: 0x7f05002d
 			public const int etPIN = 2131034157;
 			
+			// aapt resource value: 0x7f05016c
+			public const int features_overlay = 2131034476;
+			
+			// aapt resource value: 0x7f05016d
+			public const int flashButton = 2131034477;
+			
+			// aapt resource value: 0x7f05016e
+			public const int flTopLayout = 2131034478;
+			
+			// aapt resource value: 0x7f05016f
+			public const int gallery = 2131034479;
+			
 			// aapt resource value: 0x7f05002e
 			public const int gPunchcards = 2131034158;
 			
 			// aapt resource value: 0x7f05002f
 			public const int gSpecials = 2131034159;
+			
+			// aapt resource value: 0x7f050170
+			public const int helpoverlay = 2131034480;
+			
+			// aapt resource value: 0x7f050171
+			public const int helpscreen1 = 2131034481;
+			
+			// aapt resource value: 0x7f050172
+			public const int helpscreen2 = 2131034482;
+			
+			// aapt resource value: 0x7f050173
+			public const int helpscreen3 = 2131034483;
+			
+			// aapt resource value: 0x7f050174
+			public const int holder = 2131034484;
 			
 			// aapt resource value: 0x7f050030
 			public const int hsl = 2131034160;
@@ -469,8 +652,38 @@ namespace folio_android
 			// aapt resource value: 0x7f050034
 			public const int ibRefresh = 2131034164;
 			
+			// aapt resource value: 0x7f050175
+			public const int imageButton1 = 2131034485;
+			
+			// aapt resource value: 0x7f050176
+			public const int imageferatures = 2131034486;
+			
+			// aapt resource value: 0x7f050177
+			public const int imageViewOverview = 2131034487;
+			
+			// aapt resource value: 0x7f050178
+			public const int imgArrow = 2131034488;
+			
 			// aapt resource value: 0x7f050035
 			public const int imgBackground = 2131034165;
+			
+			// aapt resource value: 0x7f050179
+			public const int imgCouponsRefresh = 2131034489;
+			
+			// aapt resource value: 0x7f05017a
+			public const int imgIcon = 2131034490;
+			
+			// aapt resource value: 0x7f05017b
+			public const int imgWebViewBack = 2131034491;
+			
+			// aapt resource value: 0x7f05017c
+			public const int imgWebViewForward = 2131034492;
+			
+			// aapt resource value: 0x7f05017d
+			public const int indicator = 2131034493;
+			
+			// aapt resource value: 0x7f05017e
+			public const int itemName = 2131034494;
 			
 			// aapt resource value: 0x7f050036
 			public const int ivAddNotification = 2131034166;
@@ -502,11 +715,17 @@ namespace folio_android
 			// aapt resource value: 0x7f05003f
 			public const int ivEmailTitleImage = 2131034175;
 			
+			// aapt resource value: 0x7f05017f
+			public const int ivFax = 2131034495;
+			
 			// aapt resource value: 0x7f050040
 			public const int ivFullSizeImage = 2131034176;
 			
 			// aapt resource value: 0x7f050041
 			public const int ivImage = 2131034177;
+			
+			// aapt resource value: 0x7f050180
+			public const int ivLastSep = 2131034496;
 			
 			// aapt resource value: 0x7f050042
 			public const int ivMap = 2131034178;
@@ -541,6 +760,9 @@ namespace folio_android
 			// aapt resource value: 0x7f05004c
 			public const int ivPCItemImage = 2131034188;
 			
+			// aapt resource value: 0x7f050181
+			public const int ivPhone = 2131034497;
+			
 			// aapt resource value: 0x7f05004d
 			public const int ivRightArrow = 2131034189;
 			
@@ -553,6 +775,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050050
 			public const int ivSelectDate = 2131034192;
 			
+			// aapt resource value: 0x7f050182
+			public const int ivSep = 2131034498;
+			
 			// aapt resource value: 0x7f050051
 			public const int ivSpecialImage = 2131034193;
 			
@@ -562,11 +787,35 @@ namespace folio_android
 			// aapt resource value: 0x7f050053
 			public const int ivVideoOverlay = 2131034195;
 			
+			// aapt resource value: 0x7f050183
+			public const int ivWeb = 2131034499;
+			
 			// aapt resource value: 0x7f050054
 			public const int ivWidgetHelp = 2131034196;
 			
+			// aapt resource value: 0x7f050184
+			public const int labelLoading = 2131034500;
+			
+			// aapt resource value: 0x7f050185
+			public const int labelSplash = 2131034501;
+			
+			// aapt resource value: 0x7f050186
+			public const int layout_nav = 2131034502;
+			
+			// aapt resource value: 0x7f050187
+			public const int layoutBackground = 2131034503;
+			
 			// aapt resource value: 0x7f050055
 			public const int layoutEventItemDetail = 2131034197;
+			
+			// aapt resource value: 0x7f050188
+			public const int lBottom = 2131034504;
+			
+			// aapt resource value: 0x7f050189
+			public const int linearTitle = 2131034505;
+			
+			// aapt resource value: 0x7f05018a
+			public const int linearview = 2131034506;
 			
 			// aapt resource value: 0x7f050056
 			public const int llAmenitiesContainer = 2131034198;
@@ -598,11 +847,17 @@ namespace folio_android
 			// aapt resource value: 0x7f05005f
 			public const int llFBContainer = 2131034207;
 			
+			// aapt resource value: 0x7f05018b
+			public const int llInfo = 2131034507;
+			
 			// aapt resource value: 0x7f050060
 			public const int llItemContainer = 2131034208;
 			
 			// aapt resource value: 0x7f050061
 			public const int llLeftButton = 2131034209;
+			
+			// aapt resource value: 0x7f05018c
+			public const int llMap = 2131034508;
 			
 			// aapt resource value: 0x7f050062
 			public const int llModuleContainer = 2131034210;
@@ -667,6 +922,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050076
 			public const int lvLocations = 2131034230;
 			
+			// aapt resource value: 0x7f05018d
+			public const int lvMenu = 2131034509;
+			
 			// aapt resource value: 0x7f050077
 			public const int lvMenuList = 2131034231;
 			
@@ -682,8 +940,17 @@ namespace folio_android
 			// aapt resource value: 0x7f05007b
 			public const int lvTextLayout = 2131034235;
 			
+			// aapt resource value: 0x7f05018e
+			public const int lytInterceptTouch = 2131034510;
+			
+			// aapt resource value: 0x7f05018f
+			public const int mainscrollview = 2131034511;
+			
 			// aapt resource value: 0x7f05007c
 			public const int moduleTitleArea = 2131034236;
+			
+			// aapt resource value: 0x7f050190
+			public const int navigation_title_webview = 2131034512;
 			
 			// aapt resource value: 0x7f05007d
 			public const int newFeatures = 2131034237;
@@ -706,11 +973,17 @@ namespace folio_android
 			// aapt resource value: 0x7f050083
 			public const int pnlSubSpecials = 2131034243;
 			
+			// aapt resource value: 0x7f050191
+			public const int popupMenuList = 2131034513;
+			
 			// aapt resource value: 0x7f050084
 			public const int progContainer = 2131034244;
 			
 			// aapt resource value: 0x7f050085
 			public const int progressBar1 = 2131034245;
+			
+			// aapt resource value: 0x7f050192
+			public const int ProgressUpdate = 2131034514;
 			
 			// aapt resource value: 0x7f050086
 			public const int rlBBtnBar = 2131034246;
@@ -744,6 +1017,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f050090
 			public const int rlEventContainer = 2131034256;
+			
+			// aapt resource value: 0x7f050193
+			public const int rlHeader = 2131034515;
 			
 			// aapt resource value: 0x7f050091
 			public const int rlHtmlItems = 2131034257;
@@ -796,6 +1072,9 @@ namespace folio_android
 			// aapt resource value: 0x7f0500a1
 			public const int rlScrollHelp = 2131034273;
 			
+			// aapt resource value: 0x7f050194
+			public const int rlSelectedLocation = 2131034516;
+			
 			// aapt resource value: 0x7f0500a2
 			public const int rlSpecificLocation = 2131034274;
 			
@@ -823,8 +1102,14 @@ namespace folio_android
 			// aapt resource value: 0x7f0500aa
 			public const int rootLayout = 2131034282;
 			
+			// aapt resource value: 0x7f050195
+			public const int scanner = 2131034517;
+			
 			// aapt resource value: 0x7f0500ab
 			public const int scrollView = 2131034283;
+			
+			// aapt resource value: 0x7f050196
+			public const int settings_root = 2131034518;
 			
 			// aapt resource value: 0x7f0500ac
 			public const int spacer = 2131034284;
@@ -838,8 +1123,44 @@ namespace folio_android
 			// aapt resource value: 0x7f0500af
 			public const int svSettings = 2131034287;
 			
+			// aapt resource value: 0x7f050197
+			public const int textAppVersion = 2131034519;
+			
+			// aapt resource value: 0x7f050198
+			public const int textBuildVersion = 2131034520;
+			
+			// aapt resource value: 0x7f050199
+			public const int textCurrentModel = 2131034521;
+			
+			// aapt resource value: 0x7f05019a
+			public const int textDataVersion = 2131034522;
+			
+			// aapt resource value: 0x7f05019b
+			public const int textEmail = 2131034523;
+			
+			// aapt resource value: 0x7f05019c
+			public const int TextNavBarTitle = 2131034524;
+			
+			// aapt resource value: 0x7f05019d
+			public const int textOriginalLayout = 2131034525;
+			
+			// aapt resource value: 0x7f05019e
+			public const int textScreen = 2131034526;
+			
+			// aapt resource value: 0x7f05019f
+			public const int textTypeVersion = 2131034527;
+			
 			// aapt resource value: 0x7f0500b0
 			public const int textView1 = 2131034288;
+			
+			// aapt resource value: 0x7f0501a0
+			public const int titleBar = 2131034528;
+			
+			// aapt resource value: 0x7f0501a1
+			public const int titleBarImage = 2131034529;
+			
+			// aapt resource value: 0x7f0501a2
+			public const int titlebartext = 2131034530;
 			
 			// aapt resource value: 0x7f0500b1
 			public const int tv = 2131034289;
@@ -973,11 +1294,17 @@ namespace folio_android
 			// aapt resource value: 0x7f0500dc
 			public const int tvEnterPIN = 2131034332;
 			
+			// aapt resource value: 0x7f0501a3
+			public const int tvFax = 2131034531;
+			
 			// aapt resource value: 0x7f0500dd
 			public const int tvFSMenuItemName = 2131034333;
 			
 			// aapt resource value: 0x7f0500de
 			public const int tvFSMenuItemPrice = 2131034334;
+			
+			// aapt resource value: 0x7f0501a4
+			public const int tvGetDirections = 2131034532;
 			
 			// aapt resource value: 0x7f0500df
 			public const int tvItem = 2131034335;
@@ -1090,6 +1417,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050103
 			public const int tvMoreItems = 2131034371;
 			
+			// aapt resource value: 0x7f0501a5
+			public const int tvName = 2131034533;
+			
 			// aapt resource value: 0x7f050104
 			public const int tvNoItems = 2131034372;
 			
@@ -1147,6 +1477,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050116
 			public const int tvSeatingQuantityTitle = 2131034390;
 			
+			// aapt resource value: 0x7f0501a6
+			public const int tvSeatingQzty = 2131034534;
+			
 			// aapt resource value: 0x7f050117
 			public const int tvSeeAll = 2131034391;
 			
@@ -1159,11 +1492,17 @@ namespace folio_android
 			// aapt resource value: 0x7f05011a
 			public const int tvSendDate = 2131034394;
 			
+			// aapt resource value: 0x7f0501a7
+			public const int tvShareDirections = 2131034535;
+			
 			// aapt resource value: 0x7f05011b
 			public const int tvSmokingAllowed = 2131034395;
 			
 			// aapt resource value: 0x7f05011c
 			public const int tvSmokingAllowedTitle = 2131034396;
+			
+			// aapt resource value: 0x7f0501a8
+			public const int tvSmokingAvailable = 2131034536;
 			
 			// aapt resource value: 0x7f05011e
 			public const int tvTakeoutAvailable = 2131034398;
@@ -1192,6 +1531,9 @@ namespace folio_android
 			// aapt resource value: 0x7f050125
 			public const int tvUseLocation = 2131034405;
 			
+			// aapt resource value: 0x7f0501a9
+			public const int tvWebsite = 2131034537;
+			
 			// aapt resource value: 0x7f050126
 			public const int tvWhatsNewTitle = 2131034406;
 			
@@ -1201,8 +1543,38 @@ namespace folio_android
 			// aapt resource value: 0x7f050128
 			public const int tvWheelchairAccessableTitle = 2131034408;
 			
+			// aapt resource value: 0x7f0501aa
+			public const int tvWheelchairAccessible = 2131034538;
+			
 			// aapt resource value: 0x7f050129
 			public const int tvWidgetHelp = 2131034409;
+			
+			// aapt resource value: 0x7f0501ab
+			public const int txtAddress1 = 2131034539;
+			
+			// aapt resource value: 0x7f0501ac
+			public const int txtAddress2 = 2131034540;
+			
+			// aapt resource value: 0x7f0501ad
+			public const int txtCloser = 2131034541;
+			
+			// aapt resource value: 0x7f0501ae
+			public const int txtCode = 2131034542;
+			
+			// aapt resource value: 0x7f0501af
+			public const int txtDashboardTitle = 2131034543;
+			
+			// aapt resource value: 0x7f0501b0
+			public const int txtDistance = 2131034544;
+			
+			// aapt resource value: 0x7f0501b1
+			public const int txtLastModified = 2131034545;
+			
+			// aapt resource value: 0x7f0501b2
+			public const int txtTitle = 2131034546;
+			
+			// aapt resource value: 0x7f0501b3
+			public const int txtWebServerTitle = 2131034547;
 			
 			// aapt resource value: 0x7f05012a
 			public const int vBottom = 2131034410;
@@ -1218,6 +1590,12 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f05012e
 			public const int vDivider = 2131034414;
+			
+			// aapt resource value: 0x7f0501b4
+			public const int viewReset = 2131034548;
+			
+			// aapt resource value: 0x7f0501b5
+			public const int viewScreenOverlay = 2131034549;
 			
 			// aapt resource value: 0x7f05012f
 			public const int vLeftBar = 2131034415;
@@ -1242,6 +1620,36 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f050135
 			public const int vTopBar = 2131034421;
+			
+			// aapt resource value: 0x7f0501b6
+			public const int vw_scrollview = 2131034550;
+			
+			// aapt resource value: 0x7f0501b7
+			public const int vw_titlepicture = 2131034551;
+			
+			// aapt resource value: 0x7f0501b8
+			public const int vw_titletop = 2131034552;
+			
+			// aapt resource value: 0x7f0501b9
+			public const int weblyt = 2131034553;
+			
+			// aapt resource value: 0x7f0501ba
+			public const int webPunchCard = 2131034554;
+			
+			// aapt resource value: 0x7f0501bb
+			public const int webView = 2131034555;
+			
+			// aapt resource value: 0x7f0501bc
+			public const int webView1 = 2131034556;
+			
+			// aapt resource value: 0x7f0501bd
+			public const int widget_host = 2131034557;
+			
+			// aapt resource value: 0x7f0501be
+			public const int widgetContainer = 2131034558;
+			
+			// aapt resource value: 0x7f0501bf
+			public const int widgetwebview = 2131034559;
 			
 			// aapt resource value: 0x7f050137
 			public const int wiImage = 2131034423;
@@ -1312,6 +1720,9 @@ namespace folio_android
 			// aapt resource value: 0x7f05014d
 			public const int wvWebView = 2131034445;
 			
+			// aapt resource value: 0x7f0501c0
+			public const int wvWelcome = 2131034560;
+			
 			// aapt resource value: 0x7f05014e
 			public const int wvWhatsNew = 2131034446;
 			
@@ -1342,6 +1753,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f060003
 			public const int CalenderItem = 2131099651;
+			
+			// aapt resource value: 0x7f06004d
+			public const int CloserLocationLayout = 2131099725;
 			
 			// aapt resource value: 0x7f060004
 			public const int ContactInfoLayout = 2131099652;
@@ -1412,6 +1826,9 @@ namespace folio_android
 			// aapt resource value: 0x7f06001a
 			public const int Lists = 2131099674;
 			
+			// aapt resource value: 0x7f06004e
+			public const int LoadingSplash = 2131099726;
+			
 			// aapt resource value: 0x7f06001b
 			public const int LocationAddressInfo = 2131099675;
 			
@@ -1426,6 +1843,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f06001f
 			public const int LocationHoursInfoItem = 2131099679;
+			
+			// aapt resource value: 0x7f06004f
+			public const int LocationItemInfoExtra = 2131099727;
 			
 			// aapt resource value: 0x7f060020
 			public const int LocationMap = 2131099680;
@@ -1445,6 +1865,27 @@ namespace folio_android
 			// aapt resource value: 0x7f060025
 			public const int Locations = 2131099685;
 			
+			// aapt resource value: 0x7f060050
+			public const int LocationsDetailAddress = 2131099728;
+			
+			// aapt resource value: 0x7f060051
+			public const int LocationsDetailContact = 2131099729;
+			
+			// aapt resource value: 0x7f060052
+			public const int LocationsDetailContactItem = 2131099730;
+			
+			// aapt resource value: 0x7f060053
+			public const int LocationsDetailHours = 2131099731;
+			
+			// aapt resource value: 0x7f060054
+			public const int lrow_flyoutmenu = 2131099732;
+			
+			// aapt resource value: 0x7f060055
+			public const int lrow_location = 2131099733;
+			
+			// aapt resource value: 0x7f060056
+			public const int lrow_punchcard = 2131099734;
+			
 			// aapt resource value: 0x7f060026
 			public const int Main = 2131099686;
 			
@@ -1453,6 +1894,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f060028
 			public const int MenuBottomMenuItem = 2131099688;
+			
+			// aapt resource value: 0x7f060057
+			public const int MenuCoupons = 2131099735;
 			
 			// aapt resource value: 0x7f060029
 			public const int MenuItemDetailLayout = 2131099689;
@@ -1511,6 +1955,18 @@ namespace folio_android
 			// aapt resource value: 0x7f06003b
 			public const int Punchcards = 2131099707;
 			
+			// aapt resource value: 0x7f060058
+			public const int punchcards_home = 2131099736;
+			
+			// aapt resource value: 0x7f060059
+			public const int punchcards_pin = 2131099737;
+			
+			// aapt resource value: 0x7f06005a
+			public const int RightMenuItemView = 2131099738;
+			
+			// aapt resource value: 0x7f06005b
+			public const int scanner_overlay = 2131099739;
+			
 			// aapt resource value: 0x7f06003c
 			public const int ScannerOverlay = 2131099708;
 			
@@ -1525,6 +1981,9 @@ namespace folio_android
 			
 			// aapt resource value: 0x7f060040
 			public const int Settings = 2131099712;
+			
+			// aapt resource value: 0x7f06005c
+			public const int settings = 2131099740;
 			
 			// aapt resource value: 0x7f060041
 			public const int SpecialItemLayout = 2131099713;
@@ -1547,14 +2006,29 @@ namespace folio_android
 			// aapt resource value: 0x7f060047
 			public const int UrlWidgetModuleLayout = 2131099719;
 			
+			// aapt resource value: 0x7f06005d
+			public const int VideoWeb = 2131099741;
+			
 			// aapt resource value: 0x7f060048
 			public const int WebsiteViewer = 2131099720;
+			
+			// aapt resource value: 0x7f06005e
+			public const int WelcomeDialog = 2131099742;
 			
 			// aapt resource value: 0x7f060049
 			public const int WhatsNewPopup = 2131099721;
 			
+			// aapt resource value: 0x7f06005f
+			public const int widget_menu = 2131099743;
+			
+			// aapt resource value: 0x7f060060
+			public const int widget_webview = 2131099744;
+			
 			// aapt resource value: 0x7f06004a
 			public const int WidgetLayout = 2131099722;
+			
+			// aapt resource value: 0x7f060061
+			public const int zxing_overlay = 2131099745;
 			
 			// aapt resource value: 0x7f06004b
 			public const int zxingscanneractivitylayout = 2131099723;
@@ -1568,6 +2042,22 @@ namespace folio_android
 			}
 			
 			private Layout()
+			{
+			}
+		}
+		
+		public partial class Menu
+		{
+			
+			// aapt resource value: 0x7f090000
+			public const int mainmenu = 2131296256;
+			
+			static Menu()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Menu()
 			{
 			}
 		}
