@@ -1637,19 +1637,16 @@ namespace folio_android
 			public const int webPunchCard = 2131034554;
 			
 			// aapt resource value: 0x7f0501bb
-			public const int webView = 2131034555;
+			public const int webView1 = 2131034555;
 			
 			// aapt resource value: 0x7f0501bc
-			public const int webView1 = 2131034556;
+			public const int widget_host = 2131034556;
 			
 			// aapt resource value: 0x7f0501bd
-			public const int widget_host = 2131034557;
+			public const int widgetContainer = 2131034557;
 			
 			// aapt resource value: 0x7f0501be
-			public const int widgetContainer = 2131034558;
-			
-			// aapt resource value: 0x7f0501bf
-			public const int widgetwebview = 2131034559;
+			public const int widgetwebview = 2131034558;
 			
 			// aapt resource value: 0x7f050137
 			public const int wiImage = 2131034423;
@@ -1720,8 +1717,8 @@ namespace folio_android
 			// aapt resource value: 0x7f05014d
 			public const int wvWebView = 2131034445;
 			
-			// aapt resource value: 0x7f0501c0
-			public const int wvWelcome = 2131034560;
+			// aapt resource value: 0x7f0501bf
+			public const int wvWelcome = 2131034559;
 			
 			// aapt resource value: 0x7f05014e
 			public const int wvWhatsNew = 2131034446;
