@@ -884,7 +884,7 @@ namespace MData
 			if ( Settings.GetBool( "IsInstalling", false ) )
 				return new List<PackageInfo>();
 
-			Settings.SetBool( "IsInstalling", false );
+			Settings.SetBool( "IsInstalling", true );
 
 			var updateablePackages = new List<PackageInfo>();
 

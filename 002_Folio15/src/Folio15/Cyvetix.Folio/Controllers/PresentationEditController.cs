@@ -23,7 +23,7 @@ namespace Cyvetix.Folio.Controllers
                 return false;
             }
 
-            using (Presentations store = new Presentations())
+            using (Stores.Presentations store = new Stores.Presentations())
             {
                 if (isNew)
                     store.Add(presentation);

@@ -9,6 +9,7 @@ using Jalvito.Content;
 
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
+using Document = Cyvetix.Folio.Models.Document;
 
 using Cymetra.Viewer;
 using Cymetra;

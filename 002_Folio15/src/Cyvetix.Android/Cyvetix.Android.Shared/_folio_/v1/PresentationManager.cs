@@ -130,6 +130,18 @@ namespace Cyvetix.Folio {
 			});
 		}
 
+		public ToolbarButton CreateClipButton(PinItemContext context) {
+			return new CommandBarButton(IconType.Bookmark, "Clip", (sender, e) => {
+				PinItemType selection = Enum.GetValues(typeof(PinItemType)).Cast<PinItemType>().FirstOrDefault(t => context.HasType(t));
+
+				PickPresentation(delegate (bool picked, int presentationId) {
+					if (picked) {
+						HandlePinningTypes(context, presentationId, selection);
+					}
+				});
+			});
+		}
+
 		public static Presentation GetPresentation(int presentationId) {
 			using (Stores.Presentations presentations = new Stores.Presentations()) {
 				return presentations.GetById(presentationId);

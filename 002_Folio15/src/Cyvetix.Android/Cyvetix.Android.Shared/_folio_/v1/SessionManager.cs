@@ -78,7 +78,7 @@ namespace Cyvetix.Folio {
 		}
 
 		public static void StartSession(int sessionId) {
-			using (Sessions sessions = new Sessions()) {
+			using (Stores.Sessions sessions = new Stores.Sessions()) {
 				Session session = sessions.GetById(sessionId);
 				if (string.IsNullOrWhiteSpace(session.Key)) {
 					session.Key = Guid.NewGuid().ToString();
@@ -136,7 +136,7 @@ namespace Cyvetix.Folio {
 			}
 
 			Session session = null;
-			using (Sessions sessions = new Sessions()) {
+			using (Stores.Sessions sessions = new Stores.Sessions()) {
 				session = sessions.GetById(SessionController.SessionId);
 			}
 
@@ -163,7 +163,7 @@ namespace Cyvetix.Folio {
 			}
 
 			Session session = null;
-			using (Sessions sessions = new Sessions()) {
+			using (Stores.Sessions sessions = new Stores.Sessions()) {
 				session = sessions.GetById(SessionController.SessionId);
 			}
 			if (!Availability.IsServerAvailable(AppManager.Content.Shell.PresentationSettings.SendPackageServerURL, false, "send session")) {
@@ -291,7 +291,7 @@ namespace Cyvetix.Folio {
 				}
 			}
 
-			using (Sessions sessions = new Sessions()) {
+			using (Stores.Sessions sessions = new Stores.Sessions()) {
 				Session session = sessions.GetById(sessionId);
 				sessions.Delete(session);
 			}
