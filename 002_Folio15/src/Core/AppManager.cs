@@ -5,7 +5,6 @@ using System;
 using Cymetra.Assets;
 using Cyvetix.ContentParsers;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Assets;
 using Cyvetix.Folio.Controllers;
 using Cymetra.And;
 using Android.Content;

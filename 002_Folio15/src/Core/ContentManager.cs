@@ -1,6 +1,5 @@
 using Cyvetix.ContentParsers;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Assets;
 using Cyvetix.Folio.Models;
 using Cymetra;
 using Cymetra.And.Packaging;

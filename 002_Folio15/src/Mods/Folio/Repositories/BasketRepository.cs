@@ -12,12 +12,10 @@ using Cymetra.Libraries;
 using Cymetra.Assets;
 using Cymetra.Virtual;
 
-using Jalvito.Content;
 
 using Cyvetix.Folio.Models;
 using Cyvetix.Folio.Stores;
 using Cyvetix.Folio.Api;
-using Cyvetix.Folio.Controls;
 
 namespace Cyvetix.Folio.Repositories
 {

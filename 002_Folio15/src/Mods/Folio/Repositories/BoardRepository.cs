@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using System.Web;
 using System.Net.Http;
 
-using Jalvito.Content;
 
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;

@@ -8,7 +8,6 @@ using System.IO;
 
 using Cymetra;
 
-using Jalvito.Content;
 
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;

@@ -1,5 +1,4 @@
 using System;
-using Cyvetix.Folio.Controllers.Modals;
 using Cymetra.Loggr;
 using Android.App;
 using Android.Content;
@@ -16,7 +15,7 @@ namespace Cyvetix.Folio
     {
         public override LoggingEventWrapper Post(bool Async)
         {
-            if (string.IsNullOrWhiteSpace(Config.LogKey) || string.IsNullOrWhiteSpace(Config.ApiKey)) { return this; } //skip when unconfigured
+            if (string.IsNullOrWhiteSpace(Cymetra.Loggr.Config.LogKey) || string.IsNullOrWhiteSpace(Cymetra.Loggr.Config.ApiKey)) { return this; } //skip when unconfigured
 
             if (String.IsNullOrEmpty(Event.User))
                 User(GetUser().ToLower());

@@ -1,7 +1,6 @@
 using System;
 using Cymetra;
 using Cymetra.Loggr;
-using Cyvetix.Folio.Controllers.Modals;
 
 namespace Cyvetix.Folio
 {

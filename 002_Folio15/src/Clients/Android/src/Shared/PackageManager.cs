@@ -4,7 +4,6 @@ using System.Linq;
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Common;
 using Cyvetix.Folio.Controllers;
-using Cyvetix.Folio.Controllers.Modals;
 using Cyvetix.Folio.Models;
 using Cyvetix.Ios;
 
