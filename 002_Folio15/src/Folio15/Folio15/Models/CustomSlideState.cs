@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using Cymetra.UI;
@@ -117,8 +118,8 @@ namespace Cyvetix.Folio.Models
                 Option("title", Title),
                 Option("body", Body),
                 Option("can-edit", CanEdit ? "true" : "false"),
-                Option("text-back-alpha", TextBackAlpha.ToString()),
-                Option("text-fore-color", TextForeColor.ToHex())).Save(SpecPath);
+                Option("text-back-alpha", TextBackAlpha.ToString(CultureInfo.InvariantCulture)),
+                Option("text-fore-color", "#" + TextForeColor.ToHex())).Save(SpecPath);
 
             if (_backgroundImage != null)
                 _backgroundImage.SaveAsPng(BackgroundImagePath);

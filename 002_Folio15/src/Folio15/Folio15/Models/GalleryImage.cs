@@ -12,12 +12,7 @@ namespace Cyvetix.Folio.Models
 
         public string Group { get; set; }
 
-        public string GetImagePath(ImagePathType type)
-        {
-            return GetImagePath(type, "");
-        }
-
-        public override string GetImagePath(ImagePathType type, string position)
+        public override string GetImagePath(ImagePathType type, string position = "")
         {
             if (type == ImagePathType.Thumbnail || type == ImagePathType.Progressive)
                 return this.ThumbPath;
