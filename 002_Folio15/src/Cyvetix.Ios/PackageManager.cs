@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using Cymetra;
 using Cymetra.And.Packaging;
 using MData;
@@ -89,13 +88,13 @@ namespace Cyvetix.Ios
         /// </summary>
         public void StartBackgroundUpdateChecks()
         {
-            if (_updateTimer == null)
-                _updateTimer = new Timer(HandleUpdateTimer);
+            if (_updateTimer != null)
+                _updateTimer.Dispose();
 
-            _updateTimer.Change(TimeSpan.FromMinutes(Settings.GetInt("UpdateDelay", 5)), Timeout.InfiniteTimeSpan);
+            _updateTimer = new Timer(Settings.GetInt("UpdateDelay", 5) * 60, HandleUpdateTimer);
         }
 
-        private void HandleUpdateTimer(object state)
+        private void HandleUpdateTimer()
         {
             if (MPackages.HasNetworkConnection(AppContext) && (!WifiOnly || MPackages.HasWifiConnection(AppContext)))
                 CheckForUpdates();
