@@ -5,10 +5,10 @@ using System.Xml.Linq;
 using System.Web;
 using System.Net.Http;
 
-using Jalvito.Content;
 
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
+using Document = Cyvetix.Folio.Models.Document;
 
 using Cymetra.Viewer;
 using Cymetra;
