@@ -11,6 +11,7 @@ using Cyvetix.Folio;
 using Norralor;
 using Norralor.Models;
 using folio_android.Utility;
+using folio_android.Adapters;
 using Cymetra;
 using Android.Net;
 using Java.Lang;

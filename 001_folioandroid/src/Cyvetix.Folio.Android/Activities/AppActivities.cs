@@ -16,22 +16,16 @@ using Cyvetix.Folio.Stores;
 using Cymetra.And;
 using Cymetra.And.Controls;
 using Cymetra.And.Viewer;
-using Cymetra.And.Model;
-using Cymetra.And.PackageImport;
 using Cymetra.And.Packaging;
-using Cymetra.Model;
 using Cymetra.Network;
-using Cymetra.Stores;
 using Android.Runtime;
 using System.IO;
 using Cyvetix.Folio.Api;
-using Cyvetix.And.Loggr;
 using folio_android;
 using folio_android.Controls;
 using Cyvetix.Folio.Models;
 
 using Norralor.And;
-using Norralor.Controls;
 using Norralor.Models;
 
 namespace folio_android.Activities
@@ -564,7 +558,7 @@ namespace folio_android.Activities
 			// Fill in the email field
 			if (Cyvetix.Folio.AppManager.Users.CurrentUser.HasValue("email"))
 			{
-				if (((MyApp)ApplicationContext)._bIsElteVan && ((MyApp)ApplicationContext)._bShowElteVanButtons)
+				if (((MyApp)ApplicationContext)._bIsLoyalTree && ((MyApp)ApplicationContext)._bShowLoyalTreeButtons)
 				{
 					string sEmail;
 					sEmail = AppManager.Users.CurrentUser.GetValue("email");
@@ -602,7 +596,7 @@ namespace folio_android.Activities
 				if (user != null)
 					sLTEmail = user.GetValue("LTEmail");
 
-				if (((MyApp)ApplicationContext)._bIsElteVan && ((MyApp)ApplicationContext)._bShowElteVanButtons && !string.IsNullOrEmpty(sLTEmail))
+				if (((MyApp)ApplicationContext)._bIsLoyalTree && ((MyApp)ApplicationContext)._bShowLoyalTreeButtons && !string.IsNullOrEmpty(sLTEmail))
 				{
 					// Update the email address by loading up the html module that calls it.
 					Module module = AppManager.Content.Shell.Modules.Where(o => o.Id.StartsWith("va-htmllt")).FirstOrDefault();

@@ -6,18 +6,14 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Norralor;
-using folio_android.Common;
 using Xamarin.Android;
 using Android.Content.PM;
-using Norralor.Interfaces;
 using Android.Util;
 using Newtonsoft.Json;
 using Cymetra;
 using Cyvetix.Folio;
 using Norralor.Services;
-using folio_android.Notifications;
 using Android.Content;
-using Norralor.Lib;
 
 namespace folio_android.Activities
 {
@@ -62,7 +58,7 @@ namespace folio_android.Activities
 					Description = description
 				};
 
-				var notificationManager = (NotificationManager)GetSystemService(Android.Content.Context.NotificationService);
+				var notificationManager = (Android.App.NotificationManager)GetSystemService(Android.Content.Context.NotificationService);
 				notificationManager.CreateNotificationChannel(channel);
 
 				Log.Debug("Vanity", "SplashActivity:OnCreate() - notification channel created");
@@ -84,9 +80,9 @@ namespace folio_android.Activities
 
 			Globals.Init(deviceID, ApplicationContext, config => 
 				{
-					config.RegisterController (typeof(AppController), UIControllerType.Root);
-					config.RegisterController (typeof(StartupController), UIControllerType.Modal);
-					config.RegisterController (typeof(ShellController), UIControllerType.Shell);
+					config.RegisterController (typeof(AppController), UIControllerType.AppController);
+					config.RegisterController (typeof(StartupController), UIControllerType.StartupController);
+					config.RegisterController (typeof(ShellController), UIControllerType.ShellController);
 				},
 				complete => 
 				{

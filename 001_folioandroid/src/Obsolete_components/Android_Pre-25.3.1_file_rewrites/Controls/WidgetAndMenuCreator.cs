@@ -10,10 +10,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using ViManager;
 using System.Timers;
-using folio_android.Models;
-using ViManager.Data;
 using folio_android.Utility;
 using Android.Webkit;
 using System.Net;
@@ -29,10 +26,10 @@ namespace folio_android.Controls
 	{
 		public static void AddWidgetsToScrollView(Activity context)
 		{
-			context.FindViewById(Resource.Id.vw_titletop).SetBackgroundColor(Norralor.Resources.ColorHomeOverlay);
+			context.FindViewById(Resource.Id.viewScreenOverlay).SetBackgroundColor(Norralor.Resources.ColorHomeOverlay);
 			LayoutInflater li = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
 
-			LinearLayout widgetContainer = context.FindViewById<LinearLayout>(Resource.Id.widgetContainer);
+			LinearLayout widgetContainer = context.FindViewById<LinearLayout>(Resource.Id.linearview);
 
 			// clear out any widgets already added
 			widgetContainer.RemoveAllViews();
@@ -44,7 +41,7 @@ namespace folio_android.Controls
             // Get Variables
             //has to read at beginning to make sure the first set of widgets load also.
             LinearLayout.LayoutParams vwlp;
-            WebView title = context.FindViewById<WebView>(Resource.Id.vw_titlepicture);
+            WebView title = context.FindViewById<WebView>(Resource.Id.navigation_title_webview);
             if (title != null)
             {
                 vwlp = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, ((MyApp)context.Application).ScreenHeight);
@@ -228,7 +225,7 @@ border-radius: 4px;
 			LinearLayout.LayoutParams avl = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, ((MyApp)context.Application).ScreenHeight);
 			av.LayoutParameters = avl;
 			av.SetBackgroundColor(Android.Graphics.Color.Transparent);
-			OBScrollView osv = context.FindViewById<OBScrollView>(Resource.Id.vw_scrollview);
+			OBScrollView osv = context.FindViewById<OBScrollView>(Resource.Id.mainscrollview);
 			osv.ScrollEvent += (a, c) =>
 			{
 				av.YPos = osv.ScrollY;
@@ -237,7 +234,7 @@ border-radius: 4px;
 			widgetContainer.AddView(av);
 
             // Disable the scroll view
-            context.FindViewById(Resource.Id.vw_scrollview).Enabled = false;
+            context.FindViewById(Resource.Id.mainscrollview).Enabled = false;
 
 
 			if (!string.IsNullOrEmpty(Norralor.Globals.Dashboard.Options.GetAsFile("background-file", "")))

@@ -19,8 +19,6 @@ using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;
 using Norralor;
 using Norralor.Models;
 using Cyvetix.Folio;
-using Cyvetix.Folio.ViewControllers;
-using Cyvetix.Folio.Controls;
 using Cymetra;
 using Norralor.Services;
 using Newtonsoft.Json.Linq;
@@ -31,9 +29,9 @@ using MData;
 using Android.Support.V7.Widget;
 using folio_android.Controls;
 using folio_android.Adapters;
-using folio_android.Services;
 using ZXing.Mobile;
 using ZXing;
+using Result = Android.App.Result;
 using Cyvetix.Ios;
 
 namespace folio_android.Activities
@@ -60,7 +58,7 @@ namespace folio_android.Activities
 
 		protected override void OnCreate (Bundle bundle)
 		{
-			OnCreate (bundle, Resource.Layout.punchcards_home, null);
+			OnCreate (bundle, Resource.Layout.punchcards_home, null, 0, false, false);
 
 			if (!Cymetra.Network.Availability.HasInternet) {
 
@@ -634,7 +632,7 @@ namespace folio_android.Activities
 			EditText et = dlg.FindViewById<EditText> (Resource.Id.editText);
 			et.FocusChange += (ve, h) => {
 				et.Post (() => {
-					var inputMethodManager = (InputMethodManager)GetSystemService (Context.InputMethodService);
+					var inputMethodManager = (InputMethodManager)GetSystemService (Android.Content.Context.InputMethodService);
 					inputMethodManager.ShowSoftInput (et, ShowFlags.Implicit);
 				});
 			};

@@ -12,14 +12,13 @@ using Cymetra;
 using Norralor;
 using AndroidApp = Android.App.Application;
 
-using Norralor.Globals;
+using static Norralor.Globals;
 using Cyvetix.Folio;
 using folio_android.Controls;
 using Exception = System.Exception;
 using folio_android.GCM;
 using Android.Support.V4.Widget;
 using Android.Webkit;
-using FoliOS.Popovers;
 
 namespace folio_android.Activities
 {

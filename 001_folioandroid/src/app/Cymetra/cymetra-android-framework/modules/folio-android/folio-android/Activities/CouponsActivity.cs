@@ -13,15 +13,12 @@ using Java.Lang;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Norralor;
-using Norralor.Globals;
 using AndroidApp = Android.App.Application;
 using Paths = System.Environment.SpecialFolder;
-using Cyvetix.Folio.API.Actions;
 using Norralor.Services;
+using MData;
 using folio_android.Utility;
-using folio_android.Fragments;
 using Android.Support.V4.Widget;
-using FoliOS.Popovers;
 using Android.Support.V4.View;
 using Android.Support.V4.App;
 using Exception = System.Exception;
@@ -48,7 +45,7 @@ namespace folio_android.Activities
 			if(!Cymetra.Network.Availability.HasInternet)
 			{
 				MPackages.SaveLogData (this, true, "Coupon module has no network connection");
-				new AlertDialog.Builder(this).SetTitle(Shell.Title).SetMessage("A valid network connection is required by this module. Please connect to a network and try again.").SetCancelable(false).SetPositiveButton(Android.Resource.String.Ok, (a, c) =>  {
+				new AlertDialog.Builder(this).SetTitle(Globals.Shell.Title).SetMessage("A valid network connection is required by this module. Please connect to a network and try again.").SetCancelable(false).SetPositiveButton(Android.Resource.String.Ok, (a, c) =>  {
 					
 					Finish();
 				}).Create().Show();
