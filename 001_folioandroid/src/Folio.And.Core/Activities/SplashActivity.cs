@@ -58,7 +58,7 @@ namespace folio_android.Activities
 					Description = description
 				};
 
-				var notificationManager = (Android.App.NotificationManager)GetSystemService(Android.Content.Context.NotificationService);
+				var notificationManager = (NotificationManager)GetSystemService(Android.Content.Context.NotificationService);
 				notificationManager.CreateNotificationChannel(channel);
 
 				Log.Debug("Vanity", "SplashActivity:OnCreate() - notification channel created");

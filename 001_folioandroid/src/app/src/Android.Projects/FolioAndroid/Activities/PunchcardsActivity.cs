@@ -31,7 +31,6 @@ using folio_android.Controls;
 using folio_android.Adapters;
 using ZXing.Mobile;
 using ZXing;
-using Result = Android.App.Result;
 using Cyvetix.Ios;
 
 namespace folio_android.Activities
