@@ -14,6 +14,7 @@ using Cymetra;
 using Cyvetix.Folio;
 using Norralor.Services;
 using Android.Content;
+using NotificationManager = Android.App.NotificationManager;
 
 namespace folio_android.Activities
 {
