@@ -12,6 +12,7 @@ namespace folio_android.Controls
 	/// </summary>
 	public class PopupMenuList : LinearLayout
 	{
+		Context m_context;
 		string[] m_items = new string[0];
 
 		// position and text of the chosen item
@@ -19,6 +20,7 @@ namespace folio_android.Controls
 
 		public PopupMenuList(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
+			m_context = context;
 			Orientation = Orientation.Vertical;
 		}
 
@@ -33,7 +35,7 @@ namespace folio_android.Controls
 				for (int i = 0; i < m_items.Length; i++)
 				{
 					int iPosition = i;
-					TextView tv = new TextView(Context);
+					TextView tv = new TextView(m_context);
 					tv.Gravity = GravityFlags.Center;
 					tv.SetPadding(0, 16, 0, 16);
 

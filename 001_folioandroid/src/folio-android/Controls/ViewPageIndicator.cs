@@ -2,14 +2,16 @@ using Android.Content;
 using Android.Graphics;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 
 namespace folio_android.Controls
 {
 	/// <summary>
-	/// A row of dots, one per page, the current one filled (with "n/m" when DisplayText)
+	/// A row of dots, one per page, the current one full (with "n/m" when DisplayText)
 	/// </summary>
-	public class ViewPageIndicator : View
+	public class ViewPageIndicator : LinearLayout
 	{
+		Context m_context;
 		int m_iPages;
 		int m_iCurrentPage;
 
@@ -19,44 +21,40 @@ namespace folio_android.Controls
 
 		public ViewPageIndicator(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
+			m_context = context;
 		}
 
 		public int Pages
 		{
 			get { return m_iPages; }
-			set { m_iPages = value; Invalidate(); }
+			set { m_iPages = value; ShowPages(); }
 		}
 
 		public int CurrentPage
 		{
 			get { return m_iCurrentPage; }
-			set { m_iCurrentPage = value; Invalidate(); }
+			set { m_iCurrentPage = value; ShowPages(); }
 		}
 
-		protected override void OnDraw(Canvas canvas)
+		void ShowPages()
 		{
-			base.OnDraw(canvas);
-
-			float fCell = TypedValue.ApplyDimension(ComplexUnitType.Dip, CellSize, Resources.DisplayMetrics);
-			float fLeft = (Width - m_iPages * fCell) / 2;
-			float fY = Height / 2f;
-
-			Paint paint = new Paint();
-			paint.AntiAlias = true;
-			paint.Color = DotColor;
+			RemoveAllViews();
 
 			for (int i = 0; i < m_iPages; i++)
-			{
-				paint.Alpha = (i == m_iCurrentPage) ? 255 : 80;
-				canvas.DrawCircle(fLeft + i * fCell + fCell / 2, fY, fCell / 3, paint);
-			}
+				AddCell(i == m_iCurrentPage ? "\u25CF" : "\u25CB");
 
 			if (DisplayText && m_iPages > 0)
-			{
-				paint.Alpha = 255;
-				paint.TextSize = fCell;
-				canvas.DrawText((m_iCurrentPage + 1) + "/" + m_iPages, fLeft + m_iPages * fCell + fCell / 2, fY + fCell / 3, paint);
-			}
+				AddCell((m_iCurrentPage + 1) + "/" + m_iPages);
+		}
+
+		void AddCell(string sText)
+		{
+			TextView tv = new TextView(m_context);
+			tv.Text = sText;
+			tv.Gravity = GravityFlags.Center;
+			tv.SetTextColor(DotColor);
+			tv.SetTextSize(ComplexUnitType.Dip, CellSize);
+			AddView(tv);
 		}
 	}
 }
