@@ -721,7 +721,7 @@ namespace folio_android.Activities
 								if (view != null) {
 									if (card.IsOpen || card.IsRedeemable) {
 										Log.Debug("Vanity", sJS);
-										view.FindViewById<WebView> (Resource.Id.webView).LoadUrl ("javascript:" + sJS);
+										view.FindViewById<WebView> (Resource.Id.webPunchCard).LoadUrl ("javascript:" + sJS);
 									}
 								}
 
