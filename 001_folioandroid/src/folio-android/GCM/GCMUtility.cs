@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Android.Preferences;
 using Cyvetix.Folio;
@@ -37,8 +36,6 @@ namespace folio_android.GCM
 		{
 			// GCM answers with com.google.android.c2dm.intent.REGISTRATION: MyGCMBroadcastReceiver -> MyIntentService -> HandleGCMRegistered
 			Intent intent = new Intent("com.google.android.c2dm.intent.REGISTER");
-			intent.SetPackage("com.google.android.gsf");
-			intent.PutExtra("app", PendingIntent.GetBroadcast(m_app, 0, new Intent(), 0));
 			intent.PutExtra("sender", sSenderID);
 			m_app.StartService(intent);
 		}
