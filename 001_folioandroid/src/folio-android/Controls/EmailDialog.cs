@@ -32,7 +32,7 @@ namespace folio_android.Controls
 			builder.SetCancelable(false);
 			builder.SetPositiveButton("OK", (s, e) =>
 			{
-				string sEmail = etEmail.Text.Trim();
+				string sEmail = (etEmail.Text ?? "").Trim();
 
 				if (onChangePush != null && sEmail.Equals("mgpush"))
 				{
