@@ -6,18 +6,14 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Norralor;
-using folio_android.Common;
 using Xamarin.Android;
 using Android.Content.PM;
-using Norralor.Interfaces;
 using Android.Util;
 using Newtonsoft.Json;
 using Cymetra;
 using Cyvetix.Folio;
 using Norralor.Services;
-using folio_android.Notifications;
 using Android.Content;
-using Norralor.Lib;
 using NotificationManager = Android.App.NotificationManager;
 
 namespace folio_android.Activities
@@ -85,9 +81,9 @@ namespace folio_android.Activities
 
 			Globals.Init(deviceID, ApplicationContext, config => 
 				{
-					config.RegisterController (typeof(AppController), UIControllerType.Root);
-					config.RegisterController (typeof(StartupController), UIControllerType.Modal);
-					config.RegisterController (typeof(ShellController), UIControllerType.Shell);
+					config.RegisterController (typeof(AppController), UIControllerType.AppController);
+					config.RegisterController (typeof(StartupController), UIControllerType.StartupController);
+					config.RegisterController (typeof(ShellController), UIControllerType.ShellController);
 				},
 				complete => 
 				{
