@@ -80,7 +80,11 @@ namespace folio_android.Activities
 
 		void ShowPage(HtmlModule page)
 		{
-			FindViewById<WebView> (Resource.Id.wvHtmlViewer).LoadUrl ("file://" + page.Items[0]);
+			string sUrl = page.Items[0];
+			if (!sUrl.Contains ("://"))
+				sUrl = "file://" + sUrl;
+
+			FindViewById<WebView> (Resource.Id.wvHtmlViewer).LoadUrl (sUrl);
 			FindViewById (Resource.Id.wvHtmlViewer).Visibility = ViewStates.Visible;
 			FindViewById (Resource.Id.rlHtmlItems).Visibility = ViewStates.Gone;
 		}
