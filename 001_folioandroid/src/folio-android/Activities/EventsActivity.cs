@@ -107,7 +107,7 @@ namespace folio_android.Activities
 			intent.PutExtra ("id", iID + "");
 
 			PendingIntent pIntent = PendingIntent.GetBroadcast (ApplicationContext, iID, intent, 0);
-			AlarmManager aManager = (AlarmManager)GetSystemService (Context.AlarmService);
+			AlarmManager aManager = (AlarmManager)GetSystemService (Android.Content.Context.AlarmService);
 
 			var lstEvents = Cymetra.Settings.GetString ("events", "").Split (',').Where (s => s.Length > 0 && s != iID + "").ToList ();
 
