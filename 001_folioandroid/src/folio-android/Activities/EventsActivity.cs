@@ -18,7 +18,7 @@ namespace folio_android.Activities
 	public class EventsActivity : BaseModuleViewController
 	{
 		RowAdapter<Event> m_adapter;
-		Dictionary<int, string> m_calendars = new Dictionary<int, string> ();
+		Dictionary<Event, string> m_calendarOf = new Dictionary<Event, string> ();
 
 		public EventsActivity() : base()
 		{
@@ -48,17 +48,20 @@ namespace folio_android.Activities
 			var calendars = Module.GetTypedItems2<Calendar> ();
 			var events = new List<Event> ();
 
-			m_calendars.Clear ();
+			m_calendarOf.Clear ();
 			foreach (Calendar c in calendars)
 			{
-				m_calendars[c.Id] = c.Name;
-				events.AddRange (c.Events.OrderBy (e => e.When));
+				foreach (Event e in c.Events.OrderBy (e => e.When))
+				{
+					m_calendarOf[e] = c.Name;
+					events.Add (e);
+				}
 			}
 
 			m_adapter = new RowAdapter<Event> (this, Resource.Layout.EventItemLayout, events, (view, e, position) => {
-				bool bFirst = position == 0 || events[position - 1].CalendarId != e.CalendarId;
+				bool bFirst = position == 0 || m_calendarOf[events[position - 1]] != m_calendarOf[e];
 
-				view.FindViewById<TextView> (Resource.Id.tvListHeader).Text = CalendarName (e);
+				view.FindViewById<TextView> (Resource.Id.tvListHeader).Text = m_calendarOf[e];
 				view.FindViewById (Resource.Id.tvListHeader).Visibility = bFirst && calendars.Count > 1 ? ViewStates.Visible : ViewStates.Gone;
 				view.FindViewById<TextView> (Resource.Id.tvDate).Text = e.When.ToString ("ddd, MMM d");
 				view.FindViewById<TextView> (Resource.Id.tvTime).Text = e.When.ToString ("h:mm tt");
@@ -71,11 +74,6 @@ namespace folio_android.Activities
 			FindViewById (Resource.Id.tvNoItems).Visibility = events.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
 		}
 
-		string CalendarName(Event e)
-		{
-			return m_calendars.ContainsKey (e.CalendarId) ? m_calendars[e.CalendarId] : "";
-		}
-
 		void ShowEvent(Event e)
 		{
 			View view = LayoutInflater.Inflate (Resource.Layout.EventItemDetailLayout, null);
@@ -84,7 +82,7 @@ namespace folio_android.Activities
 			view.FindViewById<WebView> (Resource.Id.wvEventDescription).LoadDataWithBaseURL (null, string.IsNullOrEmpty (e.LongDescription) ? e.Description : e.LongDescription, "text/html", "utf-8", null);
 			view.FindViewById<ImageView> (Resource.Id.ivAddNotification).SetImageResource (HasReminder (e) ? Resource.Drawable.calendarrem38 : Resource.Drawable.calendaradd38);
 
-			var builder = new AlertDialog.Builder (this).SetTitle (CalendarName (e)).SetView (view).SetNegativeButton ("Close", (s, a) => {});
+			var builder = new AlertDialog.Builder (this).SetTitle (m_calendarOf[e]).SetView (view).SetNegativeButton ("Close", (s, a) => {});
 
 			if (HasReminder (e))
 				builder.SetPositiveButton ("Remove Reminder", (s, a) => SetReminder (e, false));
