@@ -27,7 +27,7 @@ namespace Cymetra
 	}
 
 	/// <summary>
-	/// Persistent key/value settings, kept in the app's default shared preferences.
+	/// Persistent key/value settings, kept in the app's default shared preferences (bools as "true"/"false").
 	/// </summary>
 	public static class Settings
 	{
@@ -48,12 +48,13 @@ namespace Cymetra
 
 		public static bool GetBool(string key, bool defaultValue = false)
 		{
-			return Preferences.GetBoolean(key, defaultValue);
+			var value = Preferences.GetString(key, null);
+			return value == null ? defaultValue : bool.Parse(value);
 		}
 
 		public static void SetBool(string key, bool value)
 		{
-			Preferences.Edit().PutBoolean(key, value).Commit();
+			Preferences.Edit().PutString(key, value ? "true" : "false").Commit();
 		}
 
 		public static int GetInt(string key, int defaultValue)
@@ -117,9 +118,7 @@ namespace Cymetra
 
 		public static void Subscribe()
 		{
-			var intent = new Intent("com.google.android.c2dm.intent.REGISTER");
-			intent.SetPackage("com.google.android.gsf");
-			App.Current.StartService(intent);
+			App.Current.StartService(new Intent("com.google.android.c2dm.intent.REGISTER"));
 		}
 	}
 

@@ -146,16 +146,14 @@ namespace Cymetra.UI
 	/// </summary>
 	public class Popup
 	{
-		private Dialog _dialog;
-
 		public void Open(Type contentType, PopupStyle style, Size size)
 		{
 			var activity = App.CurrentActivity;
-			_dialog = new Dialog(activity);
+			var builder = new AlertDialog.Builder(activity);
 			if (contentType != null)
-				_dialog.SetContentView((View)Activator.CreateInstance(contentType, activity));
-			_dialog.SetCancelable(style != PopupStyle.Modal);
-			_dialog.Show();
+				builder.SetView((View)Activator.CreateInstance(contentType, activity));
+			builder.SetCancelable(style != PopupStyle.Modal);
+			builder.Show();
 		}
 	}
 
