@@ -2,8 +2,6 @@ using Android.App;
 using Cymetra;
 using Cymetra.UI;
 using Cymetra.And;
-using Cymetra.Controls;
-using Cymetra.And.UI;
 
 namespace Cyvetix.Folio
 {

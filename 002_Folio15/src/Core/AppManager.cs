@@ -1,6 +1,5 @@
 using Cymetra;
 using Cymetra.UI;
-using Cymetra.Controls;
 using System;
 using Cymetra.Assets;
 using Cyvetix.ContentParsers;
@@ -10,7 +9,6 @@ using Cyvetix.Folio.Controllers;
 using Cymetra.And;
 using Android.Content;
 using Cymetra.And.Assets;
-using Cymetra.And.Stores;
 using Cyvetix.Folio.Models;
 using System.Runtime.CompilerServices;
 

@@ -392,7 +392,7 @@ namespace folio_android.Controls
 					aFeatures.Add("\"flash\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower());
 					aFeatures.Add("\"location\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower());
 					aFeatures.Add("\"telephony\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower());
-					aFeatures.Add("\"network\":" + Network.Availability.HasInternet.ToString().ToLower());
+					aFeatures.Add("\"network\":" + Cymetra.Network.Availability.HasInternet.ToString().ToLower());
 					aFeatures.Add("\"platform\":\"android\"");
 					aFeatures.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
 					aFeatures.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
@@ -708,7 +708,7 @@ namespace folio_android.Controls
 					aFeatures.Add("\"flash\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCameraFlash).ToString().ToLower());
 					aFeatures.Add("\"location\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureLocation).ToString().ToLower());
 					aFeatures.Add("\"telephony\":" + m_a.PackageManager.HasSystemFeature(PackageManager.FeatureTelephony).ToString().ToLower());
-					aFeatures.Add("\"network\":" + Network.Availability.HasInternet.ToString().ToLower());
+					aFeatures.Add("\"network\":" + Cymetra.Network.Availability.HasInternet.ToString().ToLower());
 					aFeatures.Add("\"platform\":\"android\"");
 					aFeatures.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
 					aFeatures.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");

@@ -8,9 +8,7 @@ using Newtonsoft.Json;
 
 using Cymetra;
 using Cymetra.SQLite;
-using Cymetra.Libraries;
 using Cymetra.Assets;
-using Cymetra.Virtual;
 
 using Jalvito.Content;
 

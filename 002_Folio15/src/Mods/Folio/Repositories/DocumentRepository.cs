@@ -13,7 +13,6 @@ using Cyvetix.Folio.Models;
 using Cymetra.Viewer;
 using Cymetra;
 using Cymetra.Assets;
-using Cymetra.Services.Pdf;
 
 namespace Cyvetix.Folio.Repositories
 {

@@ -55,7 +55,7 @@ namespace Cyvetix.Folio.Repositories
 			foreach (var item in items)
 			{
 				var page = new Cymetra.Viewer.Page (index.ToString(), pages.Collection);
-				page.Type = PageContentType.Image;
+				page.Type = Cymetra.Assets.PageContentType.Image;
 				page.Title = item.Description;
 				page.Data = item;
 				page.Definition = index.ToString();

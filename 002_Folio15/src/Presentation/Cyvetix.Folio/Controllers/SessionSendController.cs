@@ -6,7 +6,6 @@ using Cyvetix.Folio.Mspec;
 using Cyvetix.Folio.Stores;
 using Cymetra;
 using Cymetra.And.Packaging;
-using Cymetra.Debugging;
 using Cymetra.Interfaces;
 using Cymetra.Validation;
 

@@ -9,7 +9,6 @@ using Cymetra.Interfaces;
 using Cyvetix.Folio.Models;
 using Cyvetix.Folio.Stores;
 using System.Collections.Generic;
-using Cymetra.Xml;
 using Cyvetix.Folio.Mspec;
 using Cymetra.And.Packaging;
 

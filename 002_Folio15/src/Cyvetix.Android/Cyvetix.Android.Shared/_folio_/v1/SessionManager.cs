@@ -7,10 +7,8 @@ using Cyvetix.Folio.Presentations;
 using Cyvetix.Folio.Stores;
 using Cymetra;
 using Cymetra.Interfaces;
-using Cymetra.Logic;
 using Cymetra.Network;
 using Cymetra.UI;
-using Cymetra.UI.V4;
 using Cymetra.And.Controls;
 
 namespace Cyvetix.Folio {
