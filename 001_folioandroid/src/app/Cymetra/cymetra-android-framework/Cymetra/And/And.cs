@@ -88,21 +88,21 @@ namespace Cymetra.And.Controls
 	/// </summary>
 	public class CommandBarButton : ToolbarButton
 	{
+		private Image _image;
+		private string _title;
+		private EventHandler _clicked;
+
 		public CommandBarButton(Image image, string title, EventHandler clicked)
 		{
-			Image = image;
-			Title = title;
-			Clicked += clicked;
+			_image = image;
+			_title = title;
+			_clicked = clicked;
 		}
 
 		public CommandBarButton(IconType icon, string title, EventHandler clicked)
 			: this(Image.FromIconType(icon), title, clicked)
 		{
 		}
-
-		public Image Image { get; private set; }
-		public string Title { get; private set; }
-		public event EventHandler Clicked;
 	}
 
 	/// <summary>

@@ -188,10 +188,5 @@ namespace Cymetra
 				Build = parts.Length > 2 ? parts[2] : 0
 			};
 		}
-
-		public override string ToString()
-		{
-			return Major + "." + Minor + "." + Build;
-		}
 	}
 }

@@ -110,8 +110,8 @@ namespace Cymetra.Network
 			PostData = postData;
 		}
 
-		public string Url { get; private set; }
-		public NameValueCollection PostData { get; private set; }
+		internal string Url { get; private set; }
+		internal NameValueCollection PostData { get; private set; }
 	}
 
 	/// <summary>

@@ -79,8 +79,7 @@ namespace Cymetra.UI
 	{
 		private string _path;
 		private byte[] _data;
-
-		public Size? FillSize { get; private set; }
+		private Size? _fillSize;
 
 		public static Image FromFile(string path)
 		{
@@ -118,7 +117,7 @@ namespace Cymetra.UI
 
 		public Image Fill(Size size)
 		{
-			return new Image { _path = _path, _data = _data, FillSize = size };
+			return new Image { _path = _path, _data = _data, _fillSize = size };
 		}
 	}
 
@@ -127,17 +126,17 @@ namespace Cymetra.UI
 	/// </summary>
 	public class Font
 	{
-		public string Name { get; private set; }
-		public int Size { get; private set; }
+		private string _name;
+		private int _size;
 
 		public static Font FromName(string name, int size)
 		{
-			return new Font { Name = name, Size = size };
+			return new Font { _name = name, _size = size };
 		}
 
 		public static Font SystemFontOfSize(int size)
 		{
-			return new Font { Name = "sans-serif", Size = size };
+			return new Font { _name = "sans-serif", _size = size };
 		}
 	}
 

@@ -59,17 +59,17 @@ namespace Cymetra.Viewer
 	/// </summary>
 	public class Page
 	{
+		private readonly Collection _collection;
 		private string _source, _full, _prog;
 
 		public Page(string id, Collection collection)
 		{
 			Id = id;
-			Collection = collection;
+			_collection = collection;
 			Assets = new List<Asset>();
 		}
 
 		public string Id { get; private set; }
-		public Collection Collection { get; private set; }
 		public string Title { get; set; }
 		public PageContentType Type { get; set; }
 		public string Definition { get; set; }
@@ -113,12 +113,12 @@ namespace Cymetra.Viewer
 
 	public class Section
 	{
+		private readonly string _id;
+
 		public Section(string id)
 		{
-			Id = id;
+			_id = id;
 		}
-
-		public string Id { get; private set; }
 		public string Title { get; set; }
 	}
 
@@ -147,7 +147,6 @@ namespace Cymetra.Services.Pdf
 		{
 		}
 
-		public string Path { get; private set; }
 		public int PageCount { get; private set; }
 
 		/// <summary>
@@ -160,7 +159,7 @@ namespace Cymetra.Services.Pdf
 				var text = File.ReadAllText(path, System.Text.Encoding.Latin1);
 				if (!text.StartsWith("%PDF"))
 					return null;
-				return new Document { Path = path, PageCount = Regex.Matches(text, @"/Type\s*/Page(?![a-zA-Z])").Count };
+				return new Document { PageCount = Regex.Matches(text, @"/Type\s*/Page(?![a-zA-Z])").Count };
 			}
 			catch (Exception)
 			{
