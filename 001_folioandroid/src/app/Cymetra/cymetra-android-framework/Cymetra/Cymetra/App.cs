@@ -88,7 +88,7 @@ namespace Cymetra
 
 		public static void Confirm(string title, string message, Action<bool> result)
 		{
-			Confirm(title, message, "Cancel", "OK", result);
+			Confirm(title, message, "No", "Yes", result);
 		}
 
 		public static void Confirm(string title, string message, string cancelText, string okText, Action<bool> result)

@@ -126,7 +126,8 @@ namespace Cymetra.Network
 
 	/// <summary>
 	/// Base of the HTTP service clients: asynchronous GET/POST requests with basic credentials.
-	/// A failure goes to OnFailure (status 1 = time-out); the callback is called when OnFailure handles it.
+	/// A failure goes to OnFailure (status 1 = time-out); the callback is called when OnFailure handles it,
+	/// otherwise the error is shown through the RequestManager.
 	/// </summary>
 	public abstract class ServiceClient
 	{
@@ -199,6 +200,8 @@ namespace Cymetra.Network
 					if (!handled)
 					{
 						Tracing.Trace("Request to {0} failed ({1}): {2}", url, statusCode, result.Exception.Message);
+						if (RequestManager != null)
+							RequestManager.ShowNetworkError(result.Exception.Message);
 						return;
 					}
 				}
