@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.RegularExpressions;
 using Cymetra.Assets;
 
 namespace Cymetra.Viewer
@@ -133,42 +132,5 @@ namespace Cymetra.Viewer
 		public string Title { get; set; }
 		public string Thumbnail { get; set; }
 		public List<Page> Pages { get; private set; }
-	}
-}
-
-namespace Cymetra.Services.Pdf
-{
-	/// <summary>
-	/// An opened PDF file.
-	/// </summary>
-	public class Document : IDisposable
-	{
-		private Document()
-		{
-		}
-
-		public int PageCount { get; private set; }
-
-		/// <summary>
-		/// Opens the PDF at path; null when it is not a PDF.
-		/// </summary>
-		public static Document FromFile(string path)
-		{
-			try
-			{
-				var text = File.ReadAllText(path, System.Text.Encoding.Latin1);
-				if (!text.StartsWith("%PDF"))
-					return null;
-				return new Document { PageCount = Regex.Matches(text, @"/Type\s*/Page(?![a-zA-Z])").Count };
-			}
-			catch (Exception)
-			{
-				return null;
-			}
-		}
-
-		public void Dispose()
-		{
-		}
 	}
 }

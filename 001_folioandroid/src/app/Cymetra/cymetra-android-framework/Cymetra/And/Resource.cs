@@ -1,0 +1,11 @@
+namespace Cymetra.And
+{
+	public partial class Resource
+	{
+		public partial class String
+		{
+			public static int ApplicationName;
+			public static int Hello;
+		}
+	}
+}
