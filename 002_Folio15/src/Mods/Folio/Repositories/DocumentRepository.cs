@@ -13,7 +13,6 @@ using Document = Cyvetix.Folio.Models.Document;
 using Cymetra.Viewer;
 using Cymetra;
 using Cymetra.Assets;
-using Cymetra.Services.Pdf;
 
 namespace Cyvetix.Folio.Repositories
 {
