@@ -129,7 +129,7 @@ namespace Cyvetix.ContentParsers
 		{
 			var values = new Dictionary<string, string>(_values);
 			if (!values.ContainsKey("caption-color"))
-				values["caption-color"] = captionColor.ToHex();
+				values["caption-color"] = "#" + captionColor.ToHex();
 			return JsonConvert.SerializeObject(values);
 		}
 	}
