@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 
 using Cymetra.UI;
-using Cymetra.UI.Layouts;
 using Cymetra.Assets;
 
 using Cyvetix.Folio.Parsers;

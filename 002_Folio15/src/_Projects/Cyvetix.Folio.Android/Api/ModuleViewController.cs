@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Provider;
 
 using Cymetra.UI;
-using Cymetra.UI.Layouts;
 
 using Cyvetix.Folio.Parsers;
 using Cyvetix.Folio.Models;

@@ -1,7 +1,6 @@
 using Cymetra;
 using Cymetra.Assets;
 using Cymetra.UI;
-using Cymetra.UI.Layouts;
 
 using Cyvetix.Folio.Parsers;
 
