@@ -101,14 +101,18 @@ namespace Cyvetix.ContentParsers
 		}
 
 		/// <summary>
-		/// Reads &lt;options&gt;&lt;option key="..."&gt;value&lt;/option&gt;&lt;/options&gt; of the node into the list.
+		/// Reads the node's &lt;options&gt;&lt;option key="..."&gt;value&lt;/option&gt;&lt;/options&gt; into the list; a node without
+		/// &lt;options&gt; that is itself a list of keyed values (&lt;metadata&gt;&lt;meta key="..."&gt;value&lt;/meta&gt;) gives those.
 		/// </summary>
 		public void LoadOptions(XElement node, ref OptionsList options)
 		{
 			if (options == null)
 				options = new OptionsList();
 
-			foreach (var option in TryParseItems(node != null ? node.Element("options") : null, "option"))
+			if (node == null)
+				return;
+
+			foreach (var option in (node.Element("options") ?? node).Elements())
 			{
 				string key = LoadAttribute(option, "key", false, "");
 				if (!string.IsNullOrEmpty(key))

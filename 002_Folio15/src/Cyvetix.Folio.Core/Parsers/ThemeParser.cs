@@ -14,7 +14,7 @@ namespace Cyvetix.Folio.Parsers
 			List<Theme> themes = new List<Theme>();
 
 			try {
-				foreach(XElement node in TryParseItems(root, "theme")) {
+				foreach(XElement node in TryParseItems(root.Element("themes"), "theme")) {
 					Theme theme = new Theme();
 
 					theme.Id = LoadAttribute(node, "id", true, "");
