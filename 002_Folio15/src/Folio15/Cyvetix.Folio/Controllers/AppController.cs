@@ -1,5 +1,4 @@
 using System;
-using Cyvetix.Folio.Views.Home;
 
 namespace Cyvetix.Folio.Controllers
 {

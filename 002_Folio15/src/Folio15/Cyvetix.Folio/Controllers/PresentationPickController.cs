@@ -1,5 +1,4 @@
 using System;
-using Cyvetix.Folio.Views.Common;
 using Cyvetix.Folio.Models;
 
 namespace Cyvetix.Folio.Controllers

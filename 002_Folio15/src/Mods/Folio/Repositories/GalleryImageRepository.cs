@@ -13,7 +13,6 @@ using Jalvito.Content;
 using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Models;
 using Cymetra.Viewer;
-using Cymetra.Assets;
 
 namespace Cyvetix.Folio.Repositories
 {

@@ -1,7 +1,4 @@
-using Cyvetix.Folio.Coordinators;
 using Cyvetix.Folio.Models;
-using Cyvetix.Folio.Slides;
-using Cyvetix.Folio.UI;
 using Cymetra;
 using Cymetra.Interfaces;
 using Cymetra.Viewer;

@@ -35,31 +35,4 @@ namespace Cyvetix.Folio.Api
             Fields = new List<FormField> ();
         }
     }
-
-    /// <summary>
-    /// Form field: one &lt;field&gt; of a form.
-    /// </summary>
-    public class FormField
-    {
-        public string Id { get; set; }
-
-        public string Label { get; set; }
-
-        public string Placeholder { get; set; }
-
-        public string Form { get; set; }
-
-        public string Default { get; set; }
-
-        public bool Optional { get; set; }
-
-        public FormFieldType Type { get; set; }
-
-        public List<string> Values { get; private set; }
-
-        public FormField ()
-        {
-            Values = new List<string> ();
-        }
-    }
 }
