@@ -17,7 +17,13 @@ namespace Cyvetix.Folio.Parsers
 				foreach(XElement node in TryParseItems(root.Element("themes"), "theme")) {
 					Theme theme = new Theme();
 
-					theme.Id = LoadAttribute(node, "id", true, "");
+					try {
+						theme.Id = LoadAttribute(node, "id", true, "");
+					} catch(Exception) {
+						Diagnostics.WriteWarning("Theme without id skipped");
+						continue;
+					}
+
 					theme.Description = LoadAttribute(node, "title", false, "");
 					theme.PackageId = packageId;
 					theme.ModuleId = "";
