@@ -31,7 +31,6 @@ using folio_android.Controls;
 using Cyvetix.Folio.Models;
 
 using Norralor.And;
-using Norralor.Controls;
 using Norralor.Models;
 
 namespace folio_android.Activities

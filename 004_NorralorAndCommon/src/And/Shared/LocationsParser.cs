@@ -92,7 +92,7 @@ namespace Norralor
             {
                 var doc = XDocument.Load(filename).Element("omf").Element("restaurant_info");
 
-                var environmentElement = doc.Element("environment");
+                var environmentElement = doc.Element("environment") ?? new XElement("environment");
 
                 li = new LocationInfo()
                 {

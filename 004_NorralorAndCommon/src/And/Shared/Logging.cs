@@ -1,5 +1,4 @@
 using Android.Content;
-using Cyvetix.Data.Objects;
 using Cymetra;
 using Cymetra.SQLite;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Norralor.Services.FormsHandlers;
 using Cyvetix.Folio.Api;
 using Android.Locations;
 using Norralor.Services;

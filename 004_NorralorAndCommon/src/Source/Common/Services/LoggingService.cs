@@ -47,7 +47,7 @@ namespace Norralor.Services
 				
 				success = (Encoding.UTF8.GetString( response ).Contains("200"));
 			} catch( Exception exc ) {
-				Logging.NewExceptionEvent( exc ).Post( false );
+				Cyvetix.Folio.Logging.NewExceptionEvent( exc ).Post( false );
 			}
 			
 			return success;

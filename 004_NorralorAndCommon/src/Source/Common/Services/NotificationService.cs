@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Cymetra.Network;
+using Newtonsoft.Json;
 
 namespace Norralor.Services
 {
@@ -83,6 +85,44 @@ namespace Norralor.Services
 			if( RequestManager != null )
 				RequestManager.StatusText = "Registering device id...";
 				
+			AsyncRequest( url, r => {
+				callback( r.Succeeded );
+			} );
+		}
+		
+		/// <summary>
+		/// Gets the notifications sent to this device
+		/// </summary>
+		/// <param name="deviceID">Device id</param>
+		/// <param name="callback">Callback with the notifications, or null and the error.</param>
+		public void GetNotifications( string deviceID, Action<List<NotificationMessage>, string> callback )
+		{
+			var url = string.Format( "{0}/vanity/1.0/{1}/notifications/{2}", Factory.NotificationRootURL, AppVersionID, string.IsNullOrEmpty( deviceID ) ? "nil" : deviceID );
+			
+			if( RequestManager != null )
+				RequestManager.StatusText = "Getting notifications...";
+				
+			AsyncRequest( url, r => {
+				if( r.Succeeded )
+				{
+					try {
+						callback( JsonConvert.DeserializeObject<List<NotificationMessage>>( r.ResponseText ), null );
+					} catch( Exception exc ) {
+						callback( null, exc.Message );
+					}
+				}
+				else
+					callback( null, r.Exception != null ? r.Exception.Message : "" );
+			} );
+		}
+		
+		/// <summary>
+		/// Marks a notification as read on this device
+		/// </summary>
+		public void AcknowledgeNotification( string deviceID, string notificationID, Action<bool> callback )
+		{
+			var url = string.Format( "{0}/vanity/1.0/{1}/notifications/{2}/{3}/ack", Factory.NotificationRootURL, AppVersionID, string.IsNullOrEmpty( deviceID ) ? "nil" : deviceID, notificationID );
+			
 			AsyncRequest( url, r => {
 				callback( r.Succeeded );
 			} );

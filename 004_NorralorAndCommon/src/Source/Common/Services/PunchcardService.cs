@@ -268,7 +268,7 @@ namespace Norralor.Services
 			if( RequestManager != null )
 				RequestManager.StatusText = "Sending punch...";
 				
-			var data = "email=" + emailAddress + "&gid=" + machineId + "&punchId=" + punchId + "&pin=" + pin;
+			var data = "email=" + Uri.EscapeDataString( emailAddress ) + "&gid=" + Uri.EscapeDataString( machineId ) + "&punchId=" + Uri.EscapeDataString( punchId ) + "&pin=" + Uri.EscapeDataString( pin );
 			
 			try {
 				WebRequest request = WebRequest.Create(url);

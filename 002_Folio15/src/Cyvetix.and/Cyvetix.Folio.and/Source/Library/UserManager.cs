@@ -68,6 +68,16 @@ namespace Cyvetix.Folio
             }
         }
 
+        public static string UserEmail
+        {
+            get { return AppManager.Users.CurrentUser.GetValue("email"); }
+        }
+
+        public static bool HasUserEmail
+        {
+            get { return AppManager.Users.CurrentUser.HasValue("email"); }
+        }
+
         public void EditUser(User user, Action<bool> callback)
         {
             _userController.EditUser(CurrentUser, false, delegate(bool saved) {

@@ -1,0 +1,42 @@
+using System;
+using System.Globalization;
+
+namespace Norralor
+{
+	public static class Formatting
+	{
+		private static CultureInfo _culture = new CultureInfo("en-US");
+
+		/// <summary>
+		/// "5.5" gives "$5.50"; a price that is not a number ("Market Price") is shown as it is.
+		/// </summary>
+		public static string FormatPriceForDisplay(string price)
+		{
+			if (string.IsNullOrWhiteSpace(price))
+				return "";
+
+			decimal dPrice;
+
+			if (decimal.TryParse(price.Trim().TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture, out dPrice))
+				return dPrice.ToString("C", _culture);
+
+			return price;
+		}
+
+		/// <summary>
+		/// "17:30" or "17:30:00" gives "5:30 PM"; a time that cannot be read is shown as it is.
+		/// </summary>
+		public static string FormatTimeForDisplay(string time)
+		{
+			if (string.IsNullOrWhiteSpace(time))
+				return "";
+
+			DateTime dtTime;
+
+			if (DateTime.TryParse(time.Trim(), _culture, DateTimeStyles.NoCurrentDateDefault, out dtTime))
+				return dtTime.ToString("h:mm tt", _culture);
+
+			return time;
+		}
+	}
+}
