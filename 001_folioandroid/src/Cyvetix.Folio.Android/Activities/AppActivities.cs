@@ -31,6 +31,7 @@ using folio_android.Controls;
 using Cyvetix.Folio.Models;
 
 using Norralor.And;
+using Norralor.Controls;
 using Norralor.Models;
 
 namespace folio_android.Activities

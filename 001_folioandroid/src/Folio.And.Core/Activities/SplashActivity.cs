@@ -9,6 +9,7 @@ using Norralor;
 using folio_android.Common;
 using Xamarin.Android;
 using Android.Content.PM;
+using Norralor.Interfaces;
 using Android.Util;
 using Newtonsoft.Json;
 using Cymetra;
@@ -16,6 +17,7 @@ using Cyvetix.Folio;
 using Norralor.Services;
 using folio_android.Notifications;
 using Android.Content;
+using Norralor.Lib;
 
 namespace folio_android.Activities
 {
@@ -82,9 +84,9 @@ namespace folio_android.Activities
 
 			Globals.Init(deviceID, ApplicationContext, config => 
 				{
-					config.RegisterController (typeof(AppController), UIControllerType.AppController);
-					config.RegisterController (typeof(StartupController), UIControllerType.StartupController);
-					config.RegisterController (typeof(ShellController), UIControllerType.ShellController);
+					config.RegisterController (typeof(AppController), UIControllerType.Root);
+					config.RegisterController (typeof(StartupController), UIControllerType.Modal);
+					config.RegisterController (typeof(ShellController), UIControllerType.Shell);
 				},
 				complete => 
 				{

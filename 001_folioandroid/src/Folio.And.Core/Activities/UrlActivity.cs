@@ -9,6 +9,7 @@ using Android.Graphics.Drawables;
 using Android.Graphics;
 using folio_android.Common;
 using Android.Views;
+using Norralor.Interfaces;
 using Android.Runtime;
 using Android.Content.PM;
 using Android.Util;

@@ -8,10 +8,13 @@ using Android.Graphics.Drawables;
 using Android.Graphics;
 using folio_android.Common;
 using Android.Views;
+using Norralor.Interfaces;
 using Android.Runtime;
 using Android.Content.PM;
 using Android.Util;
+using Norralor.Tasks;
 using folio_android.Controls;
+using Norralor.Lib;
 using Android.Webkit;
 using folio_android.Utility;
 

@@ -5,8 +5,6 @@ namespace Norralor
 {
 	public static class Formatting
 	{
-		private static CultureInfo _culture = new CultureInfo("en-US");
-
 		/// <summary>
 		/// "5.5" gives "$5.50"; a price that is not a number ("Market Price") is shown as it is.
 		/// </summary>
@@ -18,7 +16,7 @@ namespace Norralor
 			decimal dPrice;
 
 			if (decimal.TryParse(price.Trim().TrimStart('$'), NumberStyles.Number, CultureInfo.InvariantCulture, out dPrice))
-				return dPrice.ToString("C", _culture);
+				return "$" + dPrice.ToString("0.00", CultureInfo.InvariantCulture);
 
 			return price;
 		}
@@ -33,8 +31,8 @@ namespace Norralor
 
 			DateTime dtTime;
 
-			if (DateTime.TryParse(time.Trim(), _culture, DateTimeStyles.NoCurrentDateDefault, out dtTime))
-				return dtTime.ToString("h:mm tt", _culture);
+			if (DateTime.TryParse(time.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault, out dtTime))
+				return dtTime.ToString("h:mm tt", CultureInfo.InvariantCulture);
 
 			return time;
 		}

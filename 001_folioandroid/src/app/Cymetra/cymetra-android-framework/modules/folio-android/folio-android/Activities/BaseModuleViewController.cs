@@ -12,7 +12,7 @@ using Cymetra;
 using Norralor;
 using AndroidApp = Android.App.Application;
 
-using static Norralor.Globals;
+using Norralor.Globals;
 using Cyvetix.Folio;
 using folio_android.Controls;
 using Exception = System.Exception;

@@ -13,6 +13,7 @@ using Java.Lang;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Api;
 using Norralor;
+using Norralor.Globals;
 using AndroidApp = Android.App.Application;
 using Paths = System.Environment.SpecialFolder;
 using Cyvetix.Folio.API.Actions;
@@ -47,7 +48,7 @@ namespace folio_android.Activities
 			if(!Cymetra.Network.Availability.HasInternet)
 			{
 				MPackages.SaveLogData (this, true, "Coupon module has no network connection");
-				new AlertDialog.Builder(this).SetTitle(Globals.Shell.Title).SetMessage("A valid network connection is required by this module. Please connect to a network and try again.").SetCancelable(false).SetPositiveButton(Android.Resource.String.Ok, (a, c) =>  {
+				new AlertDialog.Builder(this).SetTitle(Shell.Title).SetMessage("A valid network connection is required by this module. Please connect to a network and try again.").SetCancelable(false).SetPositiveButton(Android.Resource.String.Ok, (a, c) =>  {
 					
 					Finish();
 				}).Create().Show();
