@@ -20,8 +20,8 @@ namespace Norralor
                 {
                     LoadOptions(root, ref dashboard.Options);
 
-                    if (root.Element("metadata") != null)
-                        LoadOptions(root.Element("metadata"), ref dashboard.Metadata);
+                    foreach (var mi in TryParseItems(root.Element("metadata"), "meta", false))
+                        dashboard.Metadata.Set(LoadAttribute(mi, "key", true, ""), mi.Value);
 
                     foreach (var key in new string[] { "background-image", "background-file" })
                     {
@@ -40,11 +40,11 @@ namespace Norralor
 
                         W.Id = LoadAttribute(wi, "id", false, "");
                         W.Type = LoadAttribute(wi, "type", false, "");
-                        W.Title = LoadChildValue(wi, "title", false, "");
-                        W.Height = LoadChildValue<float>(wi, "height", false, 0);
-                        W.Image = MakeFileValue(packagePath, LoadChildValue(wi, "image", false, ""), "", false);
-                        W.Html = MakeFileValue(packagePath, LoadChildValue(wi, "html", false, ""), "", false);
-                        W.Preload = LoadChildValue<bool>(wi, "preload", false, true);
+                        W.Title = LoadAttribute(wi, "title", false, "");
+                        W.Height = LoadAttribute<float>(wi, "height", false, 0);
+                        W.Image = MakeFileValue(packagePath, LoadAttribute(wi, "image", false, ""), "", false);
+                        W.Html = MakeFileValue(packagePath, LoadAttribute(wi, "html", false, ""), "", false);
+                        W.Preload = LoadAttribute<bool>(wi, "preload", false, true);
 
                         dashboard.Widgets.Add(W);
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace Norralor
 {
@@ -22,7 +23,7 @@ namespace Norralor
 		}
 
 		/// <summary>
-		/// "17:30" or "17:30:00" gives "5:30 PM"; a time that cannot be read is shown as it is.
+		/// "17:30", "17:30:00" or "1730" gives "5:30 PM"; a time that cannot be read is shown as it is.
 		/// </summary>
 		public static string FormatTimeForDisplay(string time)
 		{
@@ -30,8 +31,13 @@ namespace Norralor
 				return "";
 
 			DateTime dtTime;
+			string sTime = time.Trim();
 
-			if (DateTime.TryParse(time.Trim(), CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault, out dtTime))
+			// "0700" is 7:00
+			if (sTime.Length == 4 && sTime.All(char.IsDigit))
+				sTime = sTime.Insert(2, ":");
+
+			if (DateTime.TryParse(sTime, CultureInfo.InvariantCulture, DateTimeStyles.NoCurrentDateDefault, out dtTime))
 				return dtTime.ToString("h:mm tt", CultureInfo.InvariantCulture);
 
 			return time;

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace Norralor.Services
 {
 	/// <summary>
-	/// A notification sent to the app's users; Action is a "folio://modules/..." link or a web address.
+	/// A notification sent to the app's users; Url is a "folio://modules/..." link or a web address.
 	/// </summary>
 	[Preserve( AllMembers = true )]
 	public class NotificationMessage
@@ -18,7 +18,7 @@ namespace Norralor.Services
 		public string Id { get; set; }
 		public string Title { get; set; }
 		public string Message { get; set; }
-		public string Action { get; set; }
+		public string Url { get; set; }
 		public DateTime DateSent { get; set; }
 		public DateTime? DateAcknowledged { get; set; }
 	}

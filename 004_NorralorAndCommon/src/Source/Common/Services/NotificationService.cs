@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using Cymetra.Network;
 using Newtonsoft.Json;
 
@@ -121,9 +122,9 @@ namespace Norralor.Services
 		/// </summary>
 		public void AcknowledgeNotification( string deviceID, string notificationID, Action<bool> callback )
 		{
-			var url = string.Format( "{0}/vanity/1.0/{1}/notifications/{2}/{3}/ack", Factory.NotificationRootURL, AppVersionID, string.IsNullOrEmpty( deviceID ) ? "nil" : deviceID, notificationID );
+			var url = string.Format( "{0}/vanity/1.0/{1}/notifications/{2}/{3}", Factory.NotificationRootURL, AppVersionID, string.IsNullOrEmpty( deviceID ) ? "nil" : deviceID, notificationID );
 			
-			AsyncRequest( url, r => {
+			AsyncRequest( url, new NameValueCollection(), r => {
 				callback( r.Succeeded );
 			} );
 		}

@@ -7,7 +7,7 @@ using Norralor.Models;
 namespace Norralor.Repositories
 {
 	/// <summary>
-	/// HTML repository: one item per &lt;htmlmodule title&gt; for the current location, holding its &lt;page&gt; files
+	/// HTML repository: one item per &lt;htmlmodule title&gt; for the current location, holding its &lt;item&gt; files
 	/// </summary>
 	public class HtmlRepository : LocationItemsRepository
 	{
@@ -23,7 +23,7 @@ namespace Norralor.Repositories
 				{
 					var item = new HtmlModule();
 					item.Title = LoadAttribute( hnode, "title", false, "" );
-					item.Items = TryParseItems( hnode, "page", false ).Select( p => MakeFileValue( module.Path, p.Value.Trim(), "", true ) ).ToList();
+					item.Items = TryParseItems( hnode, "item", false ).Select( p => MakeFileValue( module.Path, p.Value.Trim(), "", true ) ).ToList();
 					item.Id = item.Items.FirstOrDefault() ?? "";
 					
 					LoadOptions( hnode, ref item.Options );

@@ -23,7 +23,10 @@ namespace Norralor.Repositories
 					foreach( var inode in TryParseItems( images, "image", false ) )
 					{
 						var item = new Image();
-						item.Id = MakeFileValue( module.Path, LoadAttribute( inode, "full", true, "" ), "", true );
+						item.Id = MakeFileValue( module.Path, LoadAttribute( inode, "full", true, "" ), "", false );
+						if( string.IsNullOrEmpty( item.Id ) )
+							continue;
+						
 						item.ThumbPath = ResolveThumbnail( MakeFileValue( module.Path, LoadAttribute( inode, "thumb", false, "" ), "", false ), item.Id );
 						item.Medium = MakeFileValue( module.Path, LoadAttribute( inode, "medium", false, "" ), "", false );
 						item.Description = LoadAttribute( inode, "title", false, "" );

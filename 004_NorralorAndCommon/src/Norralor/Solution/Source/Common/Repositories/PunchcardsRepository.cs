@@ -28,11 +28,11 @@ namespace Norralor.Repositories
 						var card = new Punchcard();
 						
 						LoadOptions( cnode, ref card.Options );
-						if( cnode.Element( "metadata" ) != null )
-							LoadOptions( cnode.Element( "metadata" ), ref card.Metadata );
+						foreach( var mnode in TryParseItems( cnode.Element( "metadata" ), "meta", false ) )
+							card.Metadata.Set( LoadAttribute( mnode, "key", true, "" ), mnode.Value );
 						
 						card.Id = LoadAttribute( cnode, "id", true, "" );
-						card.Folder = MakePathValue( module.Path, LoadAttribute( cnode, "folder", true, "" ), "", false ).TrimEnd( '/' );
+						card.Folder = MakePathValue( module.Path, LoadAttribute( cnode, "folder", false, "" ), "", false ).TrimEnd( '/' );
 						card.LocationId = ( Globals.Locations.Current == null ) ? "" : Globals.Locations.Current.DTOLocation;
 						card.BusinessId = bForLocation ? "" : Globals.Shell.Options.GetAsString( "dto-business", "" );
 						
