@@ -18,7 +18,6 @@ namespace Norralor
 	public class LLocation : Java.Lang.Object, ILLocation, ILocationListener
 	{
 		private LocationManager _manager;
-		private LocationChangedArgs _last;
 
 		public event EventHandler LocationChanged;
 
@@ -29,14 +28,11 @@ namespace Norralor
 
 		public LocationChangedArgs GetLastKnownLocation()
 		{
-			if (_last == null)
-			{
-				var loc = _manager.GetLastKnownLocation(LocationManager.GpsProvider);
-				if (loc != null)
-					_last = new LocationChangedArgs { Latitude = loc.Latitude, Longitude = loc.Longitude, Accuracy = loc.Accuracy };
-			}
+			var loc = _manager.GetLastKnownLocation(LocationManager.GpsProvider);
+			if (loc == null)
+				return null;
 
-			return _last;
+			return new LocationChangedArgs { Latitude = loc.Latitude, Longitude = loc.Longitude, Accuracy = loc.Accuracy };
 		}
 
 		public void StartUpdates()
@@ -51,10 +47,8 @@ namespace Norralor
 
 		public void OnLocationChanged(Location location)
 		{
-			_last = new LocationChangedArgs { Latitude = location.Latitude, Longitude = location.Longitude, Accuracy = location.Accuracy };
-
 			if (LocationChanged != null)
-				LocationChanged(this, _last);
+				LocationChanged(this, new LocationChangedArgs { Latitude = location.Latitude, Longitude = location.Longitude, Accuracy = location.Accuracy });
 		}
 
 		public void OnProviderDisabled(string provider)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyvetix.Folio.Api;
 using Norralor.Models;
-using Cymetra.Extensions;
 
 namespace Norralor.Repositories
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Cyvetix.Folio.Api;
 using Norralor.Models;
-using Cymetra.Extensions;
 using System.Linq;
 using Android.Content;
 

@@ -8,7 +8,6 @@ using System.Web;
 using Android.Content;
 using Android.Text;
 using Cymetra;
-using Cymetra.Extensions;
 using Cymetra.Network;
 using Newtonsoft.Json;
 using Cyvetix.Folio;
