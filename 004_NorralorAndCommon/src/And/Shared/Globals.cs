@@ -5,7 +5,6 @@ using Android.Content;
 using Cymetra;
 using Cyvetix.Folio;
 using Cyvetix.Folio.Models;
-using MData;
 using Norralor.Models;
 using Norralor.Services;
 
@@ -13,10 +12,6 @@ namespace Norralor
 {
 	public static class Globals
 	{
-		private static Context _context;
-		private static Cymetra.Timer _updateTimer;
-		private static bool _bCheckingForUpdates = false;
-
 		public static Config m_config;
 
 		public static string DeviceID;
@@ -38,7 +33,6 @@ namespace Norralor
 		public static void Init(string deviceId, Context context, Action<Config> configure, Action<bool> complete, Action<int, int, string> progress)
 		{
 			DeviceID = deviceId;
-			_context = context;
 
 			m_config = Config.FromApp();
 
@@ -75,45 +69,12 @@ namespace Norralor
 		}
 
 		/// <summary>
-		/// Installs the package updates found on the package server, then checks again every "UpdateDelay" minutes.
+		/// Checks the package server now and installs what changed; the package manager fires PackagesChanged after
+		/// an install, and checks again every "UpdateDelay" minutes itself.
 		/// </summary>
 		public static void HandleUpdates()
 		{
-			if (_bCheckingForUpdates)
-				return;
-
-			_bCheckingForUpdates = true;
-
-			if (_updateTimer != null)
-				_updateTimer.Dispose();
-
-			bool bUpdated = false;
-
-			Threading.InvokeOnWorkerThread(() =>
-			{
-				try
-				{
-					var mp = new MPackages(_context);
-
-					mp.UpdatePackagesByPackageList(mp.CheckForPackageUpdates(), () =>
-					{
-						bUpdated = true;
-						Settings.SetString("LastUpdateDate", DateTime.Now.ToString());
-					});
-				}
-				catch (Exception x)
-				{
-					MPackages.SaveLogData(_context, true, "Exception checking for updates: " + x.Message);
-				}
-			}, () =>
-			{
-				_bCheckingForUpdates = false;
-
-				if (bUpdated)
-					AppManager.Events.FirePackagesChanged();
-
-				_updateTimer = new Cymetra.Timer(Settings.GetInt("UpdateDelay", 5) * 60, HandleUpdates);
-			});
+			Threading.InvokeOnWorkerThread(() => AppManager.Packages.CheckForUpdates(), null);
 		}
 
 		public static void GetNotifications()
