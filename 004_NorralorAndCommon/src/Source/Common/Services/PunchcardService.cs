@@ -268,7 +268,7 @@ namespace Norralor.Services
 			if( RequestManager != null )
 				RequestManager.StatusText = "Sending punch...";
 				
-			var data = "email=" + Uri.EscapeDataString( emailAddress ) + "&gid=" + Uri.EscapeDataString( machineId ) + "&punchId=" + Uri.EscapeDataString( punchId ) + "&pin=" + Uri.EscapeDataString( pin );
+			var data = "email=" + Cymetra.Network.WebUtility.UrlEncode( emailAddress ) + "&gid=" + Cymetra.Network.WebUtility.UrlEncode( machineId ) + "&punchId=" + Cymetra.Network.WebUtility.UrlEncode( punchId ) + "&pin=" + Cymetra.Network.WebUtility.UrlEncode( pin );
 			
 			try {
 				WebRequest request = WebRequest.Create(url);
