@@ -168,6 +168,7 @@ namespace Android.Content
 		public virtual string GetStringExtra(string name) { return Get<string>(name, null); }
 		public virtual int GetIntExtra(string name, int defaultValue) { return Get(name, defaultValue); }
 		public virtual long GetLongExtra(string name, long defaultValue) { return Get(name, defaultValue); }
+		public virtual bool GetBooleanExtra(string name, bool defaultValue) { return Get(name, defaultValue); }
 
 		public virtual Intent SetClass(Context packageContext, Type type)
 		{

@@ -35,6 +35,7 @@ namespace AndroidHost
 		public static string AndroidId = "f0110a0d5e7ce001";
 		public static string GcmRegistrationId = "APA91bF0110A0D5E7CE001";
 		public static Android.Locations.Location Location;
+		public static readonly List<Android.Locations.ILocationListener> LocationListeners = new List<Android.Locations.ILocationListener>();
 		public static readonly HashSet<string> Features = new HashSet<string> { "android.hardware.camera", "android.hardware.camera.flash", "android.hardware.camera.front", "android.hardware.location", "android.hardware.telephony" };
 		public static readonly DisplayMetrics Metrics = new DisplayMetrics { WidthPixels = 1080, HeightPixels = 1920, Density = 3f, DensityDpi = DisplayMetricsDensity.Xxhigh };
 
@@ -389,6 +390,8 @@ namespace AndroidHost
 		public static void SetLocation(double latitude, double longitude)
 		{
 			Location = new Android.Locations.Location("gps") { Latitude = latitude, Longitude = longitude };
+			foreach (var l in LocationListeners.ToArray())
+				Act(() => l.OnLocationChanged(Location));
 		}
 
 		// ---- the scanner

@@ -71,6 +71,9 @@ namespace Android.Graphics
 
 	public sealed class Bitmap : Java.Lang.Object
 	{
+		public int Width { get; internal set; }
+		public int Height { get; internal set; }
+
 		public static Bitmap CreateBitmap(int width, int height, Config config)
 		{
 			return new Bitmap();
@@ -95,7 +98,18 @@ namespace Android.Graphics
 
 		public static Bitmap DecodeFile(string pathName)
 		{
-			return System.IO.File.Exists(pathName) ? new Bitmap() : null;
+			if (!System.IO.File.Exists(pathName))
+				return null;
+			// A PNG's size stands in its header (IHDR); other images decode with no size.
+			var b = new Bitmap();
+			var head = new byte[24];
+			using (var f = System.IO.File.OpenRead(pathName))
+				if (f.Read(head, 0, 24) == 24 && head[1] == 'P' && head[2] == 'N' && head[3] == 'G')
+				{
+					b.Width = head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19];
+					b.Height = head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23];
+				}
+			return b;
 		}
 
 		public static Bitmap DecodeStream(System.IO.Stream @is)
@@ -473,6 +487,22 @@ namespace Android.Locations
 		}
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
+		public float Accuracy { get; set; }
+	}
+
+	public enum Availability
+	{
+		OutOfService = 0,
+		TemporarilyUnavailable = 1,
+		Available = 2
+	}
+
+	public interface ILocationListener : Android.Runtime.IJavaObject
+	{
+		void OnLocationChanged(Location location);
+		void OnProviderDisabled(string provider);
+		void OnProviderEnabled(string provider);
+		void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras);
 	}
 
 	public class LocationManager : Java.Lang.Object
@@ -482,6 +512,18 @@ namespace Android.Locations
 		public virtual Location GetLastKnownLocation(string provider)
 		{
 			return Host.Location;
+		}
+
+		// Listeners hear each position the device sets.
+		public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
+		{
+			if (!Host.LocationListeners.Contains(listener))
+				Host.LocationListeners.Add(listener);
+		}
+
+		public virtual void RemoveUpdates(ILocationListener listener)
+		{
+			Host.LocationListeners.Remove(listener);
 		}
 	}
 }

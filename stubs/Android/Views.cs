@@ -71,6 +71,10 @@ namespace Android.Views
 	public sealed class MotionEvent : Java.Lang.Object
 	{
 		public MotionEventActions Action { get; set; }
+
+		public void OffsetLocation(float deltaX, float deltaY)
+		{
+		}
 	}
 
 	public interface IViewParent : IJavaObject
@@ -123,6 +127,16 @@ namespace Android.Views
 					return;
 			}
 			PerformClick();
+		}
+
+		public virtual bool DispatchTouchEvent(MotionEvent e)
+		{
+			var t = Touch;
+			if (t == null)
+				return false;
+			var args = new TouchEventArgs(false, e);
+			t(this, args);
+			return args.Handled;
 		}
 
 		public virtual void SetBackgroundColor(Color color)
@@ -187,7 +201,16 @@ namespace Android.Views
 		{
 		}
 
-		public virtual int ScrollY { get; set; }
+		int scrollY;
+		public virtual int ScrollY
+		{
+			get { return scrollY; }
+			set { int old = scrollY; scrollY = value; if (old != value) OnScrollChanged(0, value, 0, old); }
+		}
+
+		protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt)
+		{
+		}
 		public virtual int Id { get; set; }
 		public virtual Animation Animation { get; set; }
 

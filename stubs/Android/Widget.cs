@@ -313,6 +313,8 @@ namespace Android.Widget
 	{
 		public Gallery(Context context) : base(context) { }
 		public Gallery(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+		public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) { return false; }
 	}
 
 	public enum LayoutRules
@@ -351,10 +353,18 @@ namespace Android.Widget
 		}
 	}
 
+	public enum Orientation
+	{
+		Horizontal = 0,
+		Vertical = 1
+	}
+
 	public class LinearLayout : ViewGroup
 	{
 		public LinearLayout(Context context) : base(context) { }
 		public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+		public virtual Orientation Orientation { get; set; }
 
 		public new class LayoutParams : ViewGroup.MarginLayoutParams
 		{

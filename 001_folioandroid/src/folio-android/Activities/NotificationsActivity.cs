@@ -87,9 +87,9 @@ namespace folio_android.Activities
 			MarkRead (n);
 			Norralor.Logging.LogAction (LoggingActionEnum.NotificationView, n.Id);
 
-			if (!string.IsNullOrEmpty (n.Action))
+			if (!string.IsNullOrEmpty (n.Url))
 			{
-				SetResult (Result.Ok, new Intent (n.Action));
+				SetResult (Result.Ok, new Intent (n.Url));
 				Finish ();
 				return;
 			}
