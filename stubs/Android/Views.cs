@@ -105,7 +105,7 @@ namespace Android.Views
 		public event EventHandler<TouchEventArgs> Touch;
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-		internal bool HasClick { get { return clicks.Count > 0; } }
+		internal bool HasClick { get { return clicks.Count > 0 || Touch != null; } }
 
 		// The device's touch: down and up to Touch handlers, then a click unless a handler took it.
 		internal void Tap()
