@@ -33,6 +33,11 @@ namespace AndroidHost
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
 			Host.LogWriter = TextWriter.Synchronized(new StreamWriter(Path.Combine(DataDirectory, "logcat.txt"), true) { AutoFlush = true });
+			// A device started before in this process leaves nothing on this one's screen.
+			Host.Pump();
+			foreach (var l in new System.Collections.IList[] { Host.Activities, Host.Dialogs, Host.Toasts, Host.Notifications, Host.Alarms, Host.Intents, Host.Errors })
+				lock (l)
+					l.Clear();
 			Host.Start(Assembly.Load("folio-android"));
 			return Screen();
 		}
@@ -247,12 +252,17 @@ namespace AndroidHost
 			var shown = Touchable().Where(type.IsInstanceOfType).ToList();
 			var found = shown.Where(v => IdName(v) == name).ToList();
 			if (found.Count == 0)
-				found = shown.Where(v => v is TextView && string.Equals((((TextView)v).Text ?? "").Trim(), name, StringComparison.OrdinalIgnoreCase)).ToList();
+				found = shown.Where(v => v is TextView && string.Equals(Escape(((TextView)v).Text).Trim(), name, StringComparison.OrdinalIgnoreCase)).ToList();
 			if (found.Count == 0)
 				found = shown.Where(v => v.GetType().Name == name).ToList();
 			if (found.Count < k)
 				throw new ArgumentException("no " + type.Name + " '" + name + "' on the screen");
 			return found[k - 1];
+		}
+
+		static string Escape(string text)
+		{
+			return (text ?? "").Replace("\n", "\\n");
 		}
 
 		static string IdName(View v)
@@ -292,23 +302,21 @@ namespace AndroidHost
 					sb.AppendLine("  buttons: " + string.Join(" ", ad.buttons.Values.Select(b => "[" + b.Key + "]")));
 			}
 			lock (Host.Toasts)
-				foreach (var t in Host.Toasts.Skip(toasts))
-					sb.AppendLine("toast \"" + t + "\"");
-			toasts = Host.Toasts.Count;
+				for (; toasts < Host.Toasts.Count; toasts++)
+					sb.AppendLine("toast \"" + Host.Toasts[toasts] + "\"");
 			lock (Host.Intents)
-				foreach (var i in Host.Intents.Skip(intents))
-					sb.AppendLine(i.ToString());
-			intents = Host.Intents.Count;
+				for (; intents < Host.Intents.Count; intents++)
+					sb.AppendLine(Host.Intents[intents].ToString());
 			lock (Host.Errors)
-				foreach (var e in Host.Errors.Skip(errors))
+				for (; errors < Host.Errors.Count; errors++)
 				{
+					var e = Host.Errors[errors];
 					var x = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
 					sb.AppendLine("error " + x.GetType().FullName + ": " + x.Message);
 					var at = (x.StackTrace ?? "").Split('\n').FirstOrDefault();
 					if (!string.IsNullOrWhiteSpace(at))
 						sb.AppendLine("  " + at.Trim());
 				}
-			errors = Host.Errors.Count;
 			sb.Append(Notifications());
 			lock (Host.Alarms)
 				foreach (var al in Host.Alarms.OrderBy(p => p.Key))
@@ -379,7 +387,7 @@ namespace AndroidHost
 				return null;
 			var s = new StringBuilder(name ?? "-").Append(' ').Append(v.GetType().Name);
 			if (text != null && (text != "" || v is EditText))
-				s.Append(" \"" + text.Replace("\n", "\\n") + "\"");
+				s.Append(" \"" + Escape(text) + "\"");
 			var check = v as CompoundButton;
 			if (check != null)
 				s.Append(check.Checked ? " [x]" : " [ ]");
@@ -396,8 +404,6 @@ namespace AndroidHost
 				s.Append(" @drawable/" + Host.ResourceName("Drawable", v.imageResource));
 			if (!v.Enabled)
 				s.Append(" disabled");
-			if (v is EditText && v.HasFocus)
-				s.Append(" focused");
 			if (v.HasClick)
 				s.Append(" (tap)");
 			return s.ToString();
