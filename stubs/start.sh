@@ -10,7 +10,7 @@ device_args=()
 while [ $# -gt 0 ]; do
 	case "$1" in
 		--packages) server_args+=(--packages "$(realpath "$2")"); shift 2 ;;
-		--data) device_args+=(--data "$2"); shift 2 ;;
+		--data) device_args+=(--data "$(realpath -m "$2")"); shift 2 ;;
 		*) echo "usage: stubs/start.sh [--data DIR] [--packages DIR]" >&2; exit 2 ;;
 	esac
 done
