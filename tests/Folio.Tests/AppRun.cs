@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Folio.Tests
+{
+	/// <summary>
+	/// One start of the app on a fresh device, against the server stand-in (on the port that Config.xml names,
+	/// with HTTP_PROXY pointed at it). Each run loads its own copy of the app, the Android stand-in and the
+	/// device, so no static state of an earlier run carries over, and drives the device's Device class.
+	/// </summary>
+	public sealed class AppRun
+	{
+		const int Port = 5080;
+		static readonly object serverLock = new object();
+		static bool serverStarted;
+
+		readonly object device;
+		readonly MethodInfo run;
+
+		public string Screen { get; private set; }
+		public string DataDirectory { get; private set; }
+
+		[ModuleInitializer]
+		internal static void UseServerAsProxy()
+		{
+			Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + Port);
+		}
+
+		public AppRun()
+		{
+			StartServer();
+			var type = new RunContext().LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Device.dll")).GetType("AndroidHost.Device");
+			device = Activator.CreateInstance(type);
+			run = type.GetMethod("Run");
+			DataDirectory = Path.Combine(Path.GetTempPath(), "folio-test-" + Guid.NewGuid().ToString("N"));
+			Screen = (string)type.GetMethod("Start").Invoke(device, new object[] { DataDirectory });
+		}
+
+		/// <summary>A command of the device (tap, item, type, back, menu, dialog, link, open, fire, push, scan, gps, offline, online, wait); the screen after it.</summary>
+		public string Do(string command)
+		{
+			return Screen = (string)run.Invoke(device, new object[] { command });
+		}
+
+		/// <summary>Lets the app run until the screen shows the text (the server's replies and the UI loop take their time).</summary>
+		public string WaitFor(string text, int seconds = 30)
+		{
+			for (var end = DateTime.Now.AddSeconds(seconds); !Do("wait 0.2").Contains(text); )
+				if (DateTime.Now > end)
+					throw new Xunit.Sdk.XunitException("the screen never showed \"" + text + "\":\n" + Screen);
+			return Screen;
+		}
+
+		/// <summary>A started app that has installed the sample packages and shows Main with the current location chosen.</summary>
+		public static AppRun AtMain()
+		{
+			var app = new AppRun();
+			app.WaitFor("== LocationMapActivity");
+			app.Do("item lvLocations 0");
+			app.Do("tap tvUseLocation");
+			app.WaitFor("== Main");
+			return app;
+		}
+
+		static void StartServer()
+		{
+			lock (serverLock)
+			{
+				if (serverStarted)
+					return;
+				var packages = Path.Combine(AppContext.BaseDirectory, "packages");
+				new Thread(() => Server.Program.Main(new[] { "--port", Port.ToString(), "--packages", packages })) { IsBackground = true }.Start();
+				for (int i = 0; i < 100; i++, Thread.Sleep(50))
+					try
+					{
+						using (new TcpClient("127.0.0.1", Port))
+							break;
+					}
+					catch (SocketException)
+					{
+					}
+				serverStarted = true;
+			}
+		}
+
+		// The app's own assemblies, the Android stand-in and the device, loaded anew for each run.
+		sealed class RunContext : AssemblyLoadContext
+		{
+			protected override Assembly Load(AssemblyName name)
+			{
+				var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+				return (name.Name == "Device" || name.Name == "folio-android" || name.Name == "Mono.Android") && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+			}
+		}
+	}
+}
