@@ -18,7 +18,8 @@ namespace Folio.Tests
 	/// </summary>
 	public sealed class AppRun
 	{
-		const int Port = 5080;
+		// The server's port is the one the app's Config.xml names for the shell server.
+		static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
 		static readonly object serverLock = new object();
 		static bool serverStarted;
 
