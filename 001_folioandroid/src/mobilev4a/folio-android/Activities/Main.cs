@@ -650,7 +650,7 @@ namespace folio_android.Activities
                 {
                     var result = JsonConvert.DeserializeObject<ScheduledItems>(e.Result);
 
-                    var iMaxId = result.items.Max(o => o.ID);
+                    var iMaxId = result.items.Select(o => o.ID).DefaultIfEmpty().Max();
 
                     Cymetra.Settings.SetInt("SchedID", iMaxId);
                     Cymetra.Settings.SetString("SchedDate", DateTime.Now.ToString());
