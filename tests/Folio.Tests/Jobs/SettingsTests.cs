@@ -50,11 +50,19 @@ namespace Folio.Tests.Jobs
 		}
 
 		[Fact]
-		public void A_push_while_the_app_is_open_offers_its_module_and_registration_failure_leaves_no_push_token()
+		public void A_push_shows_a_dialog_while_the_app_is_open_and_a_tray_notification_that_opens_its_module_when_not()
 		{
 			var app = AtMainOptedIn();
 			app.Do("push alert=Sale message=\"Half price folio://modules/va-menu1\"");
 			Assert.Contains("| Half price", app.WaitFor("buttons: [No] [Yes]"));
+			app.Do("dialog No");
+
+			// leave the app (the help screens first), then a push goes to the tray
+			for (int i = 0; i < 10 && app.Screen.Contains("helpoverlay RelativeLayout"); i++)
+				app.Do("tap helpoverlay");
+			Assert.Contains("(no activity", app.Do("back"));
+			Assert.Contains("notification [0] \"Folio Cafe\" Coffee", app.Do("push alert=Later message=\"Coffee folio://modules/va-menu1\" u=9"));
+			Assert.Contains("| Coffee", app.Do("open 0"));
 			Assert.Contains("== MenusActivity", app.Do("dialog Yes"));
 
 			// the device registered with GCM; the vendor's https registration host is out of reach, so no gcmtoken is kept

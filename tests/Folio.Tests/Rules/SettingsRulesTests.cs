@@ -60,6 +60,24 @@ namespace Folio.Tests.Rules
 		}
 
 		[Fact]
+		public void A_service_call_that_cannot_reach_its_host_still_answers_its_caller_with_failure()
+		{
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			var service = new Norralor.Services.NotificationService { ApiUrl = "http://127.0.0.1:" + port + "/", AppVersionID = "1" };
+			bool? registered = null;
+			var done = new System.Threading.ManualResetEventSlim();
+			service.RegisterDevice("APA91b", ok => { registered = ok; done.Set(); });
+
+			Assert.True(done.Wait(10000), "the caller was never answered");
+			Assert.False(registered);
+			Assert.True(service.HasLastError);
+		}
+
+		[Fact]
 		public void A_push_chooses_a_module_by_its_link_or_its_notifications_url_a_page_on_a_module_screen_else_a_plain_alert()
 		{
 			var app = AppRun.AtMain();
