@@ -19,7 +19,7 @@ namespace Folio.Tests
 	public sealed class AppRun
 	{
 		// The server's port is the one the app's Config.xml names for the shell server.
-		static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
+		internal static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
 		static readonly object serverLock = new object();
 		static bool serverStarted;
 
@@ -71,7 +71,7 @@ namespace Folio.Tests
 			return app;
 		}
 
-		static void StartServer()
+		internal static void StartServer()
 		{
 			lock (serverLock)
 			{
