@@ -272,7 +272,7 @@ namespace AndroidHost
 
 		// ---- the screen
 
-		// The current activity's shown views (id name, type, text or state; list rows; WebView url and page), its dialogs, then what happened since the last screen: toasts, intents to other apps, errors; the notifications, alarms, camera and radio.
+		// The current activity's shown views (id name, type, text or state; list rows; WebView url, page and the scripts run in it), its dialogs, then what happened since the last screen: toasts, intents to other apps, errors; the notifications, alarms, camera and radio.
 		public string Screen()
 		{
 			var sb = new StringBuilder();
@@ -357,6 +357,9 @@ namespace AndroidHost
 				var links = web.Links();
 				for (int i = 0; i < links.Count; i++)
 					sb.Append(' ', depth * 2).AppendLine("link [" + i + "] " + links[i]);
+				lock (web.Scripts)
+					foreach (var js in web.Scripts)
+						sb.Append(' ', depth * 2).AppendLine("js " + js);
 				return;
 			}
 			var list = v as AdapterView;
