@@ -36,6 +36,12 @@ namespace Folio.Tests.Jobs
 			app.Do("dialog OK");
 			app.WaitFor("btnPunch Button \"Punch Card\"");
 			Assert.Contains("contents/punchcards/holes.html", app.Screen);
+			app.Do("link webPunchCard http://www.folio.example/contents/html/about.html");
+			app.WaitFor("== WebsiteViewerActivity");
+			app.WaitFor("About Folio Cafe");
+			app.Do("back");
+			app.WaitFor("== PunchcardsActivity");
+			Assert.Contains("Coffee Card\\\",\\\"holes\\\":\\\"5\\\",\\\"reusable\\\":\\\"true\\\",\\\"punches\\\":\\\"3", app.Screen);
 
 			app.Do("tap btnPunch");
 			app.Do("tap Enter PIN");
