@@ -68,5 +68,25 @@ namespace Folio.Tests.Jobs
 			app.Do("back");
 			app.WaitFor("Coffee Card: 0 of 5 punches");
 		}
+			[Fact]
+		public void The_merchants_hidden_code_invalidates_the_cards_after_refusing_a_wrong_one()
+		{
+			var app = AtQuietMain();
+			app.Do("tap Punch Cards");
+			app.WaitFor("Your email address is required");
+			app.Do("type EditText " + Guid.NewGuid().ToString("N") + "@folio.example");
+			app.Do("dialog OK");
+			app.WaitFor("btnPunch Button \"Punch Card\"");
+			app.Do("tap Button#2");
+			app.Do("type txtCode 0000");
+			app.Do("tap btnSubmit");
+			app.WaitFor("An incorrect code for this merchant was specified");
+			app.Do("dialog OK");
+			app.Do("tap Button#2");
+			app.Do("type txtCode 1234");
+			app.Do("tap btnSubmit");
+			app.Do("tap btnRefresh");
+			app.WaitFor("There are no cards available");
+		}
 	}
 }
