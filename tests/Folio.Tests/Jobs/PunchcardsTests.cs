@@ -68,7 +68,8 @@ namespace Folio.Tests.Jobs
 			app.Do("back");
 			app.WaitFor("Coffee Card: 0 of 5 punches");
 		}
-			[Fact]
+
+		[Fact]
 		public void The_merchants_hidden_code_invalidates_the_cards_after_refusing_a_wrong_one()
 		{
 			var app = AtQuietMain();
