@@ -19,7 +19,7 @@ namespace Folio.Tests
 	public sealed class AppRun
 	{
 		// The server's port is the one the app's Config.xml names for the shell server.
-		static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
+		internal static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
 		static readonly object serverLock = new object();
 		static bool serverStarted;
 
@@ -71,7 +71,7 @@ namespace Folio.Tests
 			return app;
 		}
 
-		static void StartServer()
+		internal static void StartServer()
 		{
 			lock (serverLock)
 			{
@@ -92,7 +92,7 @@ namespace Folio.Tests
 			}
 		}
 
-		// The app's own assemblies, the Android stand-in and the device, loaded anew for each run (and sqlite-net, whose table mappings are static, keyed by type name).
+		// The app's own assemblies, the Android stand-in, the device and SQLite-net (its table mappings are cached by type name), loaded anew for each run.
 		sealed class RunContext : AssemblyLoadContext
 		{
 			protected override Assembly Load(AssemblyName name)
