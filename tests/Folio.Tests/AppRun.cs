@@ -22,6 +22,9 @@ namespace Folio.Tests
 		static readonly int Port = new Uri(System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets/Config.xml")).Root.Element("shell").Element("server").Value).Port;
 		static readonly object serverLock = new object();
 		static bool serverStarted;
+		// the folder the server serves: a link that each run points at its packages (the sample ones unless told)
+		static readonly string served = Path.Combine(Path.GetTempPath(), "folio-served-" + Guid.NewGuid().ToString("N"));
+		public static readonly string SamplePackages = Path.Combine(AppContext.BaseDirectory, "packages");
 
 		readonly object device;
 		readonly MethodInfo run;
@@ -35,8 +38,9 @@ namespace Folio.Tests
 			Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + Port);
 		}
 
-		public AppRun()
+		public AppRun(string packages = null)
 		{
+			Serve(packages ?? SamplePackages);
 			StartServer();
 			var type = new RunContext().LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Device.dll")).GetType("AndroidHost.Device");
 			device = Activator.CreateInstance(type);
@@ -60,10 +64,18 @@ namespace Folio.Tests
 			return Screen;
 		}
 
-		/// <summary>A started app that has installed the sample packages and shows Main with the current location chosen.</summary>
-		public static AppRun AtMain()
+		/// <summary>Points the server at another folder of packages (from now on, for every request).</summary>
+		public static void Serve(string packages)
 		{
-			var app = new AppRun();
+			if (Directory.Exists(served))
+				Directory.Delete(served);
+			Directory.CreateSymbolicLink(served, packages);
+		}
+
+		/// <summary>A started app that has installed the packages (the sample ones unless told) and shows Main with the current location chosen.</summary>
+		public static AppRun AtMain(string packages = null)
+		{
+			var app = new AppRun(packages);
 			app.WaitFor("== LocationMapActivity");
 			app.Do("item lvLocations 0");
 			app.Do("tap tvUseLocation");
@@ -77,8 +89,7 @@ namespace Folio.Tests
 			{
 				if (serverStarted)
 					return;
-				var packages = Path.Combine(AppContext.BaseDirectory, "packages");
-				new Thread(() => Server.Program.Main(new[] { "--port", Port.ToString(), "--packages", packages })) { IsBackground = true }.Start();
+				new Thread(() => Server.Program.Main(new[] { "--port", Port.ToString(), "--packages", served })) { IsBackground = true }.Start();
 				for (int i = 0; i < 100; i++, Thread.Sleep(50))
 					try
 					{

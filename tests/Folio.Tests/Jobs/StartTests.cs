@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Folio.Tests.Jobs
@@ -11,7 +12,19 @@ namespace Folio.Tests.Jobs
 
 			Assert.Contains("| Folio Cafe", app.Screen);
 			Assert.Contains("caption TextView \"Locations\"", app.Screen);
-			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(app.DataDirectory, "Documents/packages/folio-menu/folio-menu.mpkg")));
+			Assert.True(File.Exists(Path.Combine(app.DataDirectory, "Documents/packages/folio-menu/folio-menu.mpkg")));
+		}
+
+		[Fact]
+		public void A_server_without_packages_gives_the_warning_and_OK_ends_the_app()
+		{
+			var empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "folio-empty-" + System.Guid.NewGuid().ToString("N"))).FullName;
+			var app = new AppRun(empty);
+
+			app.WaitFor("dialog AlertDialog \"WARNING!\"");
+			app.Do("dialog OK");
+
+			Assert.Contains("(the app has ended)", app.Screen);
 		}
 	}
 }

@@ -293,7 +293,7 @@ namespace Cyvetix.Folio.Controllers
 					}
 
 				}
-				return true;
+				return IsInstalled;
 			}
 
             // Public Properties
