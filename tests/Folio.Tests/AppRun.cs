@@ -103,13 +103,13 @@ namespace Folio.Tests
 			}
 		}
 
-		// The app's own assemblies, the Android stand-in and the device, loaded anew for each run.
+		// The app's own assemblies, the Android stand-in and the device, loaded anew for each run; and SQLite-net, whose table maps are kept by type name.
 		sealed class RunContext : AssemblyLoadContext
 		{
 			protected override Assembly Load(AssemblyName name)
 			{
 				var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-				return (name.Name == "Device" || name.Name == "folio-android" || name.Name == "Mono.Android") && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+				return (name.Name == "Device" || name.Name == "folio-android" || name.Name == "Mono.Android" || name.Name == "SQLite-net") && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
 			}
 		}
 	}

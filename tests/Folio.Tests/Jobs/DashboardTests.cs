@@ -1,0 +1,37 @@
+using Xunit;
+
+namespace Folio.Tests.Jobs
+{
+	public class DashboardTests
+	{
+		[Fact]
+		public void Main_shows_title_page_widgets_release_notes_help_whats_new_drawer_and_options_menu_which_opens_a_module()
+		{
+			var app = AppRun.AtMain();
+
+			Assert.Contains("navigation_title_webview WebView", app.Screen);
+			Assert.Contains("Fri Jan 15, 11:00 PM  Live Jazz", app.Screen);
+			Assert.Contains("| Today: fresh scones.", app.Screen);
+			Assert.Contains("| Welcome to the new Folio Cafe app.", app.Screen);
+			app.Do("dialog Not Now");
+			app.Do("tap btnOK");
+			Assert.Contains("helpscreen1 ImageView", app.Screen);
+			app.Do("tap helpoverlay");
+			app.WaitFor("helpscreen2 ImageView");
+			app.Do("wait 1.2");
+			app.Do("tap helpoverlay");
+			app.WaitFor("helpscreen3 ImageView");
+			app.Do("wait 1.2");
+			Assert.Contains("features_overlay LinearLayout", app.Do("tap helpoverlay"));
+
+			app.Do("tap linearTitle");
+			Assert.Matches("(?s)lvMenu ListView.*\"Home\".*\"Locations\".*\"Punch Cards\".*\"Notifications\".*\"Help\".*\"Settings\"", app.Screen);
+			Assert.DoesNotContain("lvMenu", app.Do("back"));
+			Assert.Matches("(?s)menu \\[0\\] Locations.*Punch Cards\nmenu \\[12\\] Help\nmenu \\[13\\] Settings", app.Do("menu"));
+			Assert.Contains("helpscreen1 ImageView", app.Do("menu Help"));
+			Assert.DoesNotContain("helpoverlay", app.Do("back"));
+			app.Do("menu Gallery");
+			app.WaitFor("== ImagesActivity");
+		}
+	}
+}
