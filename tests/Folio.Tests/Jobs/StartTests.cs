@@ -12,7 +12,12 @@ namespace Folio.Tests.Jobs
 
 			Assert.Contains("| Folio Cafe", app.Screen);
 			Assert.Contains("caption TextView \"Locations\"", app.Screen);
-			Assert.True(File.Exists(Path.Combine(app.DataDirectory, "Documents/packages/folio-menu/folio-menu.mpkg")));
+			var packages = Path.Combine(app.DataDirectory, "Documents/packages/");
+			Assert.True(File.Exists(packages + "folio-menu/folio-menu.mpkg"));
+			// the data package's contents join the shell's; each spec is trimmed to its metadata
+			Assert.True(File.Exists(packages + "folio-v2/contents/menus/menus.xml"));
+			Assert.False(Directory.Exists(packages + "folio-menu/contents"));
+			Assert.StartsWith("<metadata>", File.ReadAllText(packages + "folio-menu/folio-menu.mpkg.1.xml"));
 		}
 
 		[Fact]
