@@ -92,13 +92,13 @@ namespace Folio.Tests
 			}
 		}
 
-		// The app's own assemblies, the Android stand-in and the device, loaded anew for each run.
+		// The app's own assemblies, the Android stand-in, the device and SQLite-net (whose table mappings are cached by type name), loaded anew for each run.
 		sealed class RunContext : AssemblyLoadContext
 		{
 			protected override Assembly Load(AssemblyName name)
 			{
 				var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-				return (name.Name == "Device" || name.Name == "folio-android" || name.Name == "Mono.Android") && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+				return (name.Name == "Device" || name.Name == "folio-android" || name.Name == "Mono.Android" || name.Name == "SQLite-net") && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
 			}
 		}
 	}
