@@ -1,0 +1,125 @@
+using Xunit;
+
+namespace Folio.Tests.Jobs
+{
+	public class ModuleTests
+	{
+		// Main with the welcome and notification prompts answered, so that its cards can be tapped.
+		static AppRun AtMainCleared()
+		{
+			var app = AppRun.AtMain();
+			app.WaitFor("\"Notifications\"");
+			app.Do("dialog Not Now");
+			app.Do("tap btnOK");
+			return app;
+		}
+
+		[Fact]
+		public void Locations_shows_the_current_location_and_choosing_another_reloads_the_module_items()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Locations");
+			Assert.Contains("tvCityStateZip TextView \"New York, NY 10007\"", app.Screen);
+			app.Do("tap btnHours");
+			app.Do("tap rlCurrentLocation");
+			app.Do("item lvLocations 1");
+			app.Do("tap tvUseLocation");
+			app.WaitFor("== Main");
+
+			Assert.Contains("\"Harbor Point\"", app.Screen);
+			Assert.DoesNotContain("\"Lunch\"", app.Screen);
+		}
+
+		[Fact]
+		public void Main_offers_the_closer_location_when_the_device_is_nearer_another()
+		{
+			var app = new AppRun();
+			app.WaitFor("== LocationMapActivity");
+			app.Do("gps 40.7003 -74.0120");
+			app.Do("item lvLocations 0");
+			app.Do("tap tvUseLocation");
+
+			app.WaitFor("set to Main Street but you are closer to Harbor Point");
+		}
+
+		[Fact]
+		public void Menus_lists_the_groups_listings_and_prices_and_filters_by_group()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Menu");
+			Assert.Contains("tvMenuItemName TextView \"Club\" ; tvMenuItemPrice TextView \"$8.50\"", app.Screen);
+			app.Do("tap btnBottomSubMenuButton");
+			app.Do("item lvSubMenuList 2");
+
+			Assert.Contains("lvItems ListView 1 rows", app.Screen);
+			Assert.Contains("\"Latte\"", app.Screen);
+		}
+
+		[Fact]
+		public void Events_lists_the_locations_events_and_an_event_opens_with_its_reminder()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Events");
+			Assert.Contains("tvTitle TextView \"Live Jazz\"", app.Screen);
+			app.Do("item lvItems 0");
+
+			Assert.Contains("The Harbor Trio plays standards", app.Screen);
+			Assert.Contains("[Remind Me]", app.Screen);
+		}
+
+		[Fact]
+		public void Coupons_loads_the_carousel_for_the_entered_email_and_refuses_without_network()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Coupons");
+			app.Do("type EditText a@b.example");
+			app.Do("dialog OK");
+			app.WaitFor("2 coupon(s) for a@b.example");
+			Assert.Contains("couponCarousel/101?", app.Screen);
+			app.Do("back");
+			app.Do("offline");
+			app.Do("tap Coupons");
+
+			Assert.Contains("A valid network connection is required", app.Screen);
+		}
+
+		[Fact]
+		public void Specials_products_and_services_show_their_listings_with_prices()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Specials");
+			Assert.Contains("tvMenuItemName TextView \"Pumpkin Spice Latte\" ; tvMenuItemPrice TextView \"$4.50\"", app.Screen);
+			app.Do("back");
+			app.Do("tap Shop");
+			Assert.Contains("tvMenuItemHeader TextView \"Coffee Beans\"", app.Screen);
+			Assert.Contains("\"$13.00\"", app.Screen);
+			app.Do("back");
+			app.Do("tap Services");
+
+			Assert.Contains("tvMenuItemName TextView \"Pastry Platter\" ; tvMenuItemPrice TextView \"$40.00\"", app.Screen);
+		}
+
+		[Fact]
+		public void Images_shows_a_full_size_image_and_opens_a_video_link()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Gallery");
+			app.Do("item lvImages 0");
+			Assert.Contains("tvDescription TextView \"Our espresso bar\"", app.Screen);
+			app.Do("back");
+			app.Do("item lvImages 1");
+
+			Assert.Contains("dat=https://www.youtube.com/watch?v=dQw4w9WgXcQ", app.Screen);
+		}
+
+		[Fact]
+		public void Lists_shows_an_items_body()
+		{
+			var app = AtMainCleared();
+			app.Do("tap Good to know");
+			app.Do("item lvList 0");
+
+			Assert.Contains("Ask the barista for today's password.", app.Screen);
+		}
+	}
+}
