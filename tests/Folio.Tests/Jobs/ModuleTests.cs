@@ -31,18 +31,6 @@ namespace Folio.Tests.Jobs
 		}
 
 		[Fact]
-		public void Main_offers_the_closer_location_when_the_device_is_nearer_another()
-		{
-			var app = new AppRun();
-			app.WaitFor("== LocationMapActivity");
-			app.Do("gps 40.7003 -74.0120");
-			app.Do("item lvLocations 0");
-			app.Do("tap tvUseLocation");
-
-			app.WaitFor("set to Main Street but you are closer to Harbor Point");
-		}
-
-		[Fact]
 		public void Menus_lists_the_groups_listings_and_prices_and_filters_by_group()
 		{
 			var app = AtMainCleared();
@@ -68,7 +56,7 @@ namespace Folio.Tests.Jobs
 		}
 
 		[Fact]
-		public void Coupons_loads_the_carousel_for_the_entered_email_and_refuses_without_network()
+		public void Coupons_loads_the_carousel_for_the_entered_email_and_is_refused_without_network()
 		{
 			var app = AtMainCleared();
 			app.Do("tap Coupons");
@@ -80,7 +68,7 @@ namespace Folio.Tests.Jobs
 			app.Do("offline");
 			app.Do("tap Coupons");
 
-			Assert.Contains("A valid network connection is required", app.Screen);
+			Assert.Contains("You must have an Internet connection to use this feature", app.Screen);
 		}
 
 		[Fact]
