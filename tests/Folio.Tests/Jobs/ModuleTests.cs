@@ -21,6 +21,7 @@ namespace Folio.Tests.Jobs
 			app.Do("tap Locations");
 			Assert.Contains("tvCityStateZip TextView \"New York, NY 10007\"", app.Screen);
 			app.Do("tap btnHours");
+			Assert.Contains("\"Saturday  8:00 AM-3:00 PM\"", app.Screen);
 			app.Do("tap rlCurrentLocation");
 			app.Do("item lvLocations 1");
 			app.Do("tap tvUseLocation");
@@ -63,7 +64,8 @@ namespace Folio.Tests.Jobs
 			app.Do("type EditText a@b.example");
 			app.Do("dialog OK");
 			app.WaitFor("2 coupon(s) for a@b.example");
-			Assert.Contains("couponCarousel/101?", app.Screen);
+			// Factory's URL: the shell's dto-root, the app version, the location's dto-location, the theme's background, the e-mail
+			Assert.Contains("http://www.menuhost.example/vanity/1.0/1/couponCarousel/101?bgcolor=F5EBDC&email=a@b.example", app.Screen);
 			app.Do("back");
 			app.Do("offline");
 			app.Do("tap Coupons");
