@@ -32,6 +32,25 @@ namespace Folio.Tests.Jobs
 		}
 
 		[Fact]
+		public void A_later_start_nearer_another_location_offers_it_and_yes_makes_it_current()
+		{
+			var app = AtMainCleared();
+			app.Do("gps 40.7003 -74.0120");
+			// the help tour's three pages first, then back leaves the app
+			for (int i = 0; i < 3; i++)
+			{
+				app.Do("tap helpoverlay");
+				app.Do("wait 1.2");
+			}
+			Assert.Contains("(no activity", app.Do("back"));
+			app.Do("start");
+			app.WaitFor("set to Main Street but you are closer to Harbor Point");
+			app.Do("tap btnOk");
+
+			app.WaitFor("\"Harbor Point\"");
+		}
+
+		[Fact]
 		public void Menus_lists_the_groups_listings_and_prices_and_filters_by_group()
 		{
 			var app = AtMainCleared();
