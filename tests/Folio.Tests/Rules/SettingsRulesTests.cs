@@ -67,7 +67,7 @@ namespace Folio.Tests.Rules
 			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 
-			var service = new Norralor.Services.NotificationService { ApiUrl = "http://127.0.0.1:" + port + "/", AppVersionID = "1" };
+			var service = new Norralor.Services.NotificationService { ApiUrl = "https://127.0.0.1:" + port + "/", AppVersionID = "1" };
 			bool? registered = null;
 			var done = new System.Threading.ManualResetEventSlim();
 			service.RegisterDevice("APA91b", ok => { registered = ok; done.Set(); });
