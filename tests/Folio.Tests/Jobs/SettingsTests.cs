@@ -6,13 +6,14 @@ namespace Folio.Tests.Jobs
 {
 	public class SettingsTests
 	{
-		// Main with the notification opt-in accepted (GCM registration) and the welcome dialog closed.
-		static AppRun AtMainOptedIn()
+		// Main with the notification opt-in accepted (GCM registration), the welcome dialog closed and the server's notifications read.
+		internal static AppRun AtMainOptedIn()
 		{
 			var app = AppRun.AtMain();
 			app.WaitFor("[Ok!]");
 			app.Do("dialog Ok!");
 			app.Do("tap btnOK");
+			app.WaitFor("js setNotificationNumber(");
 			return app;
 		}
 
@@ -75,7 +76,7 @@ namespace Folio.Tests.Jobs
 		public void A_scheduled_event_from_the_server_fires_as_a_notification_that_opens_Main()
 		{
 			var app = AtMainOptedIn();
-			Assert.Contains("Bundle[{title=Live Jazz", app.Screen);
+			app.WaitFor("Bundle[{title=Live Jazz");
 
 			Assert.Contains("notification [0] \"Live Jazz\" Jazz trio on the patio", app.Do("fire all"));
 			var screen = app.Do("open 0");

@@ -80,10 +80,7 @@ namespace Folio.Tests.Rules
 		[Fact]
 		public void A_push_chooses_a_module_by_its_link_or_its_notifications_url_a_page_on_a_module_screen_else_a_plain_alert()
 		{
-			var app = AppRun.AtMain();
-			app.WaitFor("[Ok!]");
-			app.Do("dialog Ok!");
-			app.Do("tap btnOK");
+			var app = Jobs.SettingsTests.AtMainOptedIn();
 
 			// no link in the text: notification 1 on the server points at the coupons module
 			app.Do("push alert=Hi u=1");
