@@ -29,6 +29,9 @@ namespace AndroidHost
 		{
 			DataDirectory = Path.GetFullPath(dataDir ?? Path.Combine(Path.GetTempPath(), "folio-device-" + Guid.NewGuid().ToString("N").Substring(0, 8)));
 			Directory.CreateDirectory(DataDirectory);
+			// Each device (its data folder) has its own Android id, the same at each start.
+			using (var sha = System.Security.Cryptography.SHA1.Create())
+				Host.AndroidId = BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(DataDirectory)), 0, 8).Replace("-", "").ToLowerInvariant();
 			Environment.SetEnvironmentVariable("HOME", DataDirectory);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);

@@ -72,6 +72,20 @@ namespace Folio.Tests
 			Directory.CreateSymbolicLink(served, packages);
 		}
 
+		/// <summary>Lets the app run until its log (the device's logcat.txt) has the text.</summary>
+		public void WaitForLog(string text, int seconds = 30)
+		{
+			var log = Path.Combine(DataDirectory, "logcat.txt");
+			for (var end = DateTime.Now.AddSeconds(seconds); ; Do("wait 0.2"))
+			{
+				using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+					if (reader.ReadToEnd().Contains(text))
+						return;
+				if (DateTime.Now > end)
+					throw new Xunit.Sdk.XunitException("the app never logged \"" + text + "\"");
+			}
+		}
+
 		/// <summary>A started app that has installed the packages (the sample ones unless told) and shows Main with the current location chosen.</summary>
 		public static AppRun AtMain(string packages = null)
 		{

@@ -6,14 +6,14 @@ namespace Folio.Tests.Jobs
 {
 	public class SettingsTests
 	{
-		// Main with the notification opt-in accepted (GCM registration), the welcome dialog closed and the server's notifications read.
+		// Main with the notification opt-in accepted (GCM registration), the welcome dialog closed and the server's two notifications read.
 		internal static AppRun AtMainOptedIn()
 		{
 			var app = AppRun.AtMain();
 			app.WaitFor("[Ok!]");
 			app.Do("dialog Ok!");
 			app.Do("tap btnOK");
-			app.WaitFor("js setNotificationNumber(");
+			app.WaitForLog("Calling setNotificationNumber(2)");
 			return app;
 		}
 
