@@ -412,6 +412,8 @@ namespace AndroidHost
 				s.Append(" disabled");
 			if (v.HasClick)
 				s.Append(" (tap)");
+			if (v.BackgroundColor != null)
+				s.Append(" bg " + v.BackgroundColor);
 			return s.ToString();
 		}
 
