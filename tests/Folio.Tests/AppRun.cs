@@ -38,14 +38,15 @@ namespace Folio.Tests
 			Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + Port);
 		}
 
-		public AppRun(string packages = null)
+		/// <summary>Starts the app on a fresh device, or again on the device of an earlier run (its data folder).</summary>
+		public AppRun(string packages = null, string dataDirectory = null)
 		{
 			Serve(packages ?? SamplePackages);
 			StartServer();
 			var type = new RunContext().LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Device.dll")).GetType("AndroidHost.Device");
 			device = Activator.CreateInstance(type);
 			run = type.GetMethod("Run");
-			DataDirectory = Path.Combine(Path.GetTempPath(), "folio-test-" + Guid.NewGuid().ToString("N"));
+			DataDirectory = dataDirectory ?? Path.Combine(Path.GetTempPath(), "folio-test-" + Guid.NewGuid().ToString("N"));
 			Screen = (string)type.GetMethod("Start").Invoke(device, new object[] { DataDirectory });
 		}
 

@@ -15,7 +15,7 @@ namespace Folio.Tests.Jobs
 		}
 
 		[Fact]
-		public void Locations_shows_the_current_location_and_choosing_another_reloads_the_module_items()
+		public void Locations_shows_the_current_location_and_choosing_another_reloads_the_module_items_and_is_kept()
 		{
 			var app = AtMainCleared();
 			app.Do("tap Locations");
@@ -29,6 +29,11 @@ namespace Folio.Tests.Jobs
 
 			Assert.Contains("\"Harbor Point\"", app.Screen);
 			Assert.DoesNotContain("\"Lunch\"", app.Screen);
+
+			// the choice is kept: the app started again on this device goes straight to Main at Harbor Point
+			var again = new AppRun(null, app.DataDirectory);
+			again.WaitFor("== Main");
+			Assert.Contains("\"Harbor Point\"", again.Screen);
 		}
 
 		[Fact]
