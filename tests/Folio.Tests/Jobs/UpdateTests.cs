@@ -14,6 +14,10 @@ namespace Folio.Tests.Jobs
 			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
 				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
 			var app = AppRun.AtMain(packages);
+			// a device that has lost its shell package installs the packages again at its next start
+			Directory.Delete(Path.Combine(app.DataDirectory, "Documents/packages/folio-v2"), true);
+			app = new AppRun(packages, app.DataDirectory);
+			app.WaitFor("== Main");
 			app.Do("dialog Not Now");
 			app.Do("tap btnOK");
 			var shell = Path.Combine(packages, "folio-v2");

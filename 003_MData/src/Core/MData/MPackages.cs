@@ -487,6 +487,10 @@ namespace MData
 			ZipEntry zipEntry = null;
 			while ( ( zipEntry = zipInputStream.NextEntry ) != null )
 			{
+				// skip any entry that would land outside the output folder
+				if ( !Path.GetFullPath( Path.Combine( sOutputPath, zipEntry.Name ) ).StartsWith( Path.GetFullPath( sOutputPath ) + Path.DirectorySeparatorChar ) )
+					continue;
+
 				if ( zipEntry.IsDirectory )
 				{
 					Directory.CreateDirectory( Path.Combine( sOutputPath, zipEntry.Name ) );
@@ -732,6 +736,7 @@ namespace MData
 											counter++;
 									}
 								}
+								bSuccess = ( counter > totalFetchablePackages );
 							}
 							else
 							{
@@ -762,6 +767,8 @@ namespace MData
 										if ( installedPackages == totalPackages )
 											bSuccess = true;
 									}
+									else
+										bSuccess = true;
 								}
 							}
 						}
@@ -792,11 +799,16 @@ namespace MData
 					Directory.Delete( sPackagesPath, true );
 					Directory.CreateDirectory( sPackagesPath );
 
-					return EnsurePackagesAreInstalled( bIgnoreDependenciesAndInstallAll, true, updateCallback );
+					bSuccess = EnsurePackagesAreInstalled( bIgnoreDependenciesAndInstallAll, true, updateCallback );
+
+					if ( !bIgnoreIsInstalling )
+						Settings.SetBool( "IsInstalling", false );
+
+					return bSuccess;
 				}
 
 				// we have packages installed, so we listed to see if ALL packages are installed, or just the dependent ones - load the dependencies
-				var dependencyList = GetAsyncDependencies( mainPackage.ID ).Where( o => o.ClientDownload ).ToList();
+				var dependencyList = ( GetAsyncDependencies( mainPackage.ID ) ?? new List<AsyncDependency>() ).Where( o => o.ClientDownload ).ToList();
 				if ( dependencyList.Count + 1 != localPackages.Count )
 				{
 					// find out if we have all packages installed
@@ -815,6 +827,7 @@ namespace MData
 					var remotePackages = GetRemoteAllPackagesInfo();
 					if ( null != remotePackages )
 					{
+						bSuccess = true;
 						foreach ( AsyncDependency dependency in dependencyList )
 						{
 							var localPackage = localPackages.FirstOrDefault( q => q.ID.Equals( dependency.ID ) );
