@@ -98,6 +98,13 @@ namespace Folio.Tests.Jobs
 			for (int i = 0; i < 60 && File.Exists(Path.Combine(docs, "dtoLogging.db.zip")); i++)
 				app.Do("wait 0.5");
 			Assert.False(File.Exists(Path.Combine(docs, "dtoLogging.db.zip")), "the upload of the zipped log never succeeded");
+
+			// the next action starts a new database, which takes the device's push token
+			app.Do("back");
+			app.Do("tap imageButton1");
+			app.Do("item lvMenu 3");
+			using (var log = new StreamReader(new FileStream(Path.Combine(app.DataDirectory, "logcat.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				Assert.DoesNotContain("Error saving logging event", log.ReadToEnd());
 		}
 	}
 }

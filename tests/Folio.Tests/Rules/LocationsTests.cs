@@ -56,6 +56,10 @@ namespace Folio.Tests.Rules
 			Assert.False(info.Amenitites.PetsAllowed);
 			Assert.True(info.Amenitites.DisplayAmenities);
 			Assert.Equal(40, info.Amenitites.SeatingQuantity);
+			// the location as JSON, with a quote in its title
+			var json = Newtonsoft.Json.Linq.JObject.Parse(new Location { Title = "The \"Harbor\" Cafe", File = file }.ToJSON());
+			Assert.Equal("The \"Harbor\" Cafe", (string)json["Title"]);
+			Assert.Equal("212-555-0102", (string)json["Info"]["Contact"]["Phone"]);
 		}
 	}
 }

@@ -292,13 +292,13 @@ namespace Norralor
 							con.CreateCommand("insert into tblDbMeta(txtKey,txtValue) values ('DeviceMessagingId',?)", deviceId).ExecuteNonQuery();
 
 							//Force a DB log submission once when this value was first generated,
-							//so a fresh install gets logged without waiting for the next timed submission.
+							//so a fresh install gets logged without waiting for the next timed submission
+							//(LogAction submits it once this connection is closed).
 							if (!Settings.GetBool("GCMForcedOnce", false))
 							{
-								CheckLocalDbSubmission(true);
 								Settings.SetBool("GCMForcedOnce", true);
 
-								_lastSubmitTime = DateTime.Now;
+								_lastSubmitTime = DateTime.MinValue;
 							}
 						}
 					}

@@ -38,10 +38,10 @@ namespace Norralor.Models
 
         public string ToJSON() {
             string sRetValue = "{" +
-                "\"Title\":\"" + this.Title + "\"," +
+                "\"Title\":" + JsonConvert.ToString(this.Title) + "," +
                 "\"Info\":{" +
                   "\"Contact\":{" +
-                    "\"Phone\":\"" + this.Info.Contact.Phone + "\"" +
+                    "\"Phone\":" + JsonConvert.ToString(this.Info.Contact.Phone) +
                    "}" +
                 "}" +
             "}";

@@ -25,7 +25,7 @@ namespace Norralor.Models  {
         public string City { get; set; }
         public string State { get; set; }
         public string Zip { get; set; }
-        public string CityState { get { return (this.City + ", " + this.State).Trim(); } }
+        public string CityState { get { return (this.City + ", " + this.State).Trim(' ', ','); } }
         public string CityStateZip { get { return (this.CityState + " " + this.Zip).Trim(); } }
         public float Lat { get; set; }
         public float Lng { get; set; }
@@ -126,7 +126,7 @@ namespace Norralor.Models  {
 
                         bool bFoundNonDigit = false;
                         for (int i = 0; i < sOpenTime.Length; i++) {
-                            if (chars[i] < ')' || chars[i] > '9') {
+                            if (chars[i] < '0' || chars[i] > '9') {
                                 if (chars[i] != ':') {
                                     bFoundNonDigit = true;
                                     break;

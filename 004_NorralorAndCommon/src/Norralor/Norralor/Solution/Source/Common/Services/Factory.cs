@@ -91,7 +91,7 @@ namespace Norralor.Services
 					if( build.Equals( "dev" ) )
 						url = "http://stagingadmin.punchserver.example";
 					else
-						url = "http://admin.punchserver.example";
+						url = "https://admin.punchserver.example";
 				}
 				
 				return url;
@@ -116,7 +116,7 @@ namespace Norralor.Services
 					if( build.Equals( "dev" ) )
 						url = "http://stagingservices.punchserver.example";
 					else
-						url = "http://services.punchserver.example";
+						url = "https://services.punchserver.example";
 				}
 				
 				return url;
@@ -136,7 +136,7 @@ namespace Norralor.Services
 				if( string.IsNullOrEmpty( build ) )
 					build = "dev";
 
-				var url = "http://" + ( build.Equals( "dev" ) ? "stagingadmin" : "admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
+				var url = ( build.Equals( "dev" ) ? "http://stagingadmin" : "https://admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
 				return url;
 			}
 
@@ -152,21 +152,21 @@ namespace Norralor.Services
 				
 				// Get the version of the current file for this version number
 				string resultURL = null;
-				var versions = GetDataFileVersions( context );
+				var versions = GetDataFileVersions( context ) ?? new List<KeyValuePair<string, string>>();
 				var version = versions.Find( p => { return p.Key.EndsWith( "-v2" ); } );
-				string[] aryVersion = version.Value.Split(new char[] { ' ' });
+				string[] aryVersion = (version.Value ?? "nil").Split(new char[] { ' ' });
 
 				if (Globals.Locations.All != null && Globals.Locations.All.Count > 0) {
 					resultURL = serverURL + "/vanity/1.0/" + appVerID + "/dirnot/" + (string.IsNullOrEmpty(Globals.DeviceID) ? "nil" : Globals.DeviceID) + "/" +
-						(string.IsNullOrEmpty(PushNotifications.CurrentDeviceToken) ? "nil" : HttpUtility.HtmlEncode(PushNotifications.CurrentDeviceToken)) +
+						(string.IsNullOrEmpty(PushNotifications.CurrentDeviceToken) ? "nil" : Uri.EscapeDataString(PushNotifications.CurrentDeviceToken)) +
 									"/" + businessID + "/" + (Globals.Locations.Current == null ? Globals.Locations.All[0].DTOLocation : Globals.Locations.Current.DTOLocation) + "/" +
-									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : AppManager.Users.CurrentUser.GetValue("email")) +
+									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : Uri.EscapeDataString(AppManager.Users.CurrentUser.GetValue("email"))) +
 									"/4/" + aryVersion[0];
 				} else {
 					resultURL = serverURL + "/vanity/1.0/" + appVerID + "/dirnot/" + (string.IsNullOrEmpty(Globals.DeviceID) ? "nil" : Globals.DeviceID) + "/" +
-						(string.IsNullOrEmpty(PushNotifications.CurrentDeviceToken) ? "nil" : HttpUtility.HtmlEncode(PushNotifications.CurrentDeviceToken)) +
+						(string.IsNullOrEmpty(PushNotifications.CurrentDeviceToken) ? "nil" : Uri.EscapeDataString(PushNotifications.CurrentDeviceToken)) +
 						"/" + businessID + "/0" + "/" +
-									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : AppManager.Users.CurrentUser.GetValue("email")) +
+									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : Uri.EscapeDataString(AppManager.Users.CurrentUser.GetValue("email"))) +
 									"/4/" + aryVersion[0];
 
 				}
@@ -251,9 +251,9 @@ namespace Norralor.Services
 						var appVerID = AppManager.Config.Options.GetAsString( "dto-appverid", "" );
                         var businessID = Globals.Shell.Options.GetAsString( "dto-business", "0" );
 						return serverURL + "/vanity/1.0/sched/" +  appVerID + "/" + (string.IsNullOrEmpty( Globals.DeviceID ) ? "nil" : Globals.DeviceID) + "/" +
-                            (string.IsNullOrEmpty( PushNotifications.CurrentDeviceToken ) ? "nil" : HttpUtility.HtmlEncode(PushNotifications.CurrentDeviceToken)) +
-									"/" + businessID + "/" + (Globals.Locations.Current == null ? Globals.Locations.All[0].DTOLocation : Globals.Locations.Current.DTOLocation) + "/" +
-									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : AppManager.Users.CurrentUser.GetValue("email")) +
+                            (string.IsNullOrEmpty( PushNotifications.CurrentDeviceToken ) ? "nil" : Uri.EscapeDataString(PushNotifications.CurrentDeviceToken)) +
+									"/" + businessID + "/" + (Globals.Locations.Current != null ? Globals.Locations.Current.DTOLocation : (Globals.Locations.All != null && Globals.Locations.All.Count > 0) ? Globals.Locations.All[0].DTOLocation : "0") + "/" +
+									(!AppManager.Users.CurrentUser.HasValue("email") ? "nil" : Uri.EscapeDataString(AppManager.Users.CurrentUser.GetValue("email"))) +
 									"/" + schedID.ToString();
 				}
 				
@@ -276,7 +276,7 @@ namespace Norralor.Services
 				if( build.Equals( "dev" ) )
 					url = "http://stagingadmin.punchserver.example";
 				else
-					url = "http://admin.punchserver.example";
+					url = "https://admin.punchserver.example";
 				
 				return url;
 			}
@@ -298,7 +298,7 @@ namespace Norralor.Services
 						if( build.Equals("dev"))
 							dtorooturl = "https://dev.menuhost.example/vanity/1.0/";
 						else
-							dtorooturl = "http://www.menuhost.example/vanity/1.0";
+							dtorooturl = "https://www.menuhost.example/vanity/1.0";
 					}
 					else
 					{
