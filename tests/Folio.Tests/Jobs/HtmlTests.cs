@@ -15,7 +15,7 @@ namespace Folio.Tests.Jobs
 			Assert.Contains("android.intent.action.DIAL", app.Do("link wvHtmlViewer 0"));
 			Assert.Contains("mailto:hello@folio.example", app.Do("link wvHtmlViewer 1"));
 			Assert.Contains("Catering", app.Do("link wvHtmlViewer 4"));
-			Assert.Contains("android.intent.action.VIEW", app.Do("link wvHtmlViewer newtab:http://www.folio.example/"));
+			Assert.Contains("android.intent.action.VIEW dat=http://www.folio.example/Menu?Day=Mon", app.Do("link wvHtmlViewer newtab:http://www.folio.example/Menu?Day=Mon"));
 			app.Do("link wvHtmlViewer 3");
 			app.Do("link wvHtmlViewer 2");
 			app.WaitFor("== LocationsActivity");

@@ -53,6 +53,10 @@ namespace Folio.Tests.Rules
 			app.WaitFor("js showReply('<html>");
 			app.Do("link wvHtmlViewer request://www.folio.example/nothing#showReply");
 			app.WaitFor("js showReply('{\"error\":");
+			app.Do("link wvHtmlViewer fblogon://showLogin");
+			app.Do("link WebView#2 http://www.facebook.com/connect/login_success.html#access_token=T1&expires_in=60");
+			app.WaitFor("js showLogin('{\"error\":");
+			Assert.Contains("js signedOut()", app.Do("link wvHtmlViewer fblogoff://signedOut"));
 		}
 	}
 }

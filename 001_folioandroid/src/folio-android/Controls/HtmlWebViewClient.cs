@@ -209,7 +209,7 @@ namespace folio_android.Controls
 			if (lcUrl.StartsWith("fblogon://"))
 			{
 				// fblogon://function
-				var sCallback = lcUrl.Substring(10);
+				var sCallback = url.Substring(10);
 
 				Threading.InvokeOnMainThread(() =>
 				{
@@ -223,7 +223,7 @@ namespace folio_android.Controls
                             Threading.InvokeOnMainThread(delegate
 							{
 								wv.Visibility = ViewStates.Gone;
-								view.RemoveView(wv);
+								m_a.FindViewById<ViewGroup>(Android.Resource.Id.Content).RemoveView(wv);
                                 wv.Dispose(); 
 
 							    var wc = new WebClient();
@@ -232,6 +232,11 @@ namespace folio_android.Controls
 									Threading.InvokeOnMainThread(delegate 
 									{
 										wc.Dispose();
+										if (e.Error != null)
+										{
+											view.LoadUrl("javascript:" + sCallback + "('{\"error\":\"" + e.Error.Message.Replace("'", "\\'") + "\"}')");
+											return;
+										}
 										var fbData = Newtonsoft.Json.JsonConvert.DeserializeObject<FBData>(e.Result);
 										var result = @"{""email"":"""+fbData.email+ @""",""token"":""" + code + @""",""birthday"":"""+fbData.birthday+@"""}";
 										view.LoadUrl("javascript:"+sCallback+"('" + result + "')");
@@ -276,7 +281,7 @@ namespace folio_android.Controls
 			if (lcUrl.StartsWith("fblogoff://"))
 			{
 				// fblogoff://function
-				var sCallback = lcUrl.Substring(11);
+				var sCallback = url.Substring(11);
 				DeleteCacheandCookies();
 				view.LoadUrl("javascript:" + sCallback + "()");
 				// we won't follow this link
@@ -309,7 +314,7 @@ namespace folio_android.Controls
 					string sCallback = Params[0];
 					Params.RemoveAt(0);
 					var user = Cyvetix.Folio.AppManager.Users.CurrentUser;
-					for (int i = 0; i < Params.Count; i+=2)
+					for (int i = 0; i + 1 < Params.Count; i+=2)
 					{
 						user.SetValue(Params[i], Params[i + 1]);
 					}
@@ -469,11 +474,10 @@ namespace folio_android.Controls
 					return true;
 				}
 
-				m_bScannerIsRunning = true;
-
 				string sFunction = url.Substring(10);
 				if (sFunction.Length > 0)
 				{
+					m_bScannerIsRunning = true;
 					if (!m_a.PackageManager.HasSystemFeature(PackageManager.FeatureCamera) || (m_a.FindViewById<RelativeLayout>(Resource.Id.flTopLayout) == null))
 					{
 						Threading.InvokeOnMainThread(() =>
@@ -550,7 +554,7 @@ namespace folio_android.Controls
 						try
 						{
 							var sSession = Cymetra.Settings.GetString("LTSession", "");
-							if (!string.IsNullOrEmpty(sSession))
+							if (!string.IsNullOrEmpty(sSession) && (@"http://" + sParts[0] + "/").StartsWith(Cyvetix.Folio.AppManager.Config.ShellPackageServer.TrimEnd('/') + "/"))
 							{
 								wc.Headers.Add("USER-SESSION-TOKEN", sSession);
 							}
@@ -771,7 +775,7 @@ namespace folio_android.Controls
 
 			if ( lcUrl.StartsWith("newtab:")) {
 
-				Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(lcUrl.Substring(7)));
+				Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.Substring(7)));
 				m_a.StartActivity(intent);
 				return true;
 			}
