@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Folio.Tests.Jobs
@@ -32,6 +33,16 @@ namespace Folio.Tests.Jobs
 			Assert.DoesNotContain("helpoverlay", app.Do("back"));
 			app.Do("menu Gallery");
 			app.WaitFor("== ImagesActivity");
+
+			// a dashboard without a title page (no background-file) still shows its widgets
+			var packages = Path.Combine(Path.GetTempPath(), "folio-dash-" + System.Guid.NewGuid().ToString("N"));
+			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f))));
+			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
+				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
+			var content = Path.Combine(packages, "folio-v2", "content.xml");
+			File.WriteAllText(content, File.ReadAllText(content).Replace("<option key=\"background-file\">contents/html/title.html</option>", ""));
+			Assert.Contains("Fri Jan 15, 11:00 PM  Live Jazz", AppRun.AtMain(packages).Screen);
 		}
 	}
 }

@@ -84,13 +84,13 @@ namespace folio_android.Controls
                                 string sSelectedLocations = xe.Attribute("location").Value;
                                 if (sSelectedLocations.IndexOf(',') != -1)
                                 {
-                                    string sLocID = sSelectedLocations.Split(',').Where(n => n.Equals(Norralor.Globals.Locations.Current.Id)).FirstOrDefault();
+                                    string sLocID = sSelectedLocations.Split(',').Where(n => n.Equals(current.Id)).FirstOrDefault();
                                     if (!string.IsNullOrEmpty(sLocID))
                                     {
                                         showLoyalTreeButtons = true;
                                     }
                                 }
-                                else if (sSelectedLocations.Equals(Norralor.Globals.Locations.Current.Id))
+                                else if (sSelectedLocations.Equals(current.Id))
                                 {
                                     showLoyalTreeButtons = true;
                                 }
@@ -121,8 +121,8 @@ namespace folio_android.Controls
             }
 
 			string title_file = Norralor.Globals.Dashboard.Options.GetAsFile("background-file", "");
-			string notification_file = Path.Combine(Path.GetDirectoryName(title_file), "not-button.png");
-			if (!File.Exists(notification_file))
+			string notification_file = string.IsNullOrEmpty(title_file) ? "" : Path.Combine(Path.GetDirectoryName(title_file), "not-button.png");
+			if (!string.IsNullOrEmpty(title_file) && !File.Exists(notification_file))
 			{
 				Stream s = context.Assets.Open("not-button.png");
 				using (FileStream x = new FileStream(notification_file, FileMode.Create))
@@ -140,7 +140,7 @@ namespace folio_android.Controls
 				s.Close();
 			}
 			
-			string sData = System.IO.File.ReadAllText(title_file);
+			string sData = string.IsNullOrEmpty(title_file) ? "" : System.IO.File.ReadAllText(title_file);
 			if ( !string.IsNullOrEmpty(sData) && sData.IndexOf("setNotificationNumber") == -1 )
 			{
 				// Find header
@@ -262,7 +262,7 @@ border-radius: 4px;
             }
             else
             {
-                sCurrentLocation = Norralor.Globals.Locations.All[0].Id;
+                sCurrentLocation = current == null ? null : current.Id;
             }
 
 			foreach (Cyvetix.Folio.Api.Section s in shellSections)
@@ -507,7 +507,7 @@ border-radius: 4px;
 								isFullWidth = false;
 								if (m.Items != null)
 								{
-									if (m.Items != null)
+									if (m.Items.Count > 0)
 									{
 										v.FindViewById<ImageView>(Resource.Id.caption_image).SetImageResource(Resource.Drawable.icon_48_punch);
 
@@ -954,7 +954,7 @@ border-radius: 4px;
 						sData.RemoveAt(0);
 
 						Cyvetix.Folio.Models.User u = Cyvetix.Folio.AppManager.Users.CurrentUser;
-						for (int i = 0; i < sData.Count; i += 2)
+						for (int i = 0; i + 1 < sData.Count; i += 2)
 						{
 							u.SetValue(sData[i], sData[i + 1]);
 						}
@@ -1131,11 +1131,10 @@ border-radius: 4px;
 					{
 						return true;
 					}
-					m_bScannerIsRunning = true;
-
 					string sFunction = url.Substring(10);
 					if (sFunction.Length > 0)
 					{
+						m_bScannerIsRunning = true;
 						if (!m_activity.PackageManager.HasSystemFeature(PackageManager.FeatureCamera) || m_activity.FindViewById<RelativeLayout>(Resource.Id.scanner) == null)
 						{
 							Cymetra.Threading.InvokeOnMainThread(() =>
@@ -1151,7 +1150,7 @@ border-radius: 4px;
 
 				if (sTemp.StartsWith("sendmail://"))
 				{
-					String[] sData = url.Split('#');
+					String[] sData = url.Substring(11).Split('#');
 					if (sData.Length == 3)
 					{
 						Intent i = new Intent(Intent.ActionSend);
@@ -1215,7 +1214,7 @@ border-radius: 4px;
 								string ss;
 								ss = Cymetra.Settings.GetString("LTSession", "");
 
-								if (!string.IsNullOrEmpty(ss))
+								if (!string.IsNullOrEmpty(ss) && ("http://" + sParts[0] + "/").StartsWith(Cyvetix.Folio.AppManager.Config.ShellPackageServer.TrimEnd('/') + "/"))
 								{
 									wc.Headers.Add("USER-SESSION-TOKEN", ss);
 								}
@@ -1459,7 +1458,7 @@ border-radius: 4px;
 
 				if (sTemp.StartsWith("newtab:"))
 				{
-					Intent browserIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(sTemp.Substring(7)));
+					Intent browserIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url.Substring(7)));
 					m_a.StartActivity(browserIntent);
 					return true;
 				}
