@@ -21,7 +21,7 @@ namespace folio_android.Controls
 
         public override bool ShouldOverrideUrlLoading(WebView view, string url)
         {
-            if (url.Contains("folio://"))
+            if (url.StartsWith("folio://") || url.StartsWith("newtab:folio://"))
             {
                 var sUrl = url;
                 if (sUrl.StartsWith("newtab:"))

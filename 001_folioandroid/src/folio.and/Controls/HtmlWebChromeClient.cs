@@ -32,6 +32,7 @@ namespace folio_android.Controls
         {
             new AlertDialog.Builder(m_a).SetTitle(Globals.Shell.Title)
                 .SetMessage(message)
+                .SetCancelable(false)
                 .SetPositiveButton(global::Android.Resource.String.Ok, delegate { result.Confirm(); })
                 .SetNegativeButton(global::Android.Resource.String.Cancel, delegate { result.Cancel(); }).Create().Show();
             return true;
