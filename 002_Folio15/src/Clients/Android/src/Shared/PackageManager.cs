@@ -110,13 +110,15 @@ namespace Cyvetix.Folio
             CurrentStage++;
             base.WriteStatusChange("Processing", 0);
             
+            List<PackageContext> contexts = new List<PackageContext>();
             try
             {
                 List<ProcessItem> processItems = new List<ProcessItem>();
 
                 foreach (var packageKey in this.Installed.Select(i => i.Id))
                 {
-                    using (var context = new PackageContext(packageKey))
+                    var context = new PackageContext(packageKey);
+                    contexts.Add(context);
                     {
                     
                         foreach (var module in context.Modules)
@@ -162,7 +164,9 @@ namespace Cyvetix.Folio
             catch (Exception ex)
             {
                 base.WriteLogMessage("Processing error: '{0}'", ex.Message);
+                success = false;
             }
+            foreach (var context in contexts) { context.Dispose(); }
 
             base.WriteStatusChange("Processing", 100);
 
@@ -177,7 +181,7 @@ namespace Cyvetix.Folio
 
         public void WriteStatusChange(int percentComplete)
         {
-            int newPercentage = (int)Math.Floor((float)(percentComplete / this._stages) + (this._currentStage * (100 / this._stages)));
+            int newPercentage = (int)Math.Floor((float)percentComplete / this._stages + (this._currentStage * 100f / this._stages));
             base.WriteStatusChange("Processing", newPercentage);
         }
 
