@@ -109,7 +109,7 @@ namespace Cyvetix.Folio.Api
 			{
                 item.PresentationID = this.Presentation.ID;
                 reval = store.AddWithoutNotification(item);
-                store.ReorderForPresentationByType(this.Presentation.ID, "slides", item.Order, index);
+                store.ReorderForPresentationByType(this.Presentation.ID, this.Type, item.Order, index);
 			}
             this.ReloadItems ();
             return reval;

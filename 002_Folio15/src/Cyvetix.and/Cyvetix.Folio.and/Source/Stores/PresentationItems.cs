@@ -218,7 +218,7 @@ namespace Cyvetix.Folio.Stores
             //  Update the orders for the remaining items by type
             //
             var items = GetByPresentationId(item.PresentationID);
-            FixupOrdersForPresentationItemsByType(items, item.ModuleType);
+            FixupOrdersForPresentationItemsByType(items, item.IsSlide ? "slides" : item.ModuleType);
         }
 
         public void DeleteForPresentationByType(int presentationId, string type, int index)
