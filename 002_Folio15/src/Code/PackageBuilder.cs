@@ -342,6 +342,7 @@ namespace Cyvetix.Folio.Mspec
                             {
                                 PresentationItem pageItem = new PresentationItem()
                                 {
+                                    PresentationID = document.PresentationID,
                                     ModuleType = document.ModuleType,
                                     ModuleId = document.ModuleId,
                                     PackageId = document.PackageId,
@@ -393,6 +394,7 @@ namespace Cyvetix.Folio.Mspec
                                 {
                                     PresentationItem pageItem = new PresentationItem()
                                     {
+                                        PresentationID = issue.PresentationID,
                                         ModuleType = issue.ModuleType,
                                         ModuleId = issue.ModuleId,
                                         PackageId = issue.PackageId,
@@ -577,7 +579,7 @@ namespace Cyvetix.Folio.Mspec
                         string subfolder = GenerateSubfolderFromItem(item);
                         string filename = new FileInfo(module.GetImagePath(ImagePathType.Source, item.ModuleItemPosition)).Name;
 						XElement page = new XElement("page");
-						page.Add(new XAttribute("id", item.Order.ToString()));
+						page.Add(new XAttribute("id", items.IndexOf(item).ToString()));
 						page.Add(new XAttribute("type", "image"));
 						XElement reference = new XElement("ref");
 						reference.Value = System.IO.Path.Combine(subfolder, filename);

@@ -66,12 +66,12 @@ namespace Cyvetix.Folio.Presentations
                 {
                     // parse package for presentation xml
                     XDocument xml = null;
-                    var presentations = new Stores.Presentations();
-                    var items = new PresentationItems();
                     using (var stream = File.OpenRead(Path.Combine(packagePath, "content.xml")))
                     {
                         xml = XDocument.Load(stream);
                     }
+                    var presentations = new Stores.Presentations();
+                    var items = new PresentationItems();
                     var pres = new Presentation();
                     //if you are the first author, it's not imported
                     if (AppManager.Users.CurrentUser.UserName.ToLower() == packageRef.Authors.ToLower())
@@ -135,12 +135,12 @@ namespace Cyvetix.Folio.Presentations
 
                             var obj = AppManager.Modules.ResolvePresentationItem(item, true);
 
-                            if (string.IsNullOrEmpty(obj.Id))
+                            if (obj == null || string.IsNullOrEmpty(obj.Id))
                             {
                                 ok = false;
                             }
 
-                            if (item.IsSlide) // this will set isSlide (for graphical elements) and description (for all slides)
+                            if (item.IsSlide && obj != null) // this will set isSlide (for graphical elements) and description (for all slides)
                             {
                                 obj.PrepareAsSlide(item.ModuleItemPosition); // don't need to save or send to the server, it happens at delivery
                             }
@@ -623,7 +623,7 @@ namespace Cyvetix.Folio.Presentations
                         var source = ExtractContentsPath(imgPath);
                         
                         var node = new XElement("page");
-                        node.Add(new XAttribute("id", item.Order.ToString()));
+                        node.Add(new XAttribute("id", items.IndexOf(item).ToString()));
                         node.Add(new XAttribute("type", "image"));
                         var path = new XElement("ref");
                         path.Value = System.IO.Path.Combine(subfolder, source);
