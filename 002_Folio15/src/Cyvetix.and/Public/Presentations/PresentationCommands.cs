@@ -61,7 +61,7 @@ namespace Cyvetix.Folio.Presentations {
 			}
 			
 			if (!controller.Presentation.Imported &&
-				moduleContext != null && moduleContext.Module.Type == "slides") {
+				moduleContext != null && moduleContext.Module != null && moduleContext.Module.Type == "slides") {
 				toolItems.Add (new CommandBarButton (
 					IconType.File, 
 					"Insert Slide", 
@@ -69,7 +69,7 @@ namespace Cyvetix.Folio.Presentations {
 			}
 			
 			if (!controller.Presentation.Imported &&
-				moduleContext !=null && moduleContext.Module.Type == "slides") {
+				moduleContext !=null && moduleContext.Module != null && moduleContext.Module.Type == "slides") {
 				toolItems.Add (new CommandBarButton (
 					IconType.Pencil, 
 					"Edit Slide", 
@@ -111,7 +111,7 @@ namespace Cyvetix.Folio.Presentations {
 					firstIndex = moduleContext.Module.Items.Count;
 			}
 
-			if (!controller.Presentation.Imported && firstIndex > 0) {
+			if (!controller.Presentation.Imported && firstIndex > 0 && moduleContext.Module.CurrentIndex < firstIndex) {
 				var item = moduleContext.Module.Items [moduleContext.Module.CurrentIndex] 
 					as PresentationModuleItem;
 

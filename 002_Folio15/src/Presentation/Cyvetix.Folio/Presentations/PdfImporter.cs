@@ -56,6 +56,9 @@ namespace Cyvetix.Folio.Presentations
 
 						if (collection.PDFDocumentHelper == null)
 						{
+							Threading.InvokeOnMainThread(() => AppManager.UI.StatusPopup.ShowFailed(string.Format("PDF '{0}' was invalid", fileName)));
+							if (callback != null)
+								callback(false);
 						    return;
 						}
 
@@ -170,6 +173,8 @@ namespace Cyvetix.Folio.Presentations
 					{
 						// show failed status
 						Threading.InvokeOnMainThread(() => AppManager.UI.StatusPopup.ShowFailed(string.Format("Importing PDF '{0}' failed: {1}", fileName, ex.Message)));
+						if (callback != null)
+							callback(false);
 					}
 				}, true);
 		}
