@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -11,6 +12,13 @@ namespace Folio.Tests.Rules
 {
 	public class ContentTests
 	{
+		class Items : ModuleItemRepository
+		{
+			protected override List<ModuleItem> LoadItems(Module module) { return new List<ModuleItem>(); }
+			protected override ModuleItem GetDefaultItem(Module module) { return null; }
+			public string Thumbnail(string full) { return ResolveThumbnail("", full, true); }
+		}
+
 		[Fact]
 		public void Options_are_read_typed_and_fall_back_to_their_defaults()
 		{
@@ -54,6 +62,28 @@ namespace Folio.Tests.Rules
 			Assert.Equal("", shell.KioskSettings.Options.GetAsFile("overlay-image-landscape", ""));
 			Assert.Equal(new[] { "m2" }, package.FindSectionModules(doc, "a").Select(m => m.Id));
 			Assert.Equal(Color.FromRGB(0x10, 0x20, 0x30), themes.Single().ColorCaption);
+		}
+
+		[Fact]
+		public void An_item_without_thumbnail_shows_its_full_image_and_an_unknown_tag_set_has_no_list()
+		{
+			var items = new Items();
+			var tags = new TagsList();
+			tags.Add("Food", "Tea");
+
+			Assert.Equal("/none/a.png", items.Thumbnail("/none/a.png"));
+			Assert.Contains("warning: Missing thumbnail for '/none/a.png'", items.Diagnostics.Items);
+			Assert.Equal(new[] { "tea" }, tags.FindList("food"));
+			Assert.Null(tags.FindList("drinks"));
+		}
+
+		[Fact]
+		public void A_template_names_the_users_fields_in_any_case()
+		{
+			var user = new User { FirstName = "Ann", UserName = "ann1" };
+			user.SetValue("Company", "Cafe");
+
+			Assert.Equal("Ann of Cafe (ann1) {title}", user.FormatString("{FirstName} of {company} ({username}) {title}"));
 		}
 	}
 }

@@ -179,7 +179,7 @@ namespace Cyvetix.Folio.Models
             }
 
             // find all occurrences of {name} in the string and replace
-            string result = Regex.Replace(input, @"\{(.+?)\}", delegate(Match m) { return parameters[m.Groups[1].Value]; });
+            string result = Regex.Replace(input, @"\{(.+?)\}", delegate(Match m) { string value; return parameters.TryGetValue(m.Groups[1].Value.ToLower(), out value) ? value : m.Value; });
 
             return result;
         }

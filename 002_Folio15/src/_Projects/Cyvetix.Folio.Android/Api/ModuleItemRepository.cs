@@ -242,7 +242,7 @@ namespace Cyvetix.Folio.Api
                         {
                             path = _currentModule.Path;
                         }
-                        Diagnostics.WriteWarning("Missing thumbnail for '{0}'", full.Replace(path, ""));
+                        Diagnostics.WriteWarning("Missing thumbnail for '{0}'", string.IsNullOrEmpty(path) ? full : full.Replace(path, ""));
                     }
                     thumbPath = full;
                 }

@@ -162,7 +162,7 @@ namespace Cyvetix.Folio.Api
 		{
 			tagSetId 	= tagSetId.ToLower ();
 
-			if (_tags == null)
+			if (_tags == null || !_tags.ContainsKey (tagSetId))
 			{
 				return null;
 			}
