@@ -241,7 +241,7 @@ namespace Cyvetix.Folio.Controllers
             {
                 if (!_updatePending.HasValue)
                 {
-                    if (!IsServerAvailable(false, false))
+                    if (!IsServerAvailable(false))
                     {
                         _updatePending = false;
                     }
@@ -260,7 +260,7 @@ namespace Cyvetix.Folio.Controllers
 
 			public bool InstallOrUpdate2(object context, Action<int, int, string> UICallback)
 			{
-				MData.MPackages mp = new MPackages(context);
+				MData.MPackages mp = new MData.MPackages(context);
 
                 // downloads the necessary package
                 if (!IsInstalled)
@@ -275,12 +275,12 @@ namespace Cyvetix.Folio.Controllers
                 }
                 else
                 {
-                    List<PackageInfo> lOutdatedPackages = mp.CheckForPackageUpdates();
+                    List<MData.PackageInfo> lOutdatedPackages = mp.CheckForPackageUpdates();
                     if (lOutdatedPackages != null && (lOutdatedPackages.Count() > 0))
 					{
                         int i_count = 0;
 
-                        foreach (PackageInfo p in lOutdatedPackages)
+                        foreach (MData.PackageInfo p in lOutdatedPackages)
 						{
                             if (UICallback != null)
                             {
