@@ -185,7 +185,7 @@ namespace Cyvetix.Ios
         public bool IsPackageTypeInstalled(string key, PackageType type)
         {
             var installed = MPackages.GetInstalledPackages(AppContext);
-            return NewInstaller().GetAsyncDependencies(key).All(d => installed.Any(p => p.ID == d.ID));
+            return (NewInstaller().GetAsyncDependencies(key) ?? new List<AsyncDependency>()).All(d => installed.Any(p => p.ID == d.ID));
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace Cyvetix.Ios
                 return;
             }
 
-            foreach (var part in mp.GetAsyncDependencies(key).Where(d => !installed.Any(p => p.ID == d.ID)))
+            foreach (var part in (mp.GetAsyncDependencies(key) ?? new List<AsyncDependency>()).Where(d => !installed.Any(p => p.ID == d.ID)))
             {
                 var pi = remote.FirstOrDefault(p => p.ID == part.ID);
                 if (pi != null && mp.InstallPackage(pi))
