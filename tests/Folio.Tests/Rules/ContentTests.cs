@@ -55,5 +55,18 @@ namespace Folio.Tests.Rules
 			Assert.Equal(new[] { "m2" }, package.FindSectionModules(doc, "a").Select(m => m.Id));
 			Assert.Equal(Color.FromRGB(0x10, 0x20, 0x30), themes.Single().ColorCaption);
 		}
+
+		[Fact]
+		public void A_pdf_counts_its_pages_also_where_they_sit_in_a_compressed_object_stream()
+		{
+			var objects = new MemoryStream();
+			using (var zlib = new System.IO.Compression.ZLibStream(objects, System.IO.Compression.CompressionLevel.Optimal, true))
+				zlib.Write(System.Text.Encoding.ASCII.GetBytes("2 0 3 40 4 70 <</Type/Pages/Kids[3 0 R 4 0 R]/Count 2>> <</Type/Page/Parent 2 0 R>> <</Type/Page/Parent 2 0 R>>"));
+			var path = Path.GetTempFileName();
+			File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("%PDF-1.5\n1 0 obj\n<</Type/ObjStm/N 3/First 14/Filter/FlateDecode/Length " + objects.Length + ">>\nstream\n")
+				.Concat(objects.ToArray()).Concat(System.Text.Encoding.ASCII.GetBytes("\nendstream\nendobj\n<</Type/Catalog/Pages 2 0 R>>\n%%EOF\n")).ToArray());
+
+			Assert.Equal(2, Cymetra.Services.Pdf.Document.FromFile(path).PageCount);
+		}
 	}
 }
