@@ -177,7 +177,7 @@ namespace Cymetra.Loggr
 	}
 
 	/// <summary>
-	/// Posts events to the Loggr log (http://post.loggr.net/1/logs/{LogKey}/events).
+	/// Posts events to the Loggr log (https://post.loggr.net/1/logs/{LogKey}/events).
 	/// </summary>
 	public class LogClient
 	{
@@ -227,7 +227,7 @@ namespace Cymetra.Loggr
 					{ "source", ev.Source ?? "" }, { "user", ev.User ?? "" }, { "geo", ev.GeoIP ?? "" },
 					{ "data", ev.Data ?? "" }, { "dataType", ev.DataType == DataType.HTML ? "html" : "plaintext" }
 				};
-				var url = "http://post.loggr.net/1/logs/" + Config.LogKey + "/events";
+				var url = "https://post.loggr.net/1/logs/" + Config.LogKey + "/events";
 				using (var response = Http.PostAsync(url, new FormUrlEncodedContent(fields)).Result)
 					return response.IsSuccessStatusCode;
 			}
