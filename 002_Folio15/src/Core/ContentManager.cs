@@ -111,6 +111,8 @@ namespace Cyvetix.Folio
 
                     foreach (var buttonRef in package.FindButtonRefs(doc))
                         Reference.Buttons.Add(buttonRef);
+                    foreach (var hotspotRef in package.FindHotspotRefs(doc))
+                        Reference.Hotspots.Add(hotspotRef);
 
                     //find all nav items, shell items, modules, themes
                     foreach (var section in package.FindSections(doc))

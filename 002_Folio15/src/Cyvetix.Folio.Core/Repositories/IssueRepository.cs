@@ -63,7 +63,7 @@ namespace Cyvetix.Folio.Repositories
 
 						if(pkg != null && pkg.ContentXml.Element("content") != null) {
 							XElement pkgNode = pkg.ContentXml.Element("content").Elements("issue").Where(i => {
-								return (i.Attribute("id").Value == id);
+								return ((string)i.Attribute("id") == id);
 							}).FirstOrDefault();
 
 							if(pkgNode != null) {

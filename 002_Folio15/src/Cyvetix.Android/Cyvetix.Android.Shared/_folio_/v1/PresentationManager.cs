@@ -286,6 +286,10 @@ namespace Cyvetix.Folio {
 						}
 						else {
 							created = false;
+							using (PresentationItems items = new PresentationItems()) {
+								items.DeleteAllForPresentation(newPres.ID);
+							}
+							presentations.Delete(newPres);
 							MessageBox.Alert("Duplicate Failed", "The presentation could not be duplicated");
 						}
 					}

@@ -165,6 +165,9 @@ namespace Cyvetix.Folio {
 				session = sessions.GetById(SessionController.SessionId);
 			}
 			if (!Availability.IsServerAvailable(AppManager.Content.Shell.PresentationSettings.SendPackageServerURL, false, "send session")) {
+				if (callback != null) {
+					callback(false);
+				}
 				return;
 			}
 			using (Stores.Presentations p = new Stores.Presentations()) {
@@ -173,6 +176,9 @@ namespace Cyvetix.Folio {
 					p.GetBySession(SessionController.SessionId, PresentationSpecialType.SessionOther).Count() == 0
 				) {
 					MessageBox.Alert("Nothing to Send", "You may not send a session that has no content. Please add an intro slide and try sending again.");
+					if (callback != null) {
+						callback(false);
+					}
 					return;
 				}
 			}
@@ -278,9 +284,10 @@ namespace Cyvetix.Folio {
 				}
 			}
 
-			//yup, use same things for favorites
+			//yup, use same things for favorites and the presentations inserted into the session
 			using (Stores.Presentations p = new Stores.Presentations()) {
 				List<Presentation> presos = p.GetBySession(sessionId, PresentationSpecialType.SessionFavorites);
+				presos.AddRange(p.GetBySession(sessionId, PresentationSpecialType.SessionOther));
 				foreach (Presentation preso in presos) {
 					using (PresentationItems items = new PresentationItems()) {
 						items.DeleteAllForPresentation(preso.ID);

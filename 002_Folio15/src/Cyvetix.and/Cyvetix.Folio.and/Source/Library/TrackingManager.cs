@@ -41,7 +41,7 @@ namespace Cyvetix.Folio
         //Trace exception if error message does exist
         public static void TrackException(Exception ex, string message)
         {
-            var hasLoggr = !string.IsNullOrEmpty(AppManager.Config.Loggr.ApiKey);
+            var hasLoggr = (!string.IsNullOrEmpty(AppManager.Config.Loggr.LogKey) && !string.IsNullOrEmpty(AppManager.Config.Loggr.ApiKey));
             if (hasLoggr) 
             {
                 if (!string.IsNullOrEmpty(message))
@@ -60,7 +60,7 @@ namespace Cyvetix.Folio
         {
             if (string.IsNullOrEmpty(action)) { return; }
             
-            var hasLoggr = !string.IsNullOrEmpty(AppManager.Config.Loggr.ApiKey);
+            var hasLoggr = (!string.IsNullOrEmpty(AppManager.Config.Loggr.LogKey) && !string.IsNullOrEmpty(AppManager.Config.Loggr.ApiKey));
             if (hasLoggr) 
             {   
                 Logging.TrackUserAction(action);

@@ -80,7 +80,7 @@ namespace Cyvetix.Folio
 
         public void EditUser(User user, Action<bool> callback)
         {
-            _userController.EditUser(CurrentUser, false, delegate(bool saved) {
+            _userController.EditUser(user, false, delegate(bool saved) {
                 if (callback != null) callback(saved);
             });
         }
