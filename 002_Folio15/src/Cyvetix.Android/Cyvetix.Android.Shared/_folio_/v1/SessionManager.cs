@@ -256,7 +256,14 @@ namespace Cyvetix.Folio {
 					copy.Type = PresentationSpecialType.SessionOther;
 					copy.Imported = false; //not imported now; this presentation is bound to the session package
 					p.Add(copy);
-					p.CopyPresentationItems(presentationId, copy.ID);
+					if (!p.CopyPresentationItems(presentationId, copy.ID)) {
+						using (PresentationItems items = new PresentationItems()) {
+							items.DeleteAllForPresentation(copy.ID);
+						}
+						p.Delete(copy);
+						AppManager.UI.StatusPopup.ShowFailed("Failed to add presentation");
+						return false;
+					}
 				}
 				AppManager.UI.StatusPopup.ShowCreated(string.Format("Presentation added"));
 				AppManager.Events.FireSessionsChanged();
