@@ -346,7 +346,10 @@ namespace folio_android.Activities
 				FindViewById<RelativeLayout>(Resource.Id.rlCurrentLocation).Visibility = ViewStates.Invisible;
 				FindViewById<RelativeLayout>(Resource.Id.rlSelectedLocation).Visibility = ViewStates.Visible;
 
-				FindViewById<TextView>(Resource.Id.tvUseLocation).Click+= new System.EventHandler( delegate {
+				FindViewById<TextView>(Resource.Id.tvUseLocation).Click -= new System.EventHandler(tvUseLocation_Click);
+				FindViewById<TextView>(Resource.Id.tvUseLocation).Click -= m_useLocationClick;
+				FindViewById<TextView>(Resource.Id.tvUseLocation).Click+= m_useLocationClick = new System.EventHandler( delegate {
+					Cymetra.Settings.SetBool("FirstLocationPicked", true);
 					Globals.Locations.SetCurrentLocation(iOrdinal, this);
 
 					SetResult(Result.Ok);
@@ -364,6 +367,7 @@ namespace folio_android.Activities
 		}
 
         bool bClickSet = false;
+        System.EventHandler m_useLocationClick;
 
 		public override void OnLoadItems()
 		{			
@@ -381,6 +385,7 @@ namespace folio_android.Activities
 			}
 			
 			_listView = FindViewById<ListView>(Resource.Id.lvLocations);			
+			_listView.ItemClick -= new System.EventHandler<AdapterView.ItemClickEventArgs>(location_itemClick);
 			_listView.ItemClick += new System.EventHandler<AdapterView.ItemClickEventArgs>(location_itemClick);
 
 
@@ -457,12 +462,17 @@ namespace folio_android.Activities
 				FindViewById<WebView>(Resource.Id.webView1).SetWebViewClient(new WebViewClient());
 
                 m_client = new MyWebChromeClient(this);
+                m_client.ActivityIsActive = true;
 				FindViewById<WebView>(Resource.Id.webView1).SetWebChromeClient(m_client);
 
 				FindViewById<WebView>(Resource.Id.webView1).Settings.JavaScriptEnabled = true;
 				FindViewById<WebView>(Resource.Id.webView1).AddJavascriptInterface(new JSLocationClass(this, FindViewById<TextView>(Resource.Id.tvTitle), m_iOrdinal), "JSLocationClass");
 			}
 
+			if (location == null)
+			{
+				return;
+			}
 
 			if (location.HideLocation == false)
 			{
@@ -633,7 +643,7 @@ namespace folio_android.Activities
 									string sEmail = vContact.FindViewById<TextView>(Resource.Id.tvEmail).Text;
 									Intent emailer = new Intent(Intent.ActionSend);
 									emailer.SetType("text/html");
-									emailer.PutExtra(Intent.ExtraEmail, sEmail);
+									emailer.PutExtra(Intent.ExtraEmail, new string[] { sEmail });
 									emailer.PutExtra(Intent.ExtraSubject,  Globals.Locations.Current.Title);
 									StartActivity(Intent.CreateChooser(emailer, "Send Email"));
 
