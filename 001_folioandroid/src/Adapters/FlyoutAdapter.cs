@@ -86,15 +86,15 @@ namespace folio_android.Adapters
                             XElement m_node = null;
                             if (m.Type.Equals("va-punchcards") || m.Type.Equals("va-lists") || m.Type.Equals("va-html") || m.Type.Equals("va-url") || m.Type.Equals("va-images") || m.Type.Equals("va-lists"))
                             {
-                                m_node = m.XmlNode.Elements("htmlmodule").Where(o => (o.Attribute("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
+                                m_node = m.XmlNode.Elements("htmlmodule").Where(o => (o.Attribute("location").Value.Split(',').Contains(sCurrentLocation) || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
                                 if (m_node == null)
-                                    m_node = m.XmlNode.Elements("urlmodule").Where(o => (o.Attribute("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
+                                    m_node = m.XmlNode.Elements("urlmodule").Where(o => (o.Attribute("location").Value.Split(',').Contains(sCurrentLocation) || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
                                 if (m_node == null)
-                                    m_node = m.XmlNode.Elements("list").Where(o => (o.Attribute("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
+                                    m_node = m.XmlNode.Elements("list").Where(o => (o.Attribute("location").Value.Split(',').Contains(sCurrentLocation) || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
                                 if (m_node == null)
-                                    m_node = m.XmlNode.Elements("cards").Where(o => (o.Attribute("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
+                                    m_node = m.XmlNode.Elements("cards").Where(o => (o.Attribute("location").Value.Split(',').Contains(sCurrentLocation) || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
                                 if (m_node == null)
-                                    m_node = m.XmlNode.Elements("images").Where(o => (o.Attribute("location").Value == sCurrentLocation || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
+                                    m_node = m.XmlNode.Elements("images").Where(o => (o.Attribute("location").Value.Split(',').Contains(sCurrentLocation) || string.IsNullOrEmpty(o.Attribute("location").Value))).FirstOrDefault();
                             }
                             else
                             {
@@ -122,7 +122,7 @@ namespace folio_android.Adapters
                             }
                             else
                             {
-                                bInclude = (m_node == null);
+                                bInclude = (m_node == null || string.IsNullOrEmpty(m_node.Attribute("location").Value));
                             }
 
                             if (!bInclude)
@@ -349,7 +349,7 @@ namespace folio_android.Adapters
                         o.Distance = Math.Abs(LLocation.GetDistance(dLatitude, dLongitude, o.Lat, o.Lng));
                 }
 
-                m_locations = m_locations.OrderBy(o => o.Distance).ThenBy(o => o.Title).ToArray();
+                m_locations = m_locations.OrderBy(o => o.Distance < 0).ThenBy(o => o.Distance).ThenBy(o => o.Title).ToArray();
             }
         }
 
@@ -395,7 +395,7 @@ namespace folio_android.Adapters
                         o.Distance = LLocation.GetDistance(dLatitude, dLongitude, o.Lat, o.Lng);
                 }
 
-                m_locations = m_locations.OrderBy(o => o.Distance).ThenBy(o => o.Title).ToArray();
+                m_locations = m_locations.OrderBy(o => o.Distance < 0).ThenBy(o => o.Distance).ThenBy(o => o.Title).ToArray();
                 NotifyDataSetChanged();
             }
         }

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Folio.Tests.Jobs
@@ -32,6 +33,34 @@ namespace Folio.Tests.Jobs
 			Assert.DoesNotContain("helpoverlay", app.Do("back"));
 			app.Do("menu Gallery");
 			app.WaitFor("== ImagesActivity");
+		}
+
+		[Fact]
+		public void The_drawer_shows_a_module_of_several_locations_and_the_options_menu_opens_each_of_two_modules_of_one_type()
+		{
+			var packages = Path.Combine(Path.GetTempPath(), "folio-two-" + System.Guid.NewGuid().ToString("N"));
+			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f))));
+				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
+			}
+			var content = Path.Combine(packages, "folio-v2/content.xml");
+			File.WriteAllText(content, File.ReadAllText(content).Replace("<list location=\"\">", "<list location=\"1,2\">").Replace("  <module id=\"va-html1\"",
+				"  <module id=\"va-lists2\" type=\"va-lists\" section=\"main\" order=\"12\" title=\"FAQ\">\n    <options><option key=\"enabled\">true</option><option key=\"title\">FAQ</option></options>\n"
+				+ "    <list location=\"\"><item id=\"fq1\"><title>Parking</title><body>Park behind the cafe.</body></item></list>\n  </module>\n  <module id=\"va-html1\""));
+			var app = AppRun.AtMain(packages);
+			app.Do("dialog Not Now");
+			app.Do("tap btnOK");
+			for (int i = 0; i < 3; i++)
+			{
+				app.Do("tap helpoverlay");
+				app.Do("wait 1.2");
+			}
+
+			Assert.Contains("\"Good to know\"", app.Do("tap linearTitle"));
+			app.Do("back");
+			app.Do("menu FAQ");
+			app.WaitFor("Park behind the cafe.");
 		}
 	}
 }

@@ -22,6 +22,8 @@ namespace Folio.Tests.Jobs
 			Assert.Contains("tvCityStateZip TextView \"New York, NY 10007\"", app.Screen);
 			app.Do("tap btnHours");
 			Assert.Contains("\"Saturday  8:00 AM-3:00 PM\"", app.Screen);
+			app.Do("tap btnContact");
+			Assert.Contains("android.intent.extra.EMAIL=[ann@folio.example]", app.Do("tap tvEmail"));
 			app.Do("tap rlCurrentLocation");
 			app.Do("item lvLocations 1");
 			app.Do("tap tvUseLocation");
@@ -66,6 +68,11 @@ namespace Folio.Tests.Jobs
 
 			Assert.Contains("lvItems ListView 1 rows", app.Screen);
 			Assert.Contains("\"Latte\"", app.Screen);
+
+			// the group list's rows are "All" and then the menu's groups
+			var menu = new Norralor.Models.Menu { Groups = new System.Collections.Generic.List<Norralor.Models.MenuGroup> { new Norralor.Models.MenuGroup { Name = "Food" }, new Norralor.Models.MenuGroup { Name = "Drinks" } } };
+			var groups = new folio_android.Activities.SubMenuListAdapter(null, menu);
+			Assert.Equal("Drinks", groups[groups.Count - 1].Name);
 		}
 
 		[Fact]

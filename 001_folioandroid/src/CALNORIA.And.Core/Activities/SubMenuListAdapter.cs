@@ -26,7 +26,7 @@ namespace folio_android.Activities
 
 		public override MenuGroup this[int position] {
 			get {
-				return m_menu.Groups [position];
+				return position == 0 ? null : m_menu.Groups [position - 1];
 			}
 		}
 

@@ -657,7 +657,7 @@ namespace folio_android.Activities
 
                     AlarmManager alarm = (AlarmManager)GetSystemService(Context.AlarmService);
                     var intentCancelAll = new Intent(this, typeof(AlarmManager));
-                    var pCancelAll = PendingIntent.GetBroadcast(ApplicationContext, 0, intentCancelAll, 0);
+                    var pCancelAll = PendingIntent.GetBroadcast(ApplicationContext, 0, intentCancelAll, PendingIntentFlags.Immutable);
                     alarm.Cancel(pCancelAll);
 
                     pCancelAll.Dispose();
@@ -674,7 +674,7 @@ namespace folio_android.Activities
                         intent.PutExtra("description", item.Message);
                         intent.PutExtra("id", item.ID + "");
 
-                        PendingIntent pIntent = PendingIntent.GetBroadcast(ApplicationContext, item.ID, intent, 0);
+                        PendingIntent pIntent = PendingIntent.GetBroadcast(ApplicationContext, item.ID, intent, PendingIntentFlags.Immutable);
                         AlarmManager aManager = (AlarmManager)GetSystemService(Context.AlarmService);
                         aManager.Set(AlarmType.RtcWakeup, lTime, pIntent);
                     }
@@ -990,7 +990,7 @@ namespace folio_android.Activities
 
                     if (md.Options.GetAsBool("enabled", false))
 					{
-						Android.Views.IMenuItem item = menu.Add(0, md.Type.GetHashCode(), iCount++, md.Title);
+						Android.Views.IMenuItem item = menu.Add(0, md.Id.GetHashCode(), iCount++, md.Title);
 						
 						int r = ModuleHelper.GetIconIDForModule(md.Type);
 
@@ -1023,7 +1023,7 @@ namespace folio_android.Activities
 
                 for (int k = 0, s2 = s.Modules.Count; k < s2; k++)
                 {
-                    if (s.Modules[k].Type.GetHashCode() == item.ItemId)
+                    if (s.Modules[k].Id.GetHashCode() == item.ItemId)
 					{
 						WidgetAndMenuCreator.StartModule(this, s.Modules[k]);
 						return true;
