@@ -86,6 +86,7 @@ namespace Folio.Tests.Jobs
 			app.Do("tap Button#2");
 			app.Do("type txtCode 1234");
 			app.Do("tap btnSubmit");
+			app.Do("wait 2"); // the reset runs off the UI thread
 			app.Do("tap btnRefresh");
 			app.WaitFor("There are no cards available");
 		}

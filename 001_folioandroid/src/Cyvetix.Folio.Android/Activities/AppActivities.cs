@@ -289,7 +289,7 @@ namespace folio_android.Activities
 
 				if (!string.IsNullOrEmpty(sCode))
 				{
-					InvalidatePunchcardsAndCoupons(sCode);
+					Cymetra.Threading.InvokeOnWorkerThread(() => InvalidatePunchcardsAndCoupons(sCode));
 				}
 			};
 

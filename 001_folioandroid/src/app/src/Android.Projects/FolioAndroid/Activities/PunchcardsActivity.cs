@@ -176,7 +176,7 @@ namespace folio_android.Activities
 				
 				if( !string.IsNullOrEmpty( code ) ){
 					
-					this.InvalidatePunchcardsAndCoupons( code );
+					Cymetra.Threading.InvokeOnWorkerThread( () => this.InvalidatePunchcardsAndCoupons( code ) );
 					
 				}
 			};
@@ -690,11 +690,12 @@ namespace folio_android.Activities
 									var gal = FindViewById<Gallery> (Resource.Id.gallery);
 									var adapter = (PunchcardAdapter)gal.Adapter;
 									adapter.SetPunchcardItem (position, null);
-									if (adapter.Count < 0) {
+									if (adapter.Count == 0) {
 										string sAppName = AppManager.Config.Options.GetAsString("app-name","");
 										MessageBox.Alert(sAppName, "There are no more valid cards! Tap OK to return to the dashboard.", null);
 										this.SetResult (Result.Ok);
 										this.Finish ();
+										return;
 									}
 
 									FindViewById<Gallery>( Resource.Id.gallery ).SetSelection(0);
