@@ -261,7 +261,8 @@ namespace Android.App
 	public enum PendingIntentFlags
 	{
 		UpdateCurrent = 134217728,
-		CancelCurrent = 268435456
+		CancelCurrent = 268435456,
+		Immutable = 67108864
 	}
 
 	public sealed class PendingIntent : Java.Lang.Object

@@ -35,7 +35,7 @@ namespace folio_android
                 builder.AddParentStack(Java.Lang.Class.FromType(typeof(folio_android.Activities.Main)));
                 builder.AddNextIntent(mapActivityResult);
 
-                Android.App.PendingIntent rsvpPendingIntent = builder.GetPendingIntent(0, (int)PendingIntentFlags.CancelCurrent);
+                Android.App.PendingIntent rsvpPendingIntent = builder.GetPendingIntent((int)iID, (int)(PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable));
 
                 NotificationCompat.Builder builder2 = new NotificationCompat.Builder(context);
                 builder2.SetAutoCancel(true);

@@ -161,13 +161,17 @@ namespace folio_android
 			{
 				Show(animated);
 
+				Threading.InvokeOnWorkerThread(() =>
+				{
 				if (method != null)
 					method();
-
+				}, () =>
+				{
 				Hide(animated);
 
 				if (finishedMethod != null)
 					finishedMethod();
+				});
 			});
 		}
 	}

@@ -104,7 +104,7 @@ namespace folio_android.Activities
 			intent.PutExtra ("time", new DateTimeOffset (e.When).ToUnixTimeMilliseconds ());
 			intent.PutExtra ("id", iID + "");
 
-			PendingIntent pIntent = PendingIntent.GetBroadcast (ApplicationContext, iID, intent, 0);
+			PendingIntent pIntent = PendingIntent.GetBroadcast (ApplicationContext, iID, intent, PendingIntentFlags.Immutable);
 			AlarmManager aManager = (AlarmManager)GetSystemService (Android.Content.Context.AlarmService);
 
 			var lstEvents = Cymetra.Settings.GetString ("events", "").Split (',').Where (s => s.Length > 0 && s != iID + "").ToList ();
