@@ -57,7 +57,7 @@ namespace Folio.Tests.Jobs
 				app.Do("wait 1.2");
 			}
 
-			Assert.Contains("\"Good to know\"", app.Do("tap linearTitle"));
+			Assert.Matches("(?s)lvMenu ListView.*\"Good to know\"", app.Do("tap linearTitle"));
 			app.Do("back");
 			app.Do("menu FAQ");
 			app.WaitFor("Park behind the cafe.");
