@@ -265,7 +265,7 @@ namespace Android.App
 		Immutable = 67108864
 	}
 
-	public sealed class PendingIntent : Java.Lang.Object
+	public sealed class PendingIntent : Java.Lang.Object, Android.OS.IParcelable
 	{
 		internal bool broadcast, clearTask;
 		internal int requestCode;

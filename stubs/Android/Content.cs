@@ -111,6 +111,7 @@ namespace Android.Content
 		internal const string ExtraTitle = "android.intent.extra.TITLE";
 
 		internal Type ComponentType;
+		internal string Package;
 		internal Android.Net.Uri Data;
 		internal string MimeType;
 		internal ActivityFlags Flags;
@@ -156,6 +157,7 @@ namespace Android.Content
 		public virtual Intent PutExtra(string name, int value) { return Put(name, value); }
 		public virtual Intent PutExtra(string name, long value) { return Put(name, value); }
 		public virtual Intent PutExtra(string name, bool value) { return Put(name, value); }
+		public virtual Intent PutExtra(string name, Android.OS.IParcelable value) { return Put(name, value); }
 
 		T Get<T>(string name, T defaultValue)
 		{
@@ -173,6 +175,12 @@ namespace Android.Content
 		public virtual Intent SetClass(Context packageContext, Type type)
 		{
 			ComponentType = type;
+			return this;
+		}
+
+		public virtual Intent SetPackage(string packageName)
+		{
+			Package = packageName;
 			return this;
 		}
 

@@ -475,8 +475,11 @@ namespace AndroidHost
 		static int startId;
 
 		// A service class is created once and told of each start; a GCM register request is answered with the registration id.
+		// As on Android 5 and later, a service intent must name its component or package.
 		internal static ComponentName StartService(Intent intent)
 		{
+			if (intent.ComponentType == null && intent.Package == null)
+				throw new Java.Lang.IllegalArgumentException("Service Intent must be explicit: " + intent);
 			if (intent.ComponentType == null && intent.Action == "com.google.android.c2dm.intent.REGISTER")
 			{
 				var reply = new Intent("com.google.android.c2dm.intent.REGISTRATION").PutExtra("registration_id", GcmRegistrationId);

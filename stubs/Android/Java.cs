@@ -89,6 +89,13 @@ namespace Java.Lang
 		{
 		}
 	}
+
+	public class IllegalArgumentException : System.Exception
+	{
+		public IllegalArgumentException(string message) : base(message)
+		{
+		}
+	}
 }
 
 namespace Java.IO

@@ -248,6 +248,10 @@ namespace Android.Util
 
 namespace Android.OS
 {
+	public interface IParcelable
+	{
+	}
+
 	public sealed class Bundle : Java.Lang.Object
 	{
 		internal readonly Dictionary<string, object> map = new Dictionary<string, object>();

@@ -143,7 +143,7 @@ namespace folio_android
             prefEditor.PutInt("intentcount", iIntentCount);
             prefEditor.Commit();
 
-            PendingIntent contentIntent = PendingIntent.GetActivity(context, iIntentCount, activityIntent, 0);
+            PendingIntent contentIntent = PendingIntent.GetActivity(context, iIntentCount, activityIntent, PendingIntentFlags.Immutable);
 
             if (contentIntent == null)
                 return;

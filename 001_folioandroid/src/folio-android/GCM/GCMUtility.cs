@@ -36,6 +36,8 @@ namespace folio_android.GCM
 		{
 			// GCM answers with com.google.android.c2dm.intent.REGISTRATION: MyGCMBroadcastReceiver -> MyIntentService -> HandleGCMRegistered
 			Intent intent = new Intent("com.google.android.c2dm.intent.REGISTER");
+			intent.SetPackage("com.google.android.gms");
+			intent.PutExtra("app", Android.App.PendingIntent.GetBroadcast(m_app, 0, new Intent(), Android.App.PendingIntentFlags.Immutable));
 			intent.PutExtra("sender", sSenderID);
 			m_app.StartService(intent);
 		}

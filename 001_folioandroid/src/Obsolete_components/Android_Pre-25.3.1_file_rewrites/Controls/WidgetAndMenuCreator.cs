@@ -330,7 +330,7 @@ border-radius: 4px;
 						}
 						else
 						{
-							add = (e == null);
+							add = (e == null || string.IsNullOrEmpty(e.Attribute("location").Value));
 						}
 						if (add)
 						{

@@ -118,7 +118,7 @@ namespace Cymetra
 
 		public static void Subscribe()
 		{
-			App.Current.StartService(new Intent("com.google.android.c2dm.intent.REGISTER"));
+			App.Current.StartService(new Intent("com.google.android.c2dm.intent.REGISTER").SetPackage("com.google.android.gms").PutExtra("app", PendingIntent.GetBroadcast(App.Current, 0, new Intent(), PendingIntentFlags.Immutable)));
 		}
 	}
 
