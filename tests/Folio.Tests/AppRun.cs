@@ -73,6 +73,18 @@ namespace Folio.Tests
 			Directory.CreateSymbolicLink(served, packages);
 		}
 
+		/// <summary>A copy of the sample packages in a new folder, for a test that changes them.</summary>
+		public static string CopyOfSamplePackages()
+		{
+			var packages = Path.Combine(Path.GetTempPath(), "folio-packages-" + Guid.NewGuid().ToString("N"));
+			foreach (var f in Directory.GetFiles(SamplePackages, "*", SearchOption.AllDirectories))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(SamplePackages, f))));
+				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(SamplePackages, f)));
+			}
+			return packages;
+		}
+
 		/// <summary>Lets the app run until its log (the device's logcat.txt) has the text.</summary>
 		public void WaitForLog(string text, int seconds = 30)
 		{

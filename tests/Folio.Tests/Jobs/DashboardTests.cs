@@ -35,11 +35,7 @@ namespace Folio.Tests.Jobs
 			app.WaitFor("== ImagesActivity");
 
 			// a dashboard without a title page (no background-file) still shows its widgets
-			var packages = Path.Combine(Path.GetTempPath(), "folio-dash-" + System.Guid.NewGuid().ToString("N"));
-			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f))));
-			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
-				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
+			var packages = AppRun.CopyOfSamplePackages();
 			var content = Path.Combine(packages, "folio-v2", "content.xml");
 			File.WriteAllText(content, File.ReadAllText(content).Replace("<option key=\"background-file\">contents/html/title.html</option>", ""));
 			Assert.Contains("Fri Jan 15, 11:00 PM  Live Jazz", AppRun.AtMain(packages).Screen);
@@ -48,12 +44,7 @@ namespace Folio.Tests.Jobs
 		[Fact]
 		public void The_drawer_shows_a_module_of_several_locations_and_the_options_menu_opens_each_of_two_modules_of_one_type()
 		{
-			var packages = Path.Combine(Path.GetTempPath(), "folio-two-" + System.Guid.NewGuid().ToString("N"));
-			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f))));
-				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
-			}
+			var packages = AppRun.CopyOfSamplePackages();
 			var content = Path.Combine(packages, "folio-v2/content.xml");
 			File.WriteAllText(content, File.ReadAllText(content).Replace("<list location=\"\">", "<list location=\"1,2\">").Replace("  <module id=\"va-html1\"",
 				"  <module id=\"va-lists2\" type=\"va-lists\" section=\"main\" order=\"12\" title=\"FAQ\">\n    <options><option key=\"enabled\">true</option><option key=\"title\">FAQ</option></options>\n"

@@ -8,11 +8,7 @@ namespace Folio.Tests.Jobs
 		[Fact]
 		public void Check_for_updates_in_Settings_installs_a_new_shell_version_and_Main_shows_its_content()
 		{
-			var packages = Path.Combine(Path.GetTempPath(), "folio-upd-" + System.Guid.NewGuid().ToString("N"));
-			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f))));
-			foreach (var f in Directory.GetFiles(AppRun.SamplePackages, "*", SearchOption.AllDirectories))
-				File.Copy(f, Path.Combine(packages, Path.GetRelativePath(AppRun.SamplePackages, f)));
+			var packages = AppRun.CopyOfSamplePackages();
 			var app = AppRun.AtMain(packages);
 			// a device that has lost its shell package installs the packages again at its next start
 			Directory.Delete(Path.Combine(app.DataDirectory, "Documents/packages/folio-v2"), true);
