@@ -559,8 +559,8 @@ namespace MData
 
 		public List<AsyncDependency> GetAsyncDependencies( string sBaseID )
 		{
-			string specfitMetaFile = Path.Combine( Path.Combine( m_context.ApplicationContext.FilesDir.AbsolutePath, "packages", sBaseID ), "content.xml" );
-			if ( !File.Exists( specfitMetaFile ) )
+			string contentMetaFile = Path.Combine( Path.Combine( m_context.ApplicationContext.FilesDir.AbsolutePath, "packages", sBaseID ), "content.xml" );
+			if ( !File.Exists( contentMetaFile ) )
 				return null;
 
 			var dependencies = new List<AsyncDependency>();
@@ -570,7 +570,7 @@ namespace MData
 			try
 			{
 				// preprocess the file to remove some really nasty characters
-				var myFileString = File.ReadAllText( specfitMetaFile );
+				var myFileString = File.ReadAllText( contentMetaFile );
 				if ( !string.IsNullOrEmpty( myFileString ) )
 				{
 					xmlDoc.LoadXml( Regex.Replace( myFileString, @"[^\u0000-\u007F]", string.Empty ) );
