@@ -740,7 +740,7 @@ namespace MData
 							}
 							else
 							{
-								// now find out what packages we should install so we can start clergot pulling them...
+								// now find out what packages we should install so we can start pulling them...
 								// we'll need to parse the content.xml file inside the package for the asyncDependencies  node
 								var asyncDependencies = GetAsyncDependencies( mainPackage.ID );
 								var dependencyList = ( null != asyncDependencies ) ? asyncDependencies.Where( o => o.ClientDownload ).ToList() : null;
