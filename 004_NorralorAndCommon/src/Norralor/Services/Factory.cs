@@ -289,7 +289,7 @@ namespace Norralor.Services
 		{
 			get
 			{
-				var dtorooturl = (Globals.Shell.Options.GetAsString( "dto-root", "" ) as string);
+				var dtorooturl = Globals.Shell.Options.GetAsString( "dto-root", "" );
 				if( string.IsNullOrEmpty( dtorooturl ) )
 				{
 					var build = AppManager.Config.Options.GetAsString( "app-build", "");

@@ -121,7 +121,7 @@ namespace Norralor.Services
 				// Check the local cache first
 				if( File.Exists( filename ) )
 				{
-					var counts = (List<PunchCount>)JsonConvert.DeserializeObject<List<PunchCount>>( File.ReadAllText( filename ) );
+					var counts = JsonConvert.DeserializeObject<List<PunchCount>>( File.ReadAllText( filename ) );
 					callback.Invoke( counts, null );
 					return;
 				}
@@ -146,7 +146,7 @@ namespace Norralor.Services
 				
 				var result = client.UploadValues( url, "POST", data );
 				
-				var punchCounts = (List<PunchCount>)JsonConvert.DeserializeObject<List<PunchCount>>( Encoding.UTF8.GetString( result ) );
+				var punchCounts = JsonConvert.DeserializeObject<List<PunchCount>>( Encoding.UTF8.GetString( result ) );
 				callback.Invoke( punchCounts, null );
 			} catch ( Exception exc ) {
 				callback.Invoke( new List<PunchCount>(), exc.Message );
@@ -198,7 +198,7 @@ namespace Norralor.Services
 			AsyncRequest( url, data, r => {
 					if( r.Succeeded )
 					{
-						SetPunchResponse response = (SetPunchResponse)JsonConvert.DeserializeObject<SetPunchResponse>( r.ResponseText );
+						SetPunchResponse response = JsonConvert.DeserializeObject<SetPunchResponse>( r.ResponseText );
 						callback( response, null );
 					}
 					else
@@ -237,7 +237,7 @@ namespace Norralor.Services
 					{
 						var response = 99;
 						try {
-							response = (int)JsonConvert.DeserializeObject<int>( r.ResponseText );
+							response = JsonConvert.DeserializeObject<int>( r.ResponseText );
 						} catch( Exception ) {
 							
 						}
@@ -326,7 +326,7 @@ namespace Norralor.Services
 					{
 						var response = 99;
 						try {
-							response = (int)JsonConvert.DeserializeObject<int>( r.ResponseText );
+							response = JsonConvert.DeserializeObject<int>( r.ResponseText );
 						} catch( Exception ) {
 							
 						}
