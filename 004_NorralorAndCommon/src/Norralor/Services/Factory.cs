@@ -136,8 +136,7 @@ namespace Norralor.Services
 				if( string.IsNullOrEmpty( build ) )
 					build = "dev";
 
-				var url = ( build.Equals( "dev" ) ? "http://stagingadmin" : "https://admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
-				return url;
+				return ( build.Equals( "dev" ) ? "http://stagingadmin" : "https://admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
 			}
 
 		}
