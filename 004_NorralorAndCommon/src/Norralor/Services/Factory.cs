@@ -136,8 +136,7 @@ namespace Norralor.Services
 				if( string.IsNullOrEmpty( build ) )
 					build = "dev";
 
-				var url = ( build.Equals( "dev" ) ? "http://stagingadmin" : "https://admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
-				return url;
+				return ( build.Equals( "dev" ) ? "http://stagingadmin" : "https://admin" ) + ".punchserver.example/vanity/1.0/" + appverID + "/logactivity";
 			}
 
 		}
@@ -289,7 +288,7 @@ namespace Norralor.Services
 		{
 			get
 			{
-				var dtorooturl = (Globals.Shell.Options.GetAsString( "dto-root", "" ) as string);
+				var dtorooturl = Globals.Shell.Options.GetAsString( "dto-root", "" );
 				if( string.IsNullOrEmpty( dtorooturl ) )
 				{
 					var build = AppManager.Config.Options.GetAsString( "app-build", "");
