@@ -262,30 +262,30 @@ namespace folio_android.Activities
 				FindViewById<TextView>(Resource.Id.textAppVersion).Text = "Version: 0.0";
 
 
-			((CheckBox)FindViewById<CheckBox>(Resource.Id.chkShowCloser)).Checked = Cymetra.Settings.GetBool("showCloser", true);
+			FindViewById<CheckBox>(Resource.Id.chkShowCloser).Checked = Cymetra.Settings.GetBool("showCloser", true);
 
-			((CheckBox)FindViewById<CheckBox>(Resource.Id.chkShowCloser)).Click += (sender, e) =>
+			FindViewById<CheckBox>(Resource.Id.chkShowCloser).Click += (sender, e) =>
 			{
-				Cymetra.Settings.SetBool("showCloser", ((CheckBox)FindViewById<CheckBox>(Resource.Id.chkShowCloser)).Checked);
+				Cymetra.Settings.SetBool("showCloser", FindViewById<CheckBox>(Resource.Id.chkShowCloser).Checked);
 			};
 
-			((Button)FindViewById<Button>(Resource.Id.buttonReset)).Click += (a, c) =>
+			FindViewById<Button>(Resource.Id.buttonReset).Click += (a, c) =>
 			{
 				if (!Availability.HasInternet)
 					return;
 					
-				((EditText)FindViewById<EditText>(Resource.Id.editResetPIN)).Text = "";
+				FindViewById<EditText>(Resource.Id.editResetPIN).Text = "";
 				FindViewById(Resource.Id.viewReset).Visibility = ViewStates.Visible;
-				((EditText)FindViewById<EditText>(Resource.Id.editResetPIN)).RequestFocus();
+				FindViewById<EditText>(Resource.Id.editResetPIN).RequestFocus();
 			};
 
-			((Button)FindViewById<Button>(Resource.Id.btnResetOk)).Click += (a, c) =>
+			FindViewById<Button>(Resource.Id.btnResetOk).Click += (a, c) =>
 			{
 				if (!Availability.HasInternet)
 					return;
 
 				FindViewById(Resource.Id.viewReset).Visibility = ViewStates.Gone;
-				string sCode = ((EditText)FindViewById<EditText>(Resource.Id.editResetPIN)).Text;
+				string sCode = FindViewById<EditText>(Resource.Id.editResetPIN).Text;
 
 				if (!string.IsNullOrEmpty(sCode))
 				{
@@ -293,7 +293,7 @@ namespace folio_android.Activities
 				}
 			};
 
-			((Button)FindViewById<Button>(Resource.Id.buttonCopyDeviceToken)).Click += (a, c) =>
+			FindViewById<Button>(Resource.Id.buttonCopyDeviceToken).Click += (a, c) =>
 			{
 				string sToken = Cymetra.Settings.GetString("DeviceToken");
 
@@ -320,7 +320,7 @@ namespace folio_android.Activities
 				}
 			};
 
-			((Button)FindViewById<Button>(Resource.Id.btnUpdateDelay)).Click += (a, c) =>
+			FindViewById<Button>(Resource.Id.btnUpdateDelay).Click += (a, c) =>
 			{
 				int iDelay = Cymetra.Settings.GetInt("UpdateDelay", 5);
 
@@ -387,20 +387,20 @@ namespace folio_android.Activities
 				Cymetra.Settings.SetBool("DebugLogSent", true);
 			};
 
-			((RelativeLayout)FindViewById<RelativeLayout>(Resource.Id.settings_root)).AddView(button2);
+			FindViewById<RelativeLayout>(Resource.Id.settings_root).AddView(button2);
 
 			// notification
-			((Button)FindViewById<Button>(Resource.Id.buttonNotification)).Click += SettingsActivity_Click;
+			FindViewById<Button>(Resource.Id.buttonNotification).Click += SettingsActivity_Click;
 
 			if (Android.Support.V4.App.NotificationManagerCompat.From(this).AreNotificationsEnabled())
 			{
-				((Button)FindViewById<Button>(Resource.Id.buttonNotification)).SetBackgroundColor(Android.Graphics.Color.Rgb(0,64,0));
-				((Button)FindViewById<Button>(Resource.Id.buttonNotification)).Text = "Notifications are ON";
+				FindViewById<Button>(Resource.Id.buttonNotification).SetBackgroundColor(Android.Graphics.Color.Rgb(0,64,0));
+				FindViewById<Button>(Resource.Id.buttonNotification).Text = "Notifications are ON";
 			}
 			else
 			{
-				((Button)FindViewById<Button>(Resource.Id.buttonNotification)).SetBackgroundColor(Android.Graphics.Color.Rgb(64, 0, 0));
-				((Button)FindViewById<Button>(Resource.Id.buttonNotification)).Text = "Notifications are OFF, tap to enable";
+				FindViewById<Button>(Resource.Id.buttonNotification).SetBackgroundColor(Android.Graphics.Color.Rgb(64, 0, 0));
+				FindViewById<Button>(Resource.Id.buttonNotification).Text = "Notifications are OFF, tap to enable";
 			}
 		}
 
@@ -564,7 +564,7 @@ namespace folio_android.Activities
 					sEmail = AppManager.Users.CurrentUser.GetValue("email");
 
 					FindViewById<TextView>(Resource.Id.textEmail).Text = "Email: " + sEmail;
-					((Button)FindViewById<Button>(Resource.Id.btnEmail)).Text = "Change";
+					FindViewById<Button>(Resource.Id.btnEmail).Text = "Change";
 				}
 				else
 				{
@@ -572,13 +572,13 @@ namespace folio_android.Activities
 					sEmail = AppManager.Users.CurrentUser.GetValue("email");
 
 					FindViewById<TextView>(Resource.Id.textEmail).Text = "Email: " + sEmail;
-					((Button)FindViewById<Button>(Resource.Id.btnEmail)).Text = "Clear";
+					FindViewById<Button>(Resource.Id.btnEmail).Text = "Clear";
 				}
 			}
 			else
 			{
 				FindViewById<TextView>(Resource.Id.textEmail).Text = "Email:";
-				((Button)FindViewById<Button>(Resource.Id.btnEmail)).Text = "Add";
+				FindViewById<Button>(Resource.Id.btnEmail).Text = "Add";
 			}
 		}
 

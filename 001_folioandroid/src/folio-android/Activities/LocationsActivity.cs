@@ -761,8 +761,8 @@ namespace folio_android.Activities
 			}
 
 
-			((ViewGroup) FindViewById<RelativeLayout>(Resource.Id.llInfo)).RemoveAllViews();
-			((ViewGroup) FindViewById<RelativeLayout>(Resource.Id.llInfo)).AddView(detailView);
+			FindViewById<RelativeLayout>(Resource.Id.llInfo).RemoveAllViews();
+			FindViewById<RelativeLayout>(Resource.Id.llInfo).AddView(detailView);
 		}
 
 		#endregion

@@ -465,7 +465,7 @@ namespace folio_android.Activities
 							
 							Log.Debug("Vanity", "Main:SetNotificationIcon() - Invalidating menu items");
 
-                            ((BaseAdapter)((FlyoutAdapter)m_drawerList.Adapter)).NotifyDataSetChanged();
+                            ((FlyoutAdapter)m_drawerList.Adapter).NotifyDataSetChanged();
                             m_drawerList.InvalidateViews();
 
                             Log.Debug("Vanity", "Main:SetNotificationIcon() - Disposing bitmap and setting object to null");
@@ -796,7 +796,7 @@ namespace folio_android.Activities
 				if (m_bLocationPopupDisplayed == true)
 				{
                     Android.Util.Log.Debug("Norralor","m_bLocationPopDisplayed section calling HandleGCMMessage();");
-                    ((MyApp)((Android.App.Application)this.Application)).m_gcmUtility.HandleGCMMessage(Intent, false);
+                    ((MyApp)this.Application).m_gcmUtility.HandleGCMMessage(Intent, false);
 
 					m_drawerList.Adapter = new FlyoutAdapter(this);
 					WidgetAndMenuCreator.AddWidgetsToScrollView(this);
@@ -805,7 +805,7 @@ namespace folio_android.Activities
 				else if (m_bCloserLocationWarningDisplayed == true)
                 {
                     Android.Util.Log.Debug("Norralor", "m_bCloserLocationWarningDisplayed section calling HandleGCMMessage();");
-                    ((MyApp)((Android.App.Application)this.Application)).m_gcmUtility.HandleGCMMessage(Intent, false);
+                    ((MyApp)this.Application).m_gcmUtility.HandleGCMMessage(Intent, false);
 
                     m_drawerList.Adapter = new FlyoutAdapter(this);
 					WidgetAndMenuCreator.AddWidgetsToScrollView(this);
@@ -818,7 +818,7 @@ namespace folio_android.Activities
                     if (Cymetra.Settings.GetBool("showCloser", true) == false)
                     {
                         Android.Util.Log.Debug("Norralor", "bShowCloser section calling HandleGCMMessage();");
-                        ((MyApp)((Android.App.Application)this.Application)).m_gcmUtility.HandleGCMMessage(Intent, false);
+                        ((MyApp)this.Application).m_gcmUtility.HandleGCMMessage(Intent, false);
 
                         m_drawerList.Adapter = new FlyoutAdapter(this);
 						WidgetAndMenuCreator.AddWidgetsToScrollView(this);
@@ -852,7 +852,7 @@ namespace folio_android.Activities
 								builder.SetCancelable(false);
 	
 								AlertDialog dlg = builder.Create();
-                                ((TextView)view.FindViewById<TextView>(Resource.Id.txtCloser)).Text = string.Format("Your current location is set to {0} but you are closer to {1}. Would you like to change locations?\r\n\r\nYou may always change locations by selecting Locations from the menu in the upper left of the screen.", Norralor.Globals.Locations.Current.Title, arrLocs[0].Title);
+                                view.FindViewById<TextView>(Resource.Id.txtCloser).Text = string.Format("Your current location is set to {0} but you are closer to {1}. Would you like to change locations?\r\n\r\nYou may always change locations by selecting Locations from the menu in the upper left of the screen.", Norralor.Globals.Locations.Current.Title, arrLocs[0].Title);
 
                                 #region Changing locations in Android app
                                 view.FindViewById<Button> (Resource.Id.btnOk).Click += delegate(object a, EventArgs args)
@@ -870,7 +870,7 @@ namespace folio_android.Activities
 									}
 										
 									Norralor.Globals.Locations.SetCurrentLocation(iindex, this);
-                                    ((ViewGroup)FindViewById<LinearLayout>(Resource.Id.linearview)).RemoveAllViews();
+                                    FindViewById<LinearLayout>(Resource.Id.linearview).RemoveAllViews();
 
                                     GC.Collect();
 
@@ -928,7 +928,7 @@ namespace folio_android.Activities
 			}
 			
             Android.Util.Log.Debug("Norralor", "end of OnResume() calling HandleGCMMessage();");
-            ((MyApp)((Android.App.Application)this.Application)).m_gcmUtility.HandleGCMMessage(Intent, false);
+            ((MyApp)this.Application).m_gcmUtility.HandleGCMMessage(Intent, false);
         }
 		
 		protected override void OnNewIntent(Android.Content.Intent intent)
@@ -938,7 +938,7 @@ namespace folio_android.Activities
 	        Intent = intent;
 
             Android.Util.Log.Debug("Norralor", "OnNewIntent() calling HandleGCMMessage();");
-            ((MyApp)((Android.App.Application)this.Application)).m_gcmUtility.HandleGCMMessage(Intent, false);
+            ((MyApp)this.Application).m_gcmUtility.HandleGCMMessage(Intent, false);
 		}
 		
 		public void GetLayoutType()
@@ -1146,7 +1146,7 @@ namespace folio_android.Activities
 				
 				FindViewById(Resource.Id.viewScreenOverlay).SetBackgroundColor(Norralor.Resources.ColorHomeOverlay);
 				
-				((ViewGroup)FindViewById<LinearLayout>(Resource.Id.linearview)).RemoveAllViews();
+				FindViewById<LinearLayout>(Resource.Id.linearview).RemoveAllViews();
 				
 				WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				
@@ -1303,7 +1303,7 @@ namespace folio_android.Activities
 			
 			if (requestCode == 999 && resultCode == Result.Ok)	//Location changed
 			{
-				((ViewGroup)FindViewById<LinearLayout>(Resource.Id.linearview)).RemoveAllViews();
+				FindViewById<LinearLayout>(Resource.Id.linearview).RemoveAllViews();
 				GC.Collect();
 				WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				return;
@@ -1405,7 +1405,7 @@ namespace folio_android.Activities
 			
 			if (requestCode == 991)
 			{
-				((ViewGroup)FindViewById<LinearLayout>(Resource.Id.linearview)).RemoveAllViews();
+				FindViewById<LinearLayout>(Resource.Id.linearview).RemoveAllViews();
 				WidgetAndMenuCreator.AddWidgetsToScrollView(this);
 				
 				m_drawerList.Adapter = new FlyoutAdapter(this);
