@@ -77,7 +77,7 @@ namespace folio_android.Activities
 				return;
 			}
 
-			FindViewById<ViewPageIndicator>( Resource.Id.indicator ).SetBackgroundColor ((Color)Norralor.Resources.ColorSelectorBackground);
+			FindViewById<ViewPageIndicator>( Resource.Id.indicator ).SetBackgroundColor (Norralor.Resources.ColorSelectorBackground);
 			FindViewById<ViewPageIndicator>( Resource.Id.indicator ).DotColor = Color.White;
 			FindViewById<ViewPageIndicator>( Resource.Id.indicator ).DisplayText = false;
 			FindViewById<ViewPageIndicator>( Resource.Id.indicator ).CellSize = 11;
@@ -462,7 +462,7 @@ namespace folio_android.Activities
 			m_pd = new ProgressDialog(this);
 			m_pd.SetMessage("Retrieving your cards...");
 			m_pd.SetCancelable(false);
-			m_pd.SetButton(-2, "Cancel", this);
+			m_pd.SetButton((int)DialogButtonType.Negative, "Cancel", this);
 
 			try
 			{
@@ -493,7 +493,7 @@ namespace folio_android.Activities
 
 				var vals = new List<string> ();
 				foreach (var c in cards) {
-					vals.Add (((Cyvetix.Folio.Api.ModuleItem)c).Id);
+					vals.Add (c.Id);
 				}
 
 				punchcardService.GetPunchCounts (sEmail, vals.ToArray (), (counts, sError) => {
@@ -508,7 +508,7 @@ namespace folio_android.Activities
 
 					foreach (var c in Module.Items) {
 						var card = (Punchcard)c;
-						var pc = counts.Find(o => o.PunchId == ((Cyvetix.Folio.Api.ModuleItem)card).Id);
+						var pc = counts.Find(o => o.PunchId == card.Id);
 						if (pc != null) {
 							card.PunchStatus = pc.PunchableStatus;
 							card.LastPunchCount = pc.NumPunches;
@@ -594,7 +594,7 @@ namespace folio_android.Activities
 				
 				var gallery = FindViewById<OneScrollGallery>( Resource.Id.gallery );
 				var position = gallery.SelectedItemPosition;
-				Punchcard card = (Punchcard)((PunchcardAdapter)gallery.Adapter) [position];
+				Punchcard card = ((PunchcardAdapter)gallery.Adapter) [position];
 
 				DoPunch (sCode, (bSuccess, sErrorMessage) => {
 					
@@ -650,7 +650,7 @@ namespace folio_android.Activities
 	
 				var gallery = FindViewById<OneScrollGallery>( Resource.Id.gallery );
 				var position = gallery.SelectedItemPosition;
-				Punchcard card = (Punchcard)((PunchcardAdapter)gallery.Adapter) [position];
+				Punchcard card = ((PunchcardAdapter)gallery.Adapter) [position];
 
 				card.ProcessPunchOrRedeem (sEmail, sPIN, (ppr, sError) => {
 
@@ -663,7 +663,7 @@ namespace folio_android.Activities
 					if (ppr.Succeeded) {
 						var vals = new List<string> ();
 						foreach (var c in Module.Items) {
-							vals.Add (((Cyvetix.Folio.Api.ModuleItem)c).Id);
+							vals.Add (c.Id);
 						}
 
 						Factory.CreatePunchcardService().GetPunchCounts (sEmail, vals.ToArray (), (counts, sError2) => {
@@ -674,7 +674,7 @@ namespace folio_android.Activities
 								MData.MPackages.SaveLogData(this, true, "Exception retrieving punch count: " + sError2);
 							}
 
-							var punch = counts.Find(o => o.PunchId == ((Cyvetix.Folio.Api.ModuleItem)card).Id);
+							var punch = counts.Find(o => o.PunchId == card.Id);
 							if (punch != null) {
 								card.PunchStatus = punch.PunchableStatus;
 								card.LastPunchCount = punch.NumPunches;
@@ -711,10 +711,10 @@ namespace folio_android.Activities
 									m_bLoggedIn = true;
 								}
 
-								((Cyvetix.Folio.Api.ModuleItem)card).Options.Set ("punches", card.LastPunchCount.ToString ());
+								card.Options.Set ("punches", card.LastPunchCount.ToString ());
 
 								string sMetaJSE = card.Metadata.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\"");
-								string sOptionsJSE = ((Cyvetix.Folio.Api.ModuleItem)card).Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\"");
+								string sOptionsJSE = card.Options.ToJSON (Norralor.Resources.ColorCaption).Replace ("\"", "\\\"").Replace ("\\\\\"", "\\\\\\\"");
 								string sJS = string.Format ("initCard(\"{0}\",\"{1}\");", sMetaJSE, sOptionsJSE);
 
 								View view = FindViewById<OneScrollGallery> (Resource.Id.gallery).SelectedView;
@@ -798,7 +798,7 @@ namespace folio_android.Activities
 
 				var gallery = FindViewById<OneScrollGallery>( Resource.Id.gallery );
 				var position = gallery.SelectedItemPosition;
-				Punchcard card = (Punchcard)((PunchcardAdapter)gallery.Adapter) [position];
+				Punchcard card = ((PunchcardAdapter)gallery.Adapter) [position];
 
 				DoPunch (sCode, (bSuccess, sErrorMessage) => {
 					
