@@ -184,7 +184,7 @@ namespace folio_android.Activities
             gd.SetColor(Android.Graphics.Color.Argb(128, 0, 0, 0));
             gd.SetCornerRadius(6);
 
-            FindViewById<TextView>(Resource.Id.tvTitle).SetBackgroundDrawable( (Drawable) gd );
+            FindViewById<TextView>(Resource.Id.tvTitle).SetBackgroundDrawable( gd );
 
 
             if (m_client != null)
