@@ -53,7 +53,7 @@ namespace folio_android.Activities
 
             if (FindViewById(Resource.Id.captionBar) != null)
             {
-                FindViewById(Resource.Id.captionBar).SetBackgroundColor((Android.Graphics.Color)Norralor.Resources.ColorCaption);
+                FindViewById(Resource.Id.captionBar).SetBackgroundColor(Norralor.Resources.ColorCaption);
 
                 if ((FindViewById(Resource.Id.captionText) != null) && (!string.IsNullOrEmpty(sTitleText)))
                 {
@@ -77,12 +77,12 @@ namespace folio_android.Activities
             
             if (FindViewById(Resource.Id.docActions) != null)
             {
-                FindViewById(Resource.Id.docActions).SetBackgroundColor((Android.Graphics.Color)Norralor.Resources.ColorSelectorBackground);
+                FindViewById(Resource.Id.docActions).SetBackgroundColor(Norralor.Resources.ColorSelectorBackground);
             }
 
             if (FindViewById(Resource.Id.layoutBackground) != null)
             {
-                FindViewById(Resource.Id.layoutBackground).SetBackgroundColor((Android.Graphics.Color)Norralor.Resources.ColorBackground);
+                FindViewById(Resource.Id.layoutBackground).SetBackgroundColor(Norralor.Resources.ColorBackground);
             }
         }
 
@@ -204,7 +204,7 @@ namespace folio_android.Activities
             foreach (ModuleItem i in m.Items)
                 il.Add(i);
 
-            return il.Select(i => i as ItemT).ToList() as List<ItemT>;
+            return il.Select(i => i as ItemT).ToList();
         }
     }
 }

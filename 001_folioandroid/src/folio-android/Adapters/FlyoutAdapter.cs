@@ -255,8 +255,8 @@ namespace folio_android.Adapters
             if (row == null)
                 row = li.Inflate(Resource.Layout.lrow_flyoutmenu, null);
 
-            row.SetBackgroundColor((Android.Graphics.Color)m_backgroundColor);
-            row.FindViewById<TextView>(Resource.Id.txtTitle).SetTextColor((Android.Graphics.Color)m_textColor);
+            row.SetBackgroundColor(m_backgroundColor);
+            row.FindViewById<TextView>(Resource.Id.txtTitle).SetTextColor(m_textColor);
 
             if (items[position].IsHeader)
             {
