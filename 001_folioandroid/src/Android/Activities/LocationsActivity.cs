@@ -375,7 +375,7 @@ namespace folio_android.Activities
 			
 			try
 			{
-				locations = Module.GetTypedItems2<Location>();
+				locations = Module.GetTypedItems<Location>();
 			}
 			catch (System.Exception)
 			{

@@ -471,7 +471,7 @@ namespace folio_android.Activities
 
 			foreach (Module m in lstModules)
 			{
-				foreach (Punchcard p in m.GetTypedItems2<Punchcard>().ToList())
+				foreach (Punchcard p in m.GetTypedItems<Punchcard>().ToList())
 				{
 
 

@@ -45,7 +45,7 @@ namespace folio_android.Activities
 		//the events of every calendar of the current location, by calendar and date
 		public override void OnLoadItems ()
 		{
-			var calendars = Module.GetTypedItems2<Calendar> ();
+			var calendars = Module.GetTypedItems<Calendar> ();
 			var events = new List<Event> ();
 
 			m_calendarOf.Clear ();

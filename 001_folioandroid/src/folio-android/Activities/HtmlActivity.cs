@@ -56,7 +56,7 @@ namespace folio_android.Activities
 
 		public override void OnLoadItems ()
 		{
-			var pages = Module.GetTypedItems2<HtmlModule> ().Where (p => p.Items.Count > 0).ToList ();
+			var pages = Module.GetTypedItems<HtmlModule> ().Where (p => p.Items.Count > 0).ToList ();
 
 			WebView webView = FindViewById<WebView> (Resource.Id.wvHtmlViewer);
 			ReflectionUtil.SetSoftwareLayer (webView);

@@ -47,7 +47,7 @@ namespace folio_android.Activities
 
 		public override void OnLoadItems ()
 		{
-			var images = Module.GetTypedItems2<Image> ();
+			var images = Module.GetTypedItems<Image> ();
 
 			m_adapter = new RowAdapter<Image> (this, Resource.Layout.ImageItemLayout, images, (view, image, position) => {
 				view.FindViewById<TextView> (Resource.Id.tvListHeader).Text = image.Group;

@@ -42,7 +42,7 @@ namespace folio_android.Activities
 
 		public override void OnLoadItems ()
 		{
-			var items = Module.GetTypedItems2<ListItem> ();
+			var items = Module.GetTypedItems<ListItem> ();
 
 			m_adapter = new RowAdapter<ListItem> (this, Resource.Layout.ListItemLayout, items, (view, item, position) => {
 				view.FindViewById<TextView> (Resource.Id.tvTitle).Text = item.Title;

@@ -57,7 +57,7 @@ namespace folio_android.Activities
 
 		public override void OnLoadItems ()
 		{
-			m_menus = Module.GetTypedItems2<Menu> ();
+			m_menus = Module.GetTypedItems<Menu> ();
 
 			FindViewById (Resource.Id.tvNoItems).Visibility = m_menus.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
 			FindViewById (Resource.Id.btnMainMenu).Visibility = m_menus.Count > 1 ? ViewStates.Visible : ViewStates.Gone;

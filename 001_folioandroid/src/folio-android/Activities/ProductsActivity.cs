@@ -43,7 +43,7 @@ namespace folio_android.Activities
 		{
 			var rows = new List<Listing> ();
 
-			foreach (ProductGroup g in Module.GetTypedItems2<Product> ().SelectMany (p => p.Groups))
+			foreach (ProductGroup g in Module.GetTypedItems<Product> ().SelectMany (p => p.Groups))
 			{
 				for (int i = 0; i < g.Items.Count; i++)
 				{

@@ -43,7 +43,7 @@ namespace folio_android.Activities
 		{
 			var rows = new List<Listing> ();
 
-			foreach (ServiceGroup g in Module.GetTypedItems2<Norralor.Models.Service> ().SelectMany (p => p.Groups))
+			foreach (ServiceGroup g in Module.GetTypedItems<Norralor.Models.Service> ().SelectMany (p => p.Groups))
 			{
 				for (int i = 0; i < g.Items.Count; i++)
 				{

@@ -42,7 +42,7 @@ namespace folio_android.Activities
 		//the specials are menus of the current location: one card per listing of every group
 		public override void OnLoadItems ()
 		{
-			var rows = MenusActivity.ListingsOf (Module.GetTypedItems2<Menu> ().SelectMany (m => m.Groups));
+			var rows = MenusActivity.ListingsOf (Module.GetTypedItems<Menu> ().SelectMany (m => m.Groups));
 
 			m_adapter = Listing.CreateAdapter (this, Resource.Layout.SpecialItemLayout, rows);
 			FindViewById<Gallery> (Resource.Id.gSpecials).Adapter = m_adapter;

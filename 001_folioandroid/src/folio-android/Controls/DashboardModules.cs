@@ -13,7 +13,7 @@ namespace folio_android.Controls
 	{
 		public MenuModule(Activity context, Module m) : base(context, m)
 		{
-			foreach (Norralor.Models.Menu menu in m.GetTypedItems2<Norralor.Models.Menu>().Take(3))
+			foreach (Norralor.Models.Menu menu in m.GetTypedItems<Norralor.Models.Menu>().Take(3))
 				AddGroups(menu.Name, menu.Groups == null ? null : menu.Groups.Select(g => g.Name));
 		}
 	}
@@ -25,7 +25,7 @@ namespace folio_android.Controls
 	{
 		public SpecialsModule(Activity context, Module m) : base(context, m)
 		{
-			var listings = m.GetTypedItems2<Norralor.Models.Menu>().Where(s => s.Groups != null).SelectMany(s => s.Groups).Where(g => g.Items != null).SelectMany(g => g.Items);
+			var listings = m.GetTypedItems<Norralor.Models.Menu>().Where(s => s.Groups != null).SelectMany(s => s.Groups).Where(g => g.Items != null).SelectMany(g => g.Items);
 			foreach (MenuListing l in listings.Take(4))
 				AddLine(l.Name + "  " + l.PriceForDisplay);
 		}
@@ -40,7 +40,7 @@ namespace folio_android.Controls
 		{
 			if (!AddWidgetImage())
 			{
-				foreach (Product p in m.GetTypedItems2<Product>().Take(3))
+				foreach (Product p in m.GetTypedItems<Product>().Take(3))
 					AddGroups(p.Name, p.Groups == null ? null : p.Groups.Select(g => g.Name));
 			}
 		}
@@ -55,7 +55,7 @@ namespace folio_android.Controls
 		{
 			if (!AddWidgetImage())
 			{
-				foreach (Norralor.Models.Service s in m.GetTypedItems2<Norralor.Models.Service>().Take(3))
+				foreach (Norralor.Models.Service s in m.GetTypedItems<Norralor.Models.Service>().Take(3))
 					AddGroups(s.Name, s.Groups == null ? null : s.Groups.Select(g => g.Name));
 			}
 		}
@@ -68,7 +68,7 @@ namespace folio_android.Controls
 	{
 		public EventModule(Activity context, Module m) : base(context, m)
 		{
-			var events = m.GetTypedItems2<Calendar>().Where(c => c.Events != null).SelectMany(c => c.Events)
+			var events = m.GetTypedItems<Calendar>().Where(c => c.Events != null).SelectMany(c => c.Events)
 				.Where(e => e.When >= System.DateTime.Today).OrderBy(e => e.When);
 			foreach (Event e in events.Take(4))
 				AddLine(e.When.ToString("ddd MMM d, h:mm tt") + "  " + e.Title);
@@ -104,7 +104,7 @@ namespace folio_android.Controls
 		public PictureModule(Activity context, Module m) : base(context, m)
 		{
 			Orientation = Orientation.Horizontal;
-			foreach (Image i in m.GetTypedItems2<Image>().Take(3))
+			foreach (Image i in m.GetTypedItems<Image>().Take(3))
 				AddImage(string.IsNullOrEmpty(i.ThumbPath) ? i.Id : i.ThumbPath);
 		}
 	}
@@ -128,7 +128,7 @@ namespace folio_android.Controls
 		public void RefreshDisplay(Module m)
 		{
 			RemoveAllViews();
-			foreach (Punchcard card in m.GetTypedItems2<Punchcard>())
+			foreach (Punchcard card in m.GetTypedItems<Punchcard>())
 			{
 				string sState = card.IsRedeemable ? "Reward ready!" : (card.LastPunchCount + " of " + card.HoleCount + " punches");
 				AddLine(card.Options.GetAsString("title", "Untitled") + ": " + sState);
@@ -149,7 +149,7 @@ namespace folio_android.Controls
 		public void RefreshDisplay()
 		{
 			RemoveAllViews();
-			var images = Module.GetTypedItems2<Coupon>().Where(c => !string.IsNullOrEmpty(c.Image) && System.IO.File.Exists(c.Image)).Select(c => c.Image).ToList();
+			var images = Module.GetTypedItems<Coupon>().Where(c => !string.IsNullOrEmpty(c.Image) && System.IO.File.Exists(c.Image)).Select(c => c.Image).ToList();
 			foreach (string sImage in images.Take(2))
 				AddImage(sImage);
 			if (images.Count == 0)

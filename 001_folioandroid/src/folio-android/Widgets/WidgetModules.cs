@@ -14,7 +14,7 @@ namespace folio_android.Widgets
 	{
 		public ListModule(Activity context, Module m) : base(context, m)
 		{
-			foreach (ListItem item in m.GetTypedItems2<ListItem>().Take(4))
+			foreach (ListItem item in m.GetTypedItems<ListItem>().Take(4))
 				AddLine(item.Title);
 		}
 	}
@@ -26,7 +26,7 @@ namespace folio_android.Widgets
 	{
 		public HtmlWidgetModule(Activity context, Module m) : base(context, m)
 		{
-			HtmlModule page = m.GetTypedItems2<HtmlModule>().FirstOrDefault();
+			HtmlModule page = m.GetTypedItems<HtmlModule>().FirstOrDefault();
 			if (!AddWidgetImage() && page != null && !string.IsNullOrEmpty(page.Id))
 			{
 				WebView wv = new WebView(context);
@@ -43,7 +43,7 @@ namespace folio_android.Widgets
 	{
 		public UrlWidgetModule(Activity context, Module m) : base(context, m)
 		{
-			UrlModule url = m.GetTypedItems2<UrlModule>().FirstOrDefault();
+			UrlModule url = m.GetTypedItems<UrlModule>().FirstOrDefault();
 			if (!AddWidgetImage() && url != null)
 				AddLine(url.Url);
 		}

@@ -120,7 +120,7 @@ namespace Cyvetix.Folio.Api
         /// </summary>
         /// <returns>The typed items.</returns>
         /// <typeparam name="T">The item type.</typeparam>
-        public List<T> GetTypedItems2<T> () where T : ModuleItem
+        public List<T> GetTypedItems<T> () where T : ModuleItem
         {
             if (!_itemsParsed)
             {

@@ -52,7 +52,7 @@ namespace Cyvetix.Folio.Presentations {
 						var item = moduleContext.Module.GetCurrentTypedItem<PresentationModuleItem> ();
 						pinItems.Add (new PinItem (item, item.Position));
 					} else if (type == PinItemType.AllToSlides) {
-						foreach (var item in moduleContext.Module.GetTypedItems2<PresentationModuleItem> ())
+						foreach (var item in moduleContext.Module.GetTypedItems<PresentationModuleItem> ())
 							pinItems.Add (new PinItem (item, item.Position));
 					}
 				};

@@ -32,7 +32,7 @@ namespace Cyvetix.Folio.Repositories
 			var pinContext = new PinItemContext ();
 			pinContext.AddType (PinItemType.OneToSlides, "Current image");
 
-			if (module.GetTypedItems2<GalleryImage> ().Count > 1)
+			if (module.GetTypedItems<GalleryImage> ().Count > 1)
 				pinContext.AddType (PinItemType.AllToSlides, "All images");
 				
 			pinContext.AddType (PinItemType.OneToGallery, "Current image");
@@ -42,13 +42,13 @@ namespace Cyvetix.Folio.Repositories
 				if (type == PinItemType.OneToSlides || type == PinItemType.OneToGallery)
 					pinItems.Add(new PinItem(module.GetCurrentTypedItem<GalleryImage>()));
 				else if (type == PinItemType.AllToSlides || type == PinItemType.AllToGallery) {
-					for (int i=0; i < module.GetTypedItems2<GalleryImage>().Count; i++)
-						pinItems.Add (new PinItem(module.GetTypedItems2<GalleryImage>()[i]));
+					for (int i=0; i < module.GetTypedItems<GalleryImage>().Count; i++)
+						pinItems.Add (new PinItem(module.GetTypedItems<GalleryImage>()[i]));
 				}
 			};
 			pages.PinItemContext = pinContext;
 			
-			var items = module.GetTypedItems2<GalleryImage>();
+			var items = module.GetTypedItems<GalleryImage>();
 			var index = 0;
 			
 			foreach (var item in items)

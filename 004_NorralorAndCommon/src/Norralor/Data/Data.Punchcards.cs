@@ -85,7 +85,7 @@ namespace Norralor.Data
             Module m = AppManager.Content.Shell.GetModule(_moduleId);
             if (m!= null)
             {
-                Punchcard[] cards = m.GetTypedItems2<Punchcard>().ToArray();
+                Punchcard[] cards = m.GetTypedItems<Punchcard>().ToArray();
 
                 if (UserManager.HasUserEmail)
                 {

@@ -206,7 +206,7 @@ namespace folio_android.Activities
 			
 			foreach (var module in modules) {
 				
-				var items = module.GetTypedItems2<Punchcard> ().ToList();
+				var items = module.GetTypedItems<Punchcard> ().ToList();
 				
 				foreach (var pc in items) {
 					
