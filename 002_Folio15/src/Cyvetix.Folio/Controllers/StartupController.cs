@@ -173,7 +173,7 @@ namespace Cyvetix.Folio.Controllers
                     {
                         OnBeginUpdateShell();
 
-						result = installer.InstallOrUpdate2(context, UICallback);
+						result = installer.InstallOrUpdate(context, UICallback);
 
                         if (!result)
                         {
@@ -258,7 +258,7 @@ namespace Cyvetix.Folio.Controllers
             }
 
 
-			public bool InstallOrUpdate2(object context, Action<int, int, string> UICallback)
+			public bool InstallOrUpdate(object context, Action<int, int, string> UICallback)
 			{
 				MData.MPackages mp = new MData.MPackages(context);
 
@@ -286,7 +286,7 @@ namespace Cyvetix.Folio.Controllers
                             {
                                 UICallback(lOutdatedPackages.Count(), i_count, p.ID);
                             }
-                            Utils.DebugOut("InstallOrUpdate2: installing package " + p.ID);
+                            Utils.DebugOut("InstallOrUpdate: installing package " + p.ID);
                             mp.InstallPackage(p);
                             i_count++;
 						}
