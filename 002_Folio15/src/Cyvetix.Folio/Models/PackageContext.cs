@@ -86,7 +86,7 @@ namespace Cyvetix.Folio.Models
         {
             bool shellParsed = false;
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 XElement shellElement = xdoc.Element("content").Element("shell");
 
@@ -133,7 +133,7 @@ namespace Cyvetix.Folio.Models
         {
             List<Section> sections = new List<Section>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 SectionRepository sectionRepository = new SectionRepository();
                 sections = sectionRepository.LoadFromXml(xdoc.Element("content"), this.Id, this.Path);
@@ -146,7 +146,7 @@ namespace Cyvetix.Folio.Models
         {
             List<Module> modules = new List<Module>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 foreach (XElement moduleEl in xdoc.Element("content").Elements("module"))
                 {
@@ -188,7 +188,7 @@ namespace Cyvetix.Folio.Models
         {
             List<CommandButton> buttons = new List<CommandButton>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 CommandButtonParser commandButtonParser = new CommandButtonParser();
                 commandButtonParser.LoadFromXml(xdoc.Element("content"), this.Id, this.Path, false, ref buttons);
@@ -201,7 +201,7 @@ namespace Cyvetix.Folio.Models
         {
             List<CommandHotspot> hotspots = new List<CommandHotspot>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 CommandHotspotParser commandHotspotParser = new CommandHotspotParser();
                 commandHotspotParser.LoadFromXml(xdoc.Element("content"), this.Id, this.Path, false, ref hotspots);
@@ -214,7 +214,7 @@ namespace Cyvetix.Folio.Models
         {
             List<Theme> themes = new List<Theme>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 ThemeParser themeParser = new ThemeParser();
                 themes = themeParser.LoadThemesFromXml(xdoc.Element("content"), this.Id, this.Path);
@@ -227,7 +227,7 @@ namespace Cyvetix.Folio.Models
         {
             List<Module> modules = new List<Module>();
 
-            if (this.HasContent2(xdoc))
+            if (this.HasContentElement(xdoc))
             {
                 var els = xdoc.Element("content").Elements("module").Where(el => el.Attribute("section").Value == sectionId);
 
@@ -299,7 +299,7 @@ namespace Cyvetix.Folio.Models
             }
         }
 
-        public bool HasContent2(XDocument xdoc)
+        public bool HasContentElement(XDocument xdoc)
         {
             return xdoc.Element("content") != null;
         }
