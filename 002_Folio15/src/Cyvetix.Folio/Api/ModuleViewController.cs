@@ -300,7 +300,7 @@ namespace Cyvetix.Folio.Api
             string loadTitle = Intent.GetStringExtra ("menu-title") ?? "module";
             string moduleId = Intent.GetStringExtra ("module-id") ?? "Data not available";
 
-            var module = AppManager.Content.Shell.Modules.Where (m => m.Id == (string)moduleId).FirstOrDefault ();
+            var module = AppManager.Content.Shell.Modules.Where (m => m.Id == moduleId).FirstOrDefault ();
 
 			this.Context = new ModuleContext(module, this);
             this._itemsLoaded = false;
