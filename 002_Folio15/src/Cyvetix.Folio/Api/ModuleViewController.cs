@@ -144,9 +144,9 @@ namespace Cyvetix.Folio.Api
             List<ModuleItem> lstModuleItems = new List<ModuleItem>();
             foreach (var mi in module.Items)
             {
-                lstModuleItems.Add(mi as ModuleItem);
+                lstModuleItems.Add(mi);
             }
-            return lstModuleItems.Select(i => i as ItemT).ToList() as List<ItemT>;
+            return lstModuleItems.Select(i => i as ItemT).ToList();
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Cyvetix.Folio.Repositories
 			foreach(Issue i in GetItems<Issue>(module)) {
 				foreach(Page pg in i.Collection.Pages) {
 					p.AddJob(pg, (obj) => {
-						(obj as Page).ProcessImages();
+						obj.ProcessImages();
 					});
 				}
 			}
