@@ -61,8 +61,8 @@ namespace Cyvetix.Folio
 					var asset = AppManager.Content.Shell.Assets.Find(commandButton.AssetId);
 					if (asset != null)
 					{
-						var testing = new AssetManager();
-						testing.HandleAssetClick(cbb, asset, PopoverArrowDirection.Up, (res) =>
+						var assetManager = new AssetManager();
+						assetManager.HandleAssetClick(cbb, asset, PopoverArrowDirection.Up, (res) =>
 							{
 								if (res != null)
 								{
@@ -82,7 +82,7 @@ namespace Cyvetix.Folio
 									else
                                         asset.Content.Elements["ref"] = newRef;
 									
-									testing.HandleAssetVerb(aph, res.Asset, res.Verb, (AssetResult result) => {
+									assetManager.HandleAssetVerb(aph, res.Asset, res.Verb, (AssetResult result) => {
 										if (result.Success)
 										{
 											if (asset.Content.Type == "audio" && res.Verb.Type == "open" && result.Message.Contains("paused"))
