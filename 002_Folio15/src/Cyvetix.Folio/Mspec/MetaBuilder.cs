@@ -111,7 +111,7 @@ namespace Cyvetix.Folio.Mspec
 				Xml = XDocument.Load(package);
 			}
 
-			var node = (XElement)null;
+			XElement node = null;
 			var meta = Xml.Element("package").Element("metadata");
 
 			node = new XElement("id");
