@@ -7,7 +7,7 @@ namespace Cyvetix.Folio.Mspec
 	{
 		public static Package FromPackageRef(PackageRef packageRef)
 		{
-			var package = new Package
+			return new Package
 			{
 				Id = packageRef.Id,
 				Version = packageRef.Version,
@@ -20,8 +20,6 @@ namespace Cyvetix.Folio.Mspec
 				IsInstalled = packageRef.IsInstalled,
 				Path = packageRef.Path,
 			};
-
-			return package;
 		}
 
 
