@@ -109,8 +109,8 @@ namespace Cyvetix.Folio.Repositories
 			};
 			pages.PinItemContext = pinContext;
 			
-			var num = document.PageCount;
-			for (var i = 1; i <= num; i++)
+			var pageCount = document.PageCount;
+			for (var i = 1; i <= pageCount; i++)
 			{
 				var page = new Cymetra.Viewer.Page (i.ToString(), pages.Collection);
 				page.Type = PageContentType.PDF;
