@@ -471,7 +471,7 @@ namespace folio_android.Activities
 
 			foreach (Module m in lstModules)
 			{
-				foreach (Punchcard p in m.GetTypedItems2<Punchcard>().ToList())
+				foreach (Punchcard p in m.GetTypedItems<Punchcard>().ToList())
 				{
 
 
@@ -673,7 +673,7 @@ namespace folio_android.Activities
 				int iUpdateCount = 0;
 				Cymetra.Threading.InvokeOnWorkerThread(()=> 
 				{
-					iUpdateCount = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).CheckForUpdates();
+					iUpdateCount = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).CheckForUpdates();
 				}, ()=>
 				{
 					m_bCheckingForUpdate = false;
