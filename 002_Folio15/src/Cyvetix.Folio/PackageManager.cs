@@ -5,7 +5,7 @@ using Cyvetix.Folio.Api;
 using Cyvetix.Folio.Common;
 using Cyvetix.Folio.Controllers;
 using Cyvetix.Folio.Models;
-using Cyvetix.And;
+using Cyvetix.Ios;
 
 namespace Cyvetix.Folio
 {
@@ -26,7 +26,7 @@ namespace Cyvetix.Folio
         }
     }
 
-    public class PackageManager : Cyvetix.And.PackageManager
+    public class PackageManager : Cyvetix.Ios.PackageManager
     {
         private int _stages;
         private int _currentStage;

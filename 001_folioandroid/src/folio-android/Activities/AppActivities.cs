@@ -673,7 +673,7 @@ namespace folio_android.Activities
 				int iUpdateCount = 0;
 				Cymetra.Threading.InvokeOnWorkerThread(()=> 
 				{
-					iUpdateCount = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).CheckForUpdates();
+					iUpdateCount = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).CheckForUpdates();
 				}, ()=>
 				{
 					m_bCheckingForUpdate = false;

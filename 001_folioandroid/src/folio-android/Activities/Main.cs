@@ -31,7 +31,7 @@ using Cymetra.Caching;
 using MData;
 using Cyvetix.Folio.Api;
 using folio_android;
-using Cyvetix.And;
+using Cyvetix.Ios;
 using Cymetra.And.Packaging;
 
 namespace folio_android.Activities
@@ -597,7 +597,7 @@ namespace folio_android.Activities
 				{
 					string sVersion = "0.0";
 					
-					PackageRef shell = ((global::Cyvetix.And.PackageManager)AppManager.Packages).Installed.Where(p => p.Id == AppManager.Config.ShellPackageKey).FirstOrDefault();
+					PackageRef shell = ((global::Cyvetix.Ios.PackageManager)AppManager.Packages).Installed.Where(p => p.Id == AppManager.Config.ShellPackageKey).FirstOrDefault();
 					
 					if (shell != null)
 					{

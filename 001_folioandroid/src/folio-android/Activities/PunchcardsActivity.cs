@@ -32,7 +32,7 @@ using folio_android.Controls;
 using folio_android.Adapters;
 using ZXing.Mobile;
 using ZXing;
-using Cyvetix.And;
+using Cyvetix.Ios;
 
 namespace folio_android.Activities
 {
@@ -395,7 +395,7 @@ namespace folio_android.Activities
 
 					Android.Util.Log.Debug("Vanity", "This is a multi part package");
 					
-					if (!AppManager.Packages.IsPackageTypeInstalled (AppManager.Config.ShellPackageKey, Cyvetix.And.PackageManager.PackageType.Resources)) {
+					if (!AppManager.Packages.IsPackageTypeInstalled (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Resources)) {
 						
 						Android.Util.Log.Debug("Vanity", "The package has NOT yet been installed");
 						
@@ -416,7 +416,7 @@ namespace folio_android.Activities
 						
 							Android.Util.Log.Debug("Vanity", "Installing punchcard package");
 
-							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.And.PackageManager.PackageType.Resources);
+							AppManager.Packages.InstallMultiPartPackage (AppManager.Config.ShellPackageKey, Cyvetix.Ios.PackageManager.PackageType.Resources);
 							
 						}, () =>{
 							

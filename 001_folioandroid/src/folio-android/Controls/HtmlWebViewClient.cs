@@ -401,7 +401,7 @@ namespace folio_android.Controls
 					aFeatures.Add("\"platform\":\"android\"");
 					aFeatures.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
 					aFeatures.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
-					Cymetra.And.Packaging.PackageRef package = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault();
+					Cymetra.And.Packaging.PackageRef package = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault();
 					if (package != null)
 					{
 						aFeatures.Add("\"dataversion\":\"" + package.Version + "\"");	
@@ -716,7 +716,7 @@ namespace folio_android.Controls
 					aFeatures.Add("\"platform\":\"android\"");
 					aFeatures.Add("\"systemVersion\":\"" + Android.OS.Build.VERSION.Release + "\"");
 					aFeatures.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
-					Cymetra.And.Packaging.PackageRef package = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault();
+					Cymetra.And.Packaging.PackageRef package = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault();
 					if (package != null)
 					{
 						aFeatures.Add("\"dataversion\":\"" + package.Version + "\"");	

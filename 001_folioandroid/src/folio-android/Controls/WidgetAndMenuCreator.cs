@@ -1047,7 +1047,7 @@ border-radius: 4px;
 						items.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
 
 						// Get the shell package data version
-						Cymetra.And.Packaging.PackageRef shellpkg = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where<Cymetra.And.Packaging.PackageRef>(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault<Cymetra.And.Packaging.PackageRef>();
+						Cymetra.And.Packaging.PackageRef shellpkg = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where<Cymetra.And.Packaging.PackageRef>(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault<Cymetra.And.Packaging.PackageRef>();
 						if (shellpkg != null)
 						{
 							items.Add("\"dataversion\":\"" + shellpkg.Version + "\"");
@@ -1392,7 +1392,7 @@ border-radius: 4px;
 						features.Add("\"displayScale\":\"" + ((MyApp)m_a.Application).m_metrics.Density + "\"");
 
 						// Get the shell package data version
-						Cymetra.And.Packaging.PackageRef shellpkg = ((Cyvetix.And.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where<Cymetra.And.Packaging.PackageRef>(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault<Cymetra.And.Packaging.PackageRef>();
+						Cymetra.And.Packaging.PackageRef shellpkg = ((Cyvetix.Ios.PackageManager)Cyvetix.Folio.AppManager.Packages).Installed.Where<Cymetra.And.Packaging.PackageRef>(p => p.Id == Cyvetix.Folio.AppManager.Config.ShellPackageKey).FirstOrDefault<Cymetra.And.Packaging.PackageRef>();
 						if (shellpkg != null)
 						{
 							features.Add("\"dataversion\":\"" + shellpkg.Version + "\"");

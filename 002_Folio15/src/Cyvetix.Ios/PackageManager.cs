@@ -6,7 +6,7 @@ using Cymetra;
 using Cymetra.And.Packaging;
 using MData;
 
-namespace Cyvetix.And
+namespace Cyvetix.Ios
 {
     /// <summary>
     /// The installed packages (as MData.MPackages installs them into the package folder), the update checks
