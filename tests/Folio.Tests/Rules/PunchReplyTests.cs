@@ -16,6 +16,7 @@ namespace Folio.Tests.Rules
 
 		string Post(string call, string form)
 		{
+			AppRun.Serve(AppRun.SamplePackages);
 			AppRun.StartServer();
 			var reply = http.PostAsync("http://127.0.0.1:" + AppRun.Port + "/vanity/1.0/1/punch/" + call, new StringContent("email=" + email + "&" + form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
 			return reply.Content.ReadAsStringAsync().Result;
