@@ -29,6 +29,12 @@ namespace folio_android.Controls
 		private object m_objRequestLock;
 		private string m_sOriginalUserAgent;
 
+		// the session token goes over plain http only to the app's own server
+		internal static bool IsAppServer(string host)
+		{
+			return ("http://" + host + "/").StartsWith(Cyvetix.Folio.AppManager.Config.ShellPackageServer.TrimEnd('/') + "/");
+		}
+
 		class FBData
 		{
 			public string email { get; set; }
@@ -554,7 +560,7 @@ namespace folio_android.Controls
 						try
 						{
 							var sSession = Cymetra.Settings.GetString("LTSession", "");
-							if (!string.IsNullOrEmpty(sSession) && (@"http://" + sParts[0] + "/").StartsWith(Cyvetix.Folio.AppManager.Config.ShellPackageServer.TrimEnd('/') + "/"))
+							if (!string.IsNullOrEmpty(sSession) && IsAppServer(sParts[0]))
 							{
 								wc.Headers.Add("USER-SESSION-TOKEN", sSession);
 							}

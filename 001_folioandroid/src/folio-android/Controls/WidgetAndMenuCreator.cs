@@ -1214,7 +1214,7 @@ border-radius: 4px;
 								string ss;
 								ss = Cymetra.Settings.GetString("LTSession", "");
 
-								if (!string.IsNullOrEmpty(ss) && ("http://" + sParts[0] + "/").StartsWith(Cyvetix.Folio.AppManager.Config.ShellPackageServer.TrimEnd('/') + "/"))
+								if (!string.IsNullOrEmpty(ss) && HtmlWebViewClient.IsAppServer(sParts[0]))
 								{
 									wc.Headers.Add("USER-SESSION-TOKEN", ss);
 								}
