@@ -85,15 +85,20 @@ namespace Folio.Tests
 			return packages;
 		}
 
-		/// <summary>Lets the app run until its log (the device's logcat.txt) has the text.</summary>
+		/// <summary>What the app has logged so far (the device's logcat.txt).</summary>
+		public string Log()
+		{
+			using (var reader = new StreamReader(new FileStream(Path.Combine(DataDirectory, "logcat.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				return reader.ReadToEnd();
+		}
+
+		/// <summary>Lets the app run until its log has the text.</summary>
 		public void WaitForLog(string text, int seconds = 30)
 		{
-			var log = Path.Combine(DataDirectory, "logcat.txt");
 			for (var end = DateTime.Now.AddSeconds(seconds); ; Do("wait 0.2"))
 			{
-				using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-					if (reader.ReadToEnd().Contains(text))
-						return;
+				if (Log().Contains(text))
+					return;
 				if (DateTime.Now > end)
 					throw new Xunit.Sdk.XunitException("the app never logged \"" + text + "\"");
 			}

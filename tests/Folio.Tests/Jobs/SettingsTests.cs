@@ -103,8 +103,7 @@ namespace Folio.Tests.Jobs
 			app.Do("back");
 			app.Do("tap imageButton1");
 			app.Do("item lvMenu 3");
-			using (var log = new StreamReader(new FileStream(Path.Combine(app.DataDirectory, "logcat.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-				Assert.DoesNotContain("Error saving logging event", log.ReadToEnd());
+			Assert.DoesNotContain("Error saving logging event", app.Log());
 		}
 	}
 }
