@@ -12,8 +12,10 @@ namespace Folio.Tests.Jobs
 			var app = AppRun.AtMain(packages);
 			// a device that has lost its shell package installs the packages again at its next start
 			Directory.Delete(Path.Combine(app.DataDirectory, "Documents/packages/folio-v2"), true);
+			File.Delete(Path.Combine(app.DataDirectory, "logcat.txt"));
 			app = new AppRun(packages, app.DataDirectory);
 			app.WaitFor("== Main");
+			app.WaitForLog("packages installed"); // the start's own update check has read the server's list before the packages change
 			app.Do("dialog Not Now");
 			app.Do("tap btnOK");
 			var shell = Path.Combine(packages, "folio-v2");
